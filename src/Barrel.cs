@@ -11,6 +11,7 @@ public class Barrel : MonoBehaviour {
             GameFlow.Instance.player.GetComponent<Player>().Knockback(true, 700f, Mathf.Sign(Random.value - 0.5f) * 700f);
         } else {
             GetComponent<ShrinkOut>().enabled = true;
+            GameFlow.Instance.player.GetComponent<Player>().miniscore++;
         }
     }
 

@@ -214,7 +214,7 @@ public class Kanako : MonoBehaviour
                 respawning = true;
                 GameFlow.Instance.SetPlayerPos(new Vector2(1824, 714));
                 GameFlow.Instance.SetPlayerJump(false);
-                GameFlow.playerhealth = GameFlow.Instance.player.GetComponent<Player>().getHealth() * 1f;
+                GameFlow.playerhealth = GameFlow.Instance.player.GetComponent<Player>().getHealth();
                 GameFlow.Instance.LoadScene("MoriyaLevel", ScreenFader.FadeType.Loading);
             }
         }

@@ -363,7 +363,7 @@ public class PastSanae : MonoBehaviour
 			else if (stage == 5)
 			{
 				Debug.Log("Stage 6");
-				PersistentDataManager.Instance.PlayMusic(GameFlow.level, repeat: true, instant: true);
+				PersistentDataManager.Instance.PlayMusic(GameFlow.level);
 				GUIHelper.Instance.EndSpellcard();
 				GUIHelper.Instance.EndFight();
 				stage = 6;

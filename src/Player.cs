@@ -920,7 +920,8 @@ public class Player : MonoBehaviour {
     }
 
     /// <summary>
-    /// Entering a trigger touches a door or a shrine component if the object has one.
+    /// Entering a trigger touches a door or a shrine component if the object has one, takes a hit
+    /// from an enemy whose doesDamage is on, and catches a barrel.
     /// </summary>
     void OnTriggerEnter2D(Collider2D other) {
         DoorTouch doortouch = other.gameObject.GetComponent<DoorTouch>();
@@ -931,6 +932,16 @@ public class Player : MonoBehaviour {
         StoneShrine amtt = other.gameObject.GetComponent<StoneShrine>();
         if (amtt != null) {
             amtt.Touch();
+        }
+
+        Enemy enemy = other.gameObject.GetComponentInParent<Enemy>();
+        if (enemy != null && enemy.doesDamage) {
+            Dmg(0f);
+        }
+
+        Barrel barrel = other.gameObject.GetComponent<Barrel>();
+        if (barrel != null) {
+            barrel.Hit();
         }
     }
 
