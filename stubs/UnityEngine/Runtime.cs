@@ -188,7 +188,7 @@ namespace UnityEngine
 		{
 			if (v == null) return null;
 			Type t = v.GetType();
-			if (v is string || t.IsPrimitive || t.IsEnum) return JsonValue.Create(t.IsEnum ? Convert.ToInt32(v) : v);
+			if (v is string || t.IsPrimitive || t.IsEnum) return JsonSerializer.SerializeToNode(t.IsEnum ? Convert.ToInt32(v) : v, t.IsEnum ? typeof(int) : t);
 			if (v is System.Collections.IList list)
 			{
 				var a = new JsonArray();
