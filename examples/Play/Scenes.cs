@@ -107,7 +107,7 @@ namespace Play
 		}
 
 		/// <summary>Every clip name that the scripts play through SoundEffects.MakeSound.</summary>
-		public static readonly string[] SoundNames = ("Chime Death FootstepGrass FootstepStone FootstepWater Hit ab back bat beam bodyslamaya camera cannon charge chargefast circle confirm creak crow curse damage dialogue doublejump exuprosion fivepoint flap flappybirb flapsoft flash flood gtgfast gun gunsoft hThunder hoe hurricane impact katanashort longfireball m8bit magic1 magic2 metalclaw missile phase pillar presser quad razor robotimpact rock rockslide rocksmash sanaesword scythe select signalbeam slash smallfireball spellcard spider spiral star stoneturd stream sword tackle thunder typhoon vending warning waterbeam wings").Split(' ');
+		public static readonly string[] SoundNames = ("Chime Death FootstepGrass FootstepStone FootstepWater Hit ab back basic bat beam bodyslam bodyslamaya camera cannon charge chargefast circle confirm creak crow curse damage dialogue doublejump elevator exuprosion fivepoint flap flappybirb flapsoft flash flood gtgfast gun gunsoft hThunder harvest hoe hurricane impact katanashort leer lick longfireball m8bit magic1 magic2 metalclaw missile phase pillar presser quad razor robotimpact rock rockslide rocksmash sanaesword scythe select signalbeam slash smallfireball spellcard spider spiral star stoneturd stream sword tackle thunder turn typhoon ubw vending warning waterbeam wine wings").Split(' ');
 
 		static void BuildTitle()
 		{
