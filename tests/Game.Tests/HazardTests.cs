@@ -143,6 +143,24 @@ public class HazardTests
 	}
 
 	[Fact]
+	public void PillarTurnsBackAfterTwentyGameplaySeconds()
+	{
+		GameObject prefab = null;
+		Run.Start(level => {
+			prefab = Prefab("Pillar", 8, 8);
+			prefab.AddComponent<Pillar>().speed = 5;
+		});
+		GameObject pillar = Spawn(prefab, 60, 100);
+		GameFlow.Instance.timeScale = 5;
+
+		Run.Frames(240);
+		Assert.InRange(pillar.transform.position.x, 158f, 162f);
+		Run.Frames(60);
+		Assert.InRange(pillar.transform.position.x, 133f, 137f);
+		Clean();
+	}
+
+	[Fact]
 	public void BigPillarTurnsSolidWhereItLandsThenSinks()
 	{
 		GameObject prefab = null;
