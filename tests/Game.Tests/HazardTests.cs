@@ -55,9 +55,9 @@ public class HazardTests
 		Input.SetKey("d", true);
 		Assert.True(Engine.StepUntil(() => Run.PlayerPos.x > 130, 300));
 		Input.SetKey("d", false);
-		Engine.Step();
-		Assert.True(Sounded("presser"));
-		Run.Frames(60);
+		Run.Frames(10);
+		Assert.Single(SoundEffects.Instance.GetComponents<AudioSource>(), s => s.clip != null && s.clip.name == "presser");
+		Run.Frames(50);
 		Assert.InRange(near.position.y, 66f, 78f);
 		Run.Frames(170);
 		Assert.InRange(near.position.y, 118f, 122f);
