@@ -84,6 +84,7 @@ public class Dialogue : MonoBehaviour {
 			if(Mathf.Abs(GameFlow.Instance.player.position.x - transform.position.x) > 120 || Mathf.Abs(GameFlow.Instance.player.position.y - transform.position.y) > 120){
 				curac ();
 				StartCoroutine(DialogueReset());
+				enabled = false;
 			}
 		}
 
