@@ -84,6 +84,8 @@ public class WorldJobsTests
 		Assert.True(Arrive("FarmlandLevel", false));
 		Assert.Equal(500f, Run.PlayerPos.x);
 		Assert.Equal(2, Run.Player.getHealth());
+		Run.Frames(1);
+		Assert.Equal("ph2", GUIHelper.Instance.playerhealth.GetComponent<SpriteRenderer>().sprite.name);
 		Assert.True(Engine.StepUntil(() => !ScreenFader.IsFading, 120));
 		Assert.True(Run.PlayerPos.x < 480);
 
@@ -134,6 +136,7 @@ public class WorldJobsTests
 		Assert.Empty(Object.FindObjectsOfType<Dialogue>());
 		Assert.Equal(1, Object.FindObjectOfType<DoneCounter>().done);
 		Assert.False(GameFlow.Instance.talking);
+		NoExceptions();
 	}
 
 	[Fact]
@@ -146,6 +149,7 @@ public class WorldJobsTests
 		Assert.Equal("no_such_key", BoxText());
 		Click(40);
 		Assert.Equal("A <color=#65C6BBff>kappa</color> waits\nby the <color=#65C6BBff>river</color>", BoxText());
+		NoExceptions();
 	}
 
 	[Fact]
@@ -165,6 +169,7 @@ public class WorldJobsTests
 		Assert.Equal(1f, GameFlow.Instance.timeScale);
 		Run.Hold("d", 30);
 		Assert.True(Run.PlayerPos.x > at.x + 40);
+		NoExceptions();
 	}
 
 	// Job 11
@@ -188,13 +193,14 @@ public class WorldJobsTests
 
 		string save = Path.Combine(Application.persistentDataPath, "PlayerData.dat");
 		File.Delete(save);
+		GameFlow.quests[3].one = 1;
 		gui.QuestComplete();
 		Run.Frames(30);
 		Transform banner = GameObject.Find("QuestComplete(Clone)").transform;
 		Assert.Equal(Run.PlayerPos + new Vector3(0, 30, 0), banner.position);
 		Assert.False(File.Exists(save));
 		Run.Frames(40);
-		Assert.True(File.Exists(save));
+		Assert.Contains("\"questsone\":[0,0,0,1,", File.ReadAllText(save));
 		NoExceptions();
 	}
 
@@ -256,6 +262,23 @@ public class WorldJobsTests
 	}
 
 	[Fact]
+	public void CameraBoundsHoldItsEdgeSoftlyUntilReset()
+	{
+		Run.Start();
+		Transform handler = GameFlow.Instance.cameraHandler;
+		GameFlow.Instance.SetCamera(200, 0, 100, 0);
+		Run.Hold("d", 90);
+		Assert.True(Run.PlayerPos.x > 250);
+		Assert.InRange(handler.position.x, 100f, 102f);
+		GameFlow.Instance.ResetCamera();
+		CameraHandler c = handler.GetComponent<CameraHandler>();
+		Assert.Equal(new[] { 600, 0, 800, 0 }, new[] { c.maxY, c.minY, c.maxX, c.minX });
+		Run.Frames(30);
+		Assert.True(handler.position.x > 200);
+		NoExceptions();
+	}
+
+	[Fact]
 	public void FocusAreaCameraTrailsThePlayerAndHoldsStillInCutscenes()
 	{
 		Run.Start(level =>
@@ -298,7 +321,7 @@ public class WorldJobsTests
 		Run.Start();
 		Transform content = GameObject.Find("LevelContent").transform;
 		var blocks = content.Cast<Transform>().ToList();
-		Assert.Contains(blocks, b => b.gameObject.layer == Scenes.Solid && b.localPosition.x == 48 && b.localPosition.y == 16);
+		Assert.Contains(blocks, b => b.gameObject.layer == Scenes.Solid && b.localPosition.x == 48 && b.localPosition.y == 16 && b.name == "Grass");
 		Assert.Contains(blocks, b => b.gameObject.layer == Scenes.OneWay && b.localPosition.x == 160 && b.localPosition.y == 64);
 		Assert.DoesNotContain(blocks, b => b.GetComponent<Collider2D>() != null && b.localPosition.x == 368 && b.localPosition.y < 24);
 		StoneShrine shrine = Object.FindObjectOfType<StoneShrine>();
@@ -331,6 +354,9 @@ public class WorldJobsTests
 		Run.Frames(60);
 		Assert.Equal(-100f, content.position.y, 0);
 		Assert.Equal(12, content.childCount);
+		// Rows past the map's top repeat it: after six seconds row 12 serves again as row 52.
+		Run.Frames(300);
+		Assert.Contains(content.Cast<Transform>(), b => b.localPosition == new Vector3(64, 832, 1.2f));
 		NoExceptions();
 	}
 
@@ -384,6 +410,7 @@ public class WorldJobsTests
 		Run.Frames(1);
 		Assert.Equal(0, GameFlow.switches[3]);
 		Assert.Equal(90f, bridge.eulerAngles.z, 1);
+		NoExceptions();
 	}
 
 	[Fact]
@@ -443,6 +470,7 @@ public class WorldJobsTests
 		GameFlow.Instance.LoadScene("BambooForestLevel");
 		Assert.True(Arrive("BambooForestLevel"));
 		Assert.Null(GameObject.Find("Gate"));
+		NoExceptions();
 	}
 
 	// Job 15
@@ -456,6 +484,7 @@ public class WorldJobsTests
 		GameFlow.Instance.LoadScene("HotSprings");
 		Assert.True(Arrive("HotSprings"));
 		Assert.Equal(new[] { "START_GAME", "HOTSPRING" }, Steamworks.SteamUserStats.Stored);
+		NoExceptions();
 	}
 
 	[Fact]
