@@ -375,6 +375,10 @@ public class WorldJobsTests
 		GameFlow.Instance.LoadScene("BambooForestLevel");
 		Assert.True(Arrive("BambooForestLevel"));
 		Assert.Equal(Vector3.one, Object.FindObjectOfType<StoneShrine>().light.localScale);
+
+		GameFlow.Instance.SaveAll();
+		Run.Start(saveJson: File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerData.dat")));
+		Assert.Equal(Vector3.one, Object.FindObjectOfType<StoneShrine>().light.localScale);
 		NoExceptions();
 	}
 
