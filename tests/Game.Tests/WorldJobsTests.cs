@@ -422,11 +422,11 @@ public class WorldJobsTests
 	{
 		Run.Start(level =>
 		{
-			var lift = Npc("Elevator", new Vector3(200, 40), "*Going up!");
+			var lift = Npc("Elevator", new Vector3(200, 68), "*Going up!");
 			lift.AddComponent<Animator>();
 			lift.AddComponent<Velocity>();
 			var e = lift.AddComponent<Elevator>();
-			e.targets = new List<int> { 40, 240, 440 };
+			e.targets = new List<int> { 68, 268, 468 };
 			e.state = 0;
 		});
 		Elevator lift = Object.FindObjectOfType<Elevator>();
@@ -435,8 +435,8 @@ public class WorldJobsTests
 		Click();
 		Assert.Equal(1, lift.state);
 		Assert.True(Engine.StepUntil(() => GameFlow.Instance.canTalk, 120));
-		Assert.Equal(240f, lift.transform.position.y, 0);
-		Assert.InRange(Run.PlayerPos.y, 200f, 215f);
+		Assert.Equal(268f, lift.transform.position.y, 0);
+		Assert.InRange(Run.PlayerPos.y, 236f, 243f);
 		Assert.False(Run.Player.elevator);
 		NoExceptions();
 	}
