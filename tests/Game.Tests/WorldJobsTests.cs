@@ -21,7 +21,7 @@ public class WorldJobsTests
 	static Dialogue Box() { return Object.FindObjectsOfType<Dialogue>().FirstOrDefault(); }
 	static string BoxText() { return Box().text.GetComponent<Text>().text; }
 	static void Click(int wait = 20) { Run.Hold("mouse0", 1); Run.Frames(wait); }
-	/// <summary>Runs frames until the level has been loaded anew, and with faded in unless only its load is awaited.</summary>
+	/// <summary>Runs frames until the level has been loaded anew and, if fadedIn, has faded in.</summary>
 	static bool Arrive(string level, bool fadedIn = true)
 	{
 		GameFlow old = GameFlow.Instance;
