@@ -156,8 +156,9 @@ public class GameFlow : MonoBehaviour
 	public void playerDead()
 	{
 		deadload = true;
-		PersistentDataManager.save.playerDeaths = PersistentDataManager.save.playerDeaths + 1;
+		int deaths = PersistentDataManager.save.playerDeaths + 1;
 		PersistentDataManager.LoadGame ();
+		PersistentDataManager.save.playerDeaths = deaths;
 		playerjump = false;
 		LoadScene (level, ScreenFader.FadeType.Loading);
 	}
