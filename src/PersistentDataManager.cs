@@ -293,6 +293,7 @@ public class PersistentDataManager : MonoBehaviour {
         // volume goes to 0.93, then 0.87, and on toward 0 before the clip is swapped.
         float durleft = 1.5f;
         float startvol = GetComponent<AudioSource>().volume;
+        float resumeAt = timeStopped;
         while (durleft > 0f) {
             durleft -= 0.1f;
             yield return new WaitForSeconds(0.1f);
@@ -308,7 +309,7 @@ public class PersistentDataManager : MonoBehaviour {
             GetComponent<AudioSource>().volume = 0;
         }
         if (resume) {
-            GetComponent<AudioSource>().time = timeStopped;
+            GetComponent<AudioSource>().time = resumeAt;
         } else {
             GetComponent<AudioSource>().time = 0;
         }

@@ -134,4 +134,207 @@ public class CoreJobsTests
 		Run.Hold("d", 30);
 		Assert.True(Run.PlayerPos.x > caught + 40);
 	}
+
+	[Fact]
+	public void PauseMenuOpensOnEscapeAndExitPauseResumesPlay()
+	{
+		Run.Start();
+		float x = Run.PlayerPos.x;
+
+		Run.Hold("escape", 1);
+		Assert.True(GameFlow.Instance.paused);
+		Assert.Equal(0, Time.timeScale);
+		Assert.NotNull(Object.FindObjectOfType<Options>());
+		Run.Hold("d", 30);
+		Assert.Equal(x, Run.PlayerPos.x);
+
+		Object.FindObjectOfType<Options>().ExitPause();
+		Run.Frames(12);
+		Assert.False(GameFlow.Instance.paused);
+		Assert.Equal(1, Time.timeScale);
+		Assert.Null(Object.FindObjectOfType<Options>());
+		Run.Hold("d", 30);
+		Assert.True(Run.PlayerPos.x > x + 40);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void EscapeAgainUnpausesAndQuitToMenuReturnsToTheTitle()
+	{
+		Run.Start();
+		Run.Hold("escape", 1);
+		Run.Hold("escape", 1);
+		Run.Frames(10);
+		Assert.False(GameFlow.Instance.paused);
+		Assert.False(Run.Player.stopped);
+		Assert.Null(Object.FindObjectOfType<Options>());
+
+		Run.Hold("escape", 1);
+		Object.FindObjectOfType<Options>().QuitToMenu();
+		Assert.True(Engine.StepUntil(() => SceneManager.GetActiveScene().name == "Title" && !ScreenFader.IsFading, 600));
+		Assert.Equal(1, Time.timeScale);
+		Assert.Null(Object.FindObjectOfType<Options>());
+		Assert.Equal("music10", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
+
+		Program.StartLevel();
+		Assert.Equal("BambooForestLevel", SceneManager.GetActiveScene().name);
+		Assert.Equal(3, Run.Player.getHealth());
+		NoExceptions();
+	}
+
+	static string[] Sounds() { return SoundEffects.Instance.GetComponents<AudioSource>().Select(a => a.clip.name).ToArray(); }
+
+	[Fact]
+	public void MenusTitleButtonsPlayTheirSoundsOnlyWhileTheTitleIsInteractable()
+	{
+		Run.Fresh();
+		SceneManager.LoadScene("Title");
+		Run.Frames(2);
+		var events = UnityEngine.EventSystems.EventSystem.current;
+
+		events.SetSelectedGameObject(GameObject.Find("Start"));
+		events.Submit();
+		events.SetSelectedGameObject(GameObject.Find("Quit"));
+		events.Submit();
+		Assert.Equal(new[] { "select", "confirm", "select", "back" }, Sounds());
+
+		Run.Frames(40);
+		Title.Instance.interactable = false;
+		events.Submit();
+		Assert.Empty(Sounds());
+	}
+
+	[Fact]
+	public void PauseMenuButtonsPlaySoundsWithoutATitleAndSlidersNone()
+	{
+		Run.Start();
+		Run.Hold("escape", 1);
+		Run.Frames(40);
+		var events = UnityEngine.EventSystems.EventSystem.current;
+		foreach (string name in new[] { "Resume", "MusicSlider", "Back" })
+		{
+			events.SetSelectedGameObject(GameObject.Find(name));
+			events.Submit();
+		}
+		Assert.Equal(new[] { "select", "confirm", "select", "select", "back" }, Sounds());
+	}
+
+	[Fact]
+	public void MusicMenuPagesThroughSongsWithTheKeysAndResetsWhenClosed()
+	{
+		MusicMenu menu = null;
+		Run.Start(level =>
+		{
+			Scenes.Make("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+			var go = Scenes.Make("MusicMenu");
+			menu = go.AddComponent<MusicMenu>();
+			menu.songs = new System.Collections.Generic.List<Transform>();
+			menu.firstsongs = new System.Collections.Generic.List<Transform>();
+			for (int i = 0; i < 3; i++)
+			{
+				var page = Scenes.Make("Page" + i, go.transform);
+				var button = Scenes.Make("Song" + i, page.transform);
+				button.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+				menu.songs.Add(page.transform);
+				menu.firstsongs.Add(button.transform);
+				page.SetActive(i == 0);
+			}
+		});
+		var events = UnityEngine.EventSystems.EventSystem.current;
+
+		Run.Hold("d", 1);
+		Assert.True(menu.songs[1].gameObject.activeSelf);
+		Assert.False(menu.songs[0].gameObject.activeSelf);
+		Assert.Equal("Song1", events.currentSelectedGameObject.name);
+		Assert.Contains("select", Sounds());
+		Run.Hold("d", 1);
+		Run.Hold("d", 1);
+		Assert.True(menu.songs[2].gameObject.activeSelf);
+		Run.Hold("a", 1);
+		Assert.Equal("Song1", events.currentSelectedGameObject.name);
+
+		menu.gameObject.SetActive(false);
+		Assert.True(menu.songs[0].gameObject.activeSelf);
+		Assert.False(menu.songs[1].gameObject.activeSelf);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void SaveAndLoadRestoresPositionSwitchesAndQuestsFromPlayerData()
+	{
+		Run.Start();
+		Run.Hold("d", 40);
+		float x = Run.PlayerPos.x;
+		GameFlow.switches[5] = 1;
+		GameFlow.quests[11].one = 1;
+		GameFlow.Instance.SaveAll();
+		string json = File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerData.dat"));
+
+		Run.Start(saveJson: json);
+		Assert.Equal(x, Run.PlayerPos.x, 0);
+		Assert.Equal(1, GameFlow.switches[5]);
+		Assert.True(Run.Player.canDash);
+		Assert.Contains("BambooForestLevel", GameFlow.tiledata.Keys);
+		NoExceptions();
+	}
+
+	[Fact]
+	public void SavedVolumePreferencesAreSetOnTheMixerInDecibels()
+	{
+		Run.Fresh();
+		PlayerPrefs.SetFloat("MasterVolume", 0.5f);
+		PlayerPrefs.SetFloat("MusicVolume", 0f);
+		PlayerPrefs.SetInt("Fullscreen", 0);
+		Program.Start();
+
+		var mixer = (UnityEngine.Audio.AudioMixer)Resources.Load("Sounds/MasterAudio");
+		Assert.Equal(-6.02f, mixer.values["MasterVolume"], 2);
+		Assert.Equal(-80f, mixer.values["MusicVolume"]);
+		Assert.False(mixer.values.ContainsKey("SfxVolume"));
+		Assert.False(GameFlow.fullscreen);
+		GameFlow.fullscreen = true;
+	}
+
+	[Fact]
+	public void MusicResumesTheLevelTrackWhereABossClipStoppedIt()
+	{
+		Run.Start();
+		AudioSource music = PersistentDataManager.Instance.GetComponent<AudioSource>();
+		Run.Frames(120);
+		float stopped = music.time;
+
+		PersistentDataManager.Instance.SetClip(Scenes.Clip("boss", 60f), 0.8f);
+		Assert.Equal("boss", music.clip.name);
+		Run.Frames(180);
+		PersistentDataManager.Instance.PlayMusic(GameFlow.level, true, true, 1f);
+		Run.Frames(30);
+		Assert.True(music.volume < 0.8f);
+		Run.Frames(80);
+
+		Assert.Equal("music0", music.clip.name);
+		Assert.Equal(1f, music.volume);
+		Assert.InRange(music.time, stopped, stopped + 0.5f);
+		Assert.Contains(Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text.Contains("Bamboo Forest"));
+		NoExceptions();
+	}
+
+	[Fact]
+	public void PlayMusicWithoutFadeResumesAtOnceAndTheCaveTrackPlaysQuieter()
+	{
+		Run.Start();
+		AudioSource music = PersistentDataManager.Instance.GetComponent<AudioSource>();
+		Run.Frames(60);
+		float stopped = music.time;
+		PersistentDataManager.Instance.SetClip(Scenes.Clip("boss", 60f));
+		Run.Frames(60);
+
+		PersistentDataManager.Instance.PlayMusic(GameFlow.level);
+		Assert.Equal("music0", music.clip.name);
+		Assert.Equal(stopped, music.time);
+
+		PersistentDataManager.Instance.PlayMusic("CaveLevel", false, false, 1f);
+		Assert.Equal("music2", music.clip.name);
+		Assert.Equal(0.7f, music.volume);
+		Assert.Equal(0f, music.time);
+	}
 }
