@@ -63,11 +63,16 @@ public class CoreJobsTests
 	}
 
 	[Fact]
-	public void InvincibilityAfterAHitLetsAClosePairOfBulletsCostOneHealth()
+	public void InvincibilityAfterAHitAndADashLetBulletsThroughUnharmed()
 	{
-		Run.Start(level => { Bullet(230); Bullet(260); });
+		GameObject last = null;
+		Run.Start(level => { Bullet(230); Bullet(260); last = Bullet(560); GameFlow.quests[11].one = 1; });
 
 		Run.Frames(120);
+		Assert.Equal(2, Run.Player.getHealth());
+		Assert.True(Engine.StepUntil(() => last.transform.position.x < 90, 600));
+		Run.Hold("mouse1", 1);
+		Run.Frames(30);
 		Assert.Equal(2, Run.Player.getHealth());
 		Assert.Empty(Object.FindObjectsOfType<Bullet>());
 	}
@@ -159,7 +164,7 @@ public class CoreJobsTests
 	}
 
 	[Fact]
-	public void EscapeAgainUnpausesAndQuitToMenuReturnsToTheTitle()
+	public void EscapeAgainUnpausesAndQuitToMenuReturnsToTheTitleIgnoringEscapeWhileFading()
 	{
 		Run.Start();
 		Run.Hold("escape", 1);
@@ -171,6 +176,7 @@ public class CoreJobsTests
 
 		Run.Hold("escape", 1);
 		Object.FindObjectOfType<Options>().QuitToMenu();
+		Run.Hold("escape", 1);
 		Assert.True(Engine.StepUntil(() => SceneManager.GetActiveScene().name == "Title" && !ScreenFader.IsFading, 600));
 		Assert.Equal(1, Time.timeScale);
 		Assert.Null(Object.FindObjectOfType<Options>());
