@@ -9,14 +9,14 @@ using Xunit;
 public class CoreJobsTests
 {
 	/// <summary>An enemy bullet flying left along the player's height.</summary>
-	static GameObject Bullet(float x, float speed = 100f)
+	static GameObject Bullet(float x)
 	{
 		var go = Scenes.Make("Bullet", null, new Vector3(x, 36, 0));
 		Scenes.Sprite(go, 6, 6);
 		Scenes.Box(go, 6, 6, true);
 		var b = go.AddComponent<Bullet>();
 		b.direction = 180;
-		b.speed = speed;
+		b.speed = 100;
 		b.destroy_on_hit = true;
 		return go;
 	}
