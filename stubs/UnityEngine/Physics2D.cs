@@ -190,7 +190,8 @@ namespace UnityEngine
 		internal static void Step(float dt)
 		{
 			var cols = Colliders().ToList();
-			var bodies = cols.Select(c => c.attachedRigidbody).Where(b => b != null && b.simulated).Distinct().ToList();
+			// A body moves whether or not it has an enabled collider.
+			var bodies = Engine.objects.ToArray().Where(go => !go.destroyed && go.activeInHierarchy).SelectMany(go => go.components.OfType<Rigidbody2D>()).Where(b => !b.destroyed && b.simulated).ToList();
 			foreach (Rigidbody2D rb in bodies)
 			{
 				if (rb.bodyType == RigidbodyType2D.Static) continue;
@@ -205,7 +206,7 @@ namespace UnityEngine
 					{
 						if (other.isTrigger || other.attachedRigidbody == rb || ignored.Contains((mine, other))) continue;
 						Bounds a = mine.bounds, b = other.bounds;
-						if (!Overlap(a, b, 0)) continue;
+						if (!Overlap(a, b, -0.01f)) continue; // a hairline overlap (float error at a tile seam) is no contact
 						float dx = a.center.x < b.center.x ? b.min.x - a.max.x : b.max.x - a.min.x;
 						float dy = a.center.y < b.center.y ? b.min.y - a.max.y : b.max.y - a.min.y;
 						if (Math.Abs(dx) < Math.Abs(dy))
