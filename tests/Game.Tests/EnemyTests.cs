@@ -269,7 +269,7 @@ public class EnemyTests
 		Enemy e = null;
 		Run.Start(_ =>
 		{
-			e = Foe("StoneTurtle", 220, 32, 1, 1);
+			e = Foe("StoneTurtle", 220, 32, 2, 1);
 			e.gameObject.AddComponent<Velocity>().onlyX = true;
 			e.gameObject.AddComponent<TowardsPlayer>();
 			e.gameObject.AddComponent<StoneTurtle>();
@@ -277,10 +277,12 @@ public class EnemyTests
 		Run.Frames(10);
 		Assert.False(e.doesDamage);
 		e.Damage(1);
-		Assert.Equal(1, e.GetHealth());
+		Assert.Equal(2, e.GetHealth());
 		Run.Hold("d", 40);
 		Assert.Equal("StoneTurtleUp", Anim(e));
 		Assert.True(e.takeDamage && e.doesDamage);
+		e.Damage(1);
+		Assert.Equal(1, e.GetHealth());
 		float x = e.transform.position.x;
 		Assert.True(Until(() => Run.Player.getHealth() == 2, 120));
 		Assert.True(e.transform.position.x < x - 10);
@@ -325,6 +327,8 @@ public class EnemyTests
 		Assert.Equal(1, e.transform.localScale.x);
 		Assert.True(Until(() => !e.takeDamage, 80));
 		Assert.False(e.doesDamage);
+		e.Damage(1);
+		Assert.Equal(1, e.GetHealth());
 		Assert.Equal(Run.PlayerPos + new Vector3(0, 30, 0), e.transform.position);
 		Assert.True(Until(() => e.takeDamage, 60));
 		Assert.True(e.doesDamage);
@@ -333,6 +337,7 @@ public class EnemyTests
 		Vector3 at = bats[0].transform.position;
 		Run.Frames(2);
 		Assert.True(Mathf.Abs(bats[0].transform.position.x - at.x) > 5);
+		Kill(e);
 		Clean();
 	}
 
@@ -366,6 +371,7 @@ public class EnemyTests
 		Vector3 at = e.transform.position;
 		Kill(e);
 		Assert.Equal(2, Count("SmallBunny(Clone)"));
+		Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name == "SmallBunny(Clone)" && t.position == at + new Vector3(0, 16, 0.01f));
 		Clean();
 	}
 
