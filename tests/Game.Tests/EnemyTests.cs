@@ -522,6 +522,32 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void HorizMovementWalksTowardThePlayerOnlyOnGroundUnlessFloating()
+	{
+		Enemy walker = null, stuck = null, floater = null;
+		Run.Start(_ =>
+		{
+			walker = Foe("Walker", 16, 32, 1, 1);
+			stuck = Foe("Stuck", 200, 200);
+			floater = Foe("Floater", 300, 200);
+			foreach (Enemy e in new[] { walker, stuck, floater })
+			{
+				e.gameObject.AddComponent<HorizMovement>().floating = e == floater;
+				e.gameObject.AddComponent<Velocity>().onlyX = true;
+			}
+			walker.gameObject.AddComponent<TowardsPlayer>();
+		});
+		float x = walker.transform.position.x;
+		Run.Frames(10);
+		Assert.Equal(-1, walker.transform.localScale.x);
+		Assert.Equal(x + 35 * 10 / 60f, walker.transform.position.x, 1);
+		Assert.Equal(200, stuck.transform.position.x);
+		Assert.False(stuck.GetComponent<Velocity>().enabled);
+		Assert.True(floater.transform.position.x < 300 - 35);
+		Clean();
+	}
+
+	[Fact]
 	public void ForestStatueStrikesOnceAtThePlayer()
 	{
 		Enemy e = null;
