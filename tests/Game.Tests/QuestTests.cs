@@ -1,0 +1,168 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Play;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Quest NPCs (jobs 16-23): the player walks up to an NPC, clicks to talk and clicks through the dialogue.</summary>
+public class QuestTests
+{
+	/// <summary>Gives the level's NPC (at x 112) the job's component, as a quest giver in a level carries it.</summary>
+	static T OnNpc<T>() where T : Component
+	{
+		return GameObject.Find("NPC").AddComponent<T>();
+	}
+
+	/// <summary>Another talkable object on the floor, with a narrow reach so it does not overlap the level's NPC.</summary>
+	static T Npc<T>(float x, params string[] talk) where T : Component
+	{
+		var go = Scenes.Make(typeof(T).Name, null, new Vector3(x, 40));
+		Scenes.Sprite(go, 16, 16);
+		var npc = go.AddComponent<NPC>();
+		npc.talkings = talk.ToList();
+		npc.xwidth = 8;
+		return go.AddComponent<T>();
+	}
+
+	static NPC Level { get { return Object.FindObjectsOfType<NPC>().First(n => n.name == "NPC"); } }
+
+	static void WalkTo(float x)
+	{
+		for (int i = 0; i < 300 && Mathf.Abs(Run.PlayerPos.x - x) > 4; i++) Run.Hold(Run.PlayerPos.x < x ? "d" : "a", 1);
+	}
+
+	/// <summary>Walks up to the NPC at x, clicks to talk and clicks until every dialogue has closed.</summary>
+	static void Talk(float x = 100)
+	{
+		WalkTo(x);
+		Run.Hold("mouse0", 1);
+		ClickThrough();
+	}
+
+	static void ClickThrough()
+	{
+		for (int i = 0; i < 40 && Object.FindObjectOfType<Dialogue>() != null; i++)
+		{
+			Run.Frames(20);
+			Run.Hold("mouse0", 1);
+		}
+		Run.Frames(30);
+	}
+
+	static PersistentDataManager.Save Saved()
+	{
+		return JsonUtility.FromJson<PersistentDataManager.Save>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerData.dat")));
+	}
+
+	/// <summary>The quest-complete sign came up, and a second later the save holds the quest entry.</summary>
+	static void CompletedAndSaved(int quest, int one)
+	{
+		Assert.NotNull(Object.FindObjectOfType<QuestComplete>());
+		Run.Frames(65);
+		Assert.Equal(one, Saved().questsone[quest]);
+	}
+
+	static void NoException()
+	{
+		Assert.DoesNotContain(Debug.Logged, l => l.StartsWith("Exception"));
+	}
+
+	static Transform Solid(string name, float x, float y)
+	{
+		var go = Scenes.Make(name, null, new Vector3(x, y));
+		Scenes.Box(go, 2, 2).enabled = false;
+		return go.transform;
+	}
+
+	[Fact]
+	public void Keine()
+	{
+		var bunnies = new List<Enemy>();
+		Run.Start(level =>
+		{
+			OnNpc<Keine>();
+			for (int i = 0; i < 3; i++)
+			{
+				var bunny = Scenes.Make("FlyingBunny", null, new Vector3(500 + 40 * i, 200));
+				bunny.AddComponent<Rigidbody2D>().gravityScale = 0;
+				var enemy = bunny.AddComponent<Enemy>();
+				enemy.sprite = Scenes.Make("Sprite", bunny.transform).transform;
+				Scenes.Sprite(enemy.sprite.gameObject);
+				enemy.startingHealth = 1;
+				enemy.takeDamage = true;
+				bunny.AddComponent<FlyingBunny>();
+				bunnies.Add(enemy);
+			}
+		});
+
+		Talk();
+		Assert.Equal(1, GameFlow.quests[0].one);
+		Talk();
+		Assert.Equal(new[] { "bamboo_keine_8" }, Level.talkings);
+
+		foreach (Enemy bunny in bunnies) bunny.Damage(1);
+		Assert.Equal(3, GameFlow.quests[0].two);
+		Talk();
+		Assert.Equal(new[] { "bamboo_keine_5", "bamboo_keine_6", "bamboo_keine_7" }, Level.talkings);
+		Assert.Equal(2, GameFlow.quests[0].one);
+		CompletedAndSaved(0, 2);
+		Talk();
+		Assert.Equal(new[] { "bamboo_keine_9" }, Level.talkings);
+		NoException();
+	}
+
+	[Fact]
+	public void HarvesterAndCrop()
+	{
+		Harvester harvester = null;
+		Crop[] crops = new Crop[3];
+		Run.Start(level =>
+		{
+			harvester = OnNpc<Harvester>();
+			harvester.dark = Scenes.Make("Dark").transform;
+			Scenes.Sprite(harvester.dark.gameObject).color = new Color(0, 0, 0, 0);
+			harvester.campfire = Scenes.Make("Campfire").transform;
+			harvester.campfire.gameObject.SetActive(false);
+			var aki = Scenes.Make("Aki", null, new Vector3(300, 40));
+			var enemy = aki.AddComponent<Enemy>();
+			enemy.sprite = Scenes.Make("Sprite", aki.transform).transform;
+			Scenes.Sprite(enemy.sprite.gameObject);
+			enemy.sprite.gameObject.AddComponent<Animator>();
+			var boss = aki.AddComponent<Aki>();
+			boss.wall1 = Solid("Wall1", 0, 300);
+			boss.wall2 = Solid("Wall2", 600, 300);
+			aki.SetActive(false);
+			harvester.aki = aki.transform;
+			for (int i = 0; i < 3; i++)
+			{
+				crops[i] = Npc<Crop>(170 + 30 * i, "*A ripe crop.");
+				crops[i].cropid = i;
+			}
+		});
+
+		Talk();
+		Assert.Equal(1, GameFlow.quests[1].one);
+		for (int i = 0; i < 3; i++)
+		{
+			Talk(crops[i].transform.position.x);
+			Assert.Equal(new[] { "*A ripe crop.", "farmland_crop" }, crops[i].GetComponent<NPC>().talkings);
+			Assert.Equal(1, GameFlow.quests[2 + i].one);
+			Assert.False(crops[i].GetComponent<NPC>().enabled);
+			Assert.False(crops[i].GetComponent<SpriteRenderer>().enabled);
+		}
+
+		Talk();
+		Assert.Equal(new[] { "farmland_npc4_5", "farmland_npc4_6", "farmland_npc4_7" }, Level.talkings);
+		Assert.Equal(3, GameFlow.quests[1].one);
+		Assert.True(harvester.campfire.gameObject.activeSelf);
+		Assert.True(harvester.aki.GetComponent<Aki>().wall1.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(1888, GameFlow.Instance.cameraHandler.GetComponent<CameraHandler>().maxY);
+		Run.Frames(120);
+		Assert.True(harvester.aki.gameObject.activeSelf);
+		Assert.InRange(harvester.dark.GetComponent<SpriteRenderer>().color.a, 0.5f, 0.51f);
+		NoException();
+	}
+}
