@@ -165,4 +165,147 @@ public class QuestTests
 		Assert.InRange(harvester.dark.GetComponent<SpriteRenderer>().color.a, 0.5f, 0.51f);
 		NoException();
 	}
+
+	[Fact]
+	public void ApeKingAndMiniFrog()
+	{
+		MiniFrog frog = null;
+		Run.Start(level =>
+		{
+			OnNpc<ApeKing>().questid = 14;
+			frog = Npc<MiniFrog>(170, "*Ribbit!");
+			frog.questid = 13;
+		});
+
+		Talk();
+		Assert.Equal(1, GameFlow.quests[14].one);
+		CompletedAndSaved(14, 1);
+		Talk();
+		Assert.Equal(new[] { "Wee ha." }, Level.talkings);
+
+		Talk(170);
+		Assert.Equal(1, GameFlow.quests[13].one);
+		Assert.False(frog.GetComponent<NPC>().enabled);
+		Assert.False(frog.GetComponent<SpriteRenderer>().enabled);
+		CompletedAndSaved(13, 1);
+		NoException();
+	}
+
+	static Transform BombPrefab()
+	{
+		var bomb = Scenes.Prefab("Bomb");
+		Scenes.Sprite(bomb);
+		bomb.AddComponent<Bomb>().bomboutline = Scenes.Make("Outline", bomb.transform).transform;
+		return bomb.transform;
+	}
+
+	static GameObject Rock(float x)
+	{
+		var rock = Scenes.Make("Rock", null, new Vector3(x, 40));
+		rock.tag = "Loose";
+		return rock;
+	}
+
+	[Fact]
+	public void BombchanToolboxAndBomb()
+	{
+		Toolbox toolbox = null;
+		GameObject near = null, far = null;
+		Run.Start(level =>
+		{
+			OnNpc<Bombchan>().bombprefab = BombPrefab();
+			toolbox = Npc<Toolbox>(170, "*A toolbox.");
+			near = Rock(140);
+			far = Rock(300);
+		});
+
+		Talk();
+		Assert.Equal(1, GameFlow.quests[5].one);
+		Talk();
+		Assert.Equal(new[] { "kappa_npc_4_8" }, Level.talkings);
+		Talk(170);
+		Assert.Equal(1, GameFlow.quests[6].one);
+		Assert.Equal("kappa_toolbox_2", toolbox.GetComponent<NPC>().talkings.Last());
+		Assert.False(toolbox.GetComponent<NPC>().enabled);
+		Assert.False(toolbox.GetComponent<SpriteRenderer>().enabled);
+
+		Talk();
+		Assert.Equal(new[] { "kappa_npc_4_6", "kappa_npc_4_7" }, Level.talkings);
+		Assert.Equal(3, GameFlow.quests[5].one);
+		Assert.True(GameFlow.Instance.canTalk);
+		Bomb bomb = Object.FindObjectOfType<Bomb>();
+		Assert.NotNull(bomb);
+		Assert.Equal(Run.PlayerPos.y + 30, bomb.transform.position.y, 0);
+		CompletedAndSaved(5, 3);
+
+		Run.Hold("mouse1", 1);
+		Assert.True(bomb == null);
+		Assert.True(near == null);
+		Assert.True(far != null);
+		NoException();
+	}
+
+	[Fact]
+	public void Bombchan2HandsOutABombOnEveryTalk()
+	{
+		Run.Start(level => OnNpc<Bombchan2>().bombprefab = BombPrefab());
+
+		Talk();
+		Talk();
+		Assert.Equal(new[] { "kappa_npc_5_2" }, Level.talkings);
+		Assert.Equal(2, Object.FindObjectsOfType<Bomb>().Length);
+		NoException();
+	}
+
+	[Fact]
+	public void FarseerAndFarseerQuest()
+	{
+		Run.Start(level => { OnNpc<Farseer>(); Npc<FarseerQuest>(170, "*..."); });
+
+		Talk();
+		Assert.Equal(new[] { "Young one, you look lost.", "This old lady has a knack for seeing destinies.", "Let me see your hand.", "...",
+			"A certain crow has taken interest at you $deep in the mountain caves%.", "A challenger awaits among the stones of the $southeastern valley%." }, Level.talkings);
+
+		Talk(170);
+		List<string> told = Object.FindObjectOfType<FarseerQuest>().GetComponent<NPC>().talkings;
+		Assert.Equal(5, told.Count);
+		Assert.Equal("...", told[3]);
+		Assert.Contains("$", told[4]);
+		Assert.DoesNotContain("QUESTS_DONE", Steamworks.SteamUserStats.Achievements);
+		NoException();
+	}
+
+	[Fact]
+	public void FarseerForetellsTheNextStepByTheQuestsDone()
+	{
+		Run.Start(level => OnNpc<Farseer>());
+		GameFlow.quests[19].one = 1;
+		GameFlow.quests[22].one = 1;
+		Talk();
+		Assert.Equal("A young girl in green stands among the autumn leaves of a $grand shrine%.", Level.talkings.Last());
+		Assert.Equal(5, Level.talkings.Count);
+
+		GameFlow.quests[20].one = 1;
+		Talk();
+		Assert.StartsWith("Hm.. your final moments", Level.talkings.Last());
+
+		GameFlow.quests[21].one = 1;
+		Talk();
+		Assert.Equal(new[] { "Young one, the look of relief is written on your face.", "Take some time and enjoy the land!",
+			"Young one, you look lost.", "This old lady has a knack for seeing destinies.", "Let me see your hand.", "..." }, Level.talkings);
+	}
+
+	[Fact]
+	public void FarseerQuestAwardsQuestsDoneWhenNothingIsLeft()
+	{
+		Run.Start(level => OnNpc<FarseerQuest>());
+		GameFlow.quests[0].one = 3;
+		GameFlow.quests[1].one = 4;
+		GameFlow.quests[5].one = 3;
+		foreach (int q in new[] { 13, 14, 15, 16, 17, 18, 24, 27 }) GameFlow.quests[q].one = 1;
+
+		Talk();
+		Assert.Equal(new[] { "...all is sound in the world!", "Take some time and enjoy the scenery." }, Level.talkings.Skip(4));
+		Assert.Contains("QUESTS_DONE", Steamworks.SteamUserStats.Stored);
+	}
 }
