@@ -308,4 +308,179 @@ public class QuestTests
 		Assert.Equal(new[] { "...all is sound in the world!", "Take some time and enjoy the scenery." }, Level.talkings.Skip(4));
 		Assert.Contains("QUESTS_DONE", Steamworks.SteamUserStats.Stored);
 	}
+
+	static CameraHandler Camera { get { return GameFlow.Instance.cameraHandler.GetComponent<CameraHandler>(); } }
+
+	/// <summary>The juggling game: walls, scoreboard and a ball that falls with the given gravity scale.</summary>
+	static JuggleGuy Juggler(float gravity)
+	{
+		var guy = OnNpc<JuggleGuy>();
+		guy.wall = Solid("Wall", 100, 300);
+		guy.wall2 = Solid("Wall2", 600, 300);
+		guy.time = Scenes.Make("Time").AddComponent<Text>();
+		guy.scoreboard = Scenes.Make("Scoreboard").AddComponent<Canvas>();
+		guy.scoreboard.enabled = false;
+		var ball = Scenes.Prefab("Ball");
+		ball.AddComponent<Rigidbody2D>().gravityScale = gravity;
+		Scenes.Box(ball, 8, 8);
+		ball.AddComponent<JuggleBall>();
+		guy.ball = ball.transform;
+		return guy;
+	}
+
+	[Fact]
+	public void JuggleGuyAndJuggleBall()
+	{
+		JuggleGuy guy = null;
+		// A ball kept up for ten seconds: the player's juggling, as a slow fall.
+		Run.Start(level => guy = Juggler(0.0025f));
+
+		Talk();
+		Assert.True(guy.scoreboard.enabled);
+		Assert.True(guy.wall.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(2000, Camera.maxY);
+		JuggleBall ball = Object.FindObjectOfType<JuggleBall>();
+		Assert.Equal(300, ball.transform.position.x);
+
+		Assert.True(Engine.StepUntil(() => Object.FindObjectOfType<Dialogue>() != null, 900));
+		Assert.True(ball == null);
+		ClickThrough();
+		Assert.Equal(1, GameFlow.quests[18].one);
+		Assert.False(guy.scoreboard.enabled);
+		Assert.False(guy.wall2.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(600, Camera.maxY);
+		CompletedAndSaved(18, 1);
+		Assert.True(Level.enabled);
+		NoException();
+	}
+
+	[Fact]
+	public void JuggleGuyLosesWhenTheBallLandsBeforeTenSeconds()
+	{
+		JuggleGuy guy = null;
+		Run.Start(level => guy = Juggler(1));
+
+		Talk();
+		Assert.True(Engine.StepUntil(() => Object.FindObjectOfType<Dialogue>() != null, 120));
+		Run.Frames(60);
+		Assert.Equal("Aw, you'll get it next time!", Object.FindObjectOfType<Dialogue>().text.GetComponent<Text>().text);
+		ClickThrough();
+		Assert.Equal(0, GameFlow.quests[18].one);
+		Assert.False(guy.wall.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(600, Camera.maxY);
+		Assert.True(Level.enabled);
+		Assert.Null(Object.FindObjectOfType<QuestComplete>());
+		NoException();
+	}
+
+	/// <summary>Suika's drinking game; barrels fall at the given angle, caught by a wide catch box.</summary>
+	static DrinkMonster Drinker(float direction)
+	{
+		var suika = OnNpc<DrinkMonster>();
+		Scenes.Make("sprite", suika.transform).AddComponent<Animator>();
+		suika.wall = Solid("Wall", 500, 300);
+		suika.wall2 = Solid("Wall2", -300, 300);
+		suika.wall3 = Solid("Wall3", 100, 400);
+		suika.score = Scenes.Make("Score").AddComponent<Text>();
+		suika.time = Scenes.Make("Time").AddComponent<Text>();
+		suika.scoreboard = Scenes.Make("Scoreboard").AddComponent<Canvas>();
+		var barrel = Scenes.Prefab("Barrel");
+		Scenes.Box(barrel, 1000, 8, true);
+		var bullet = barrel.AddComponent<Bullet>();
+		bullet.direction = direction;
+		bullet.type = Bullet.bullet_type.NEUTRAL;
+		barrel.AddComponent<Barrel>().good = true;
+		barrel.AddComponent<ShrinkOut>().enabled = false;
+		suika.barrel = suika.badbarrel = barrel.transform;
+		return suika;
+	}
+
+	[Fact]
+	public void DrinkMonsterAndBarrel()
+	{
+		DrinkMonster suika = null;
+		Run.Start(level => suika = Drinker(-90));
+
+		Talk();
+		Assert.True(suika.scoreboard.enabled);
+		Assert.Equal(1750, Camera.maxY);
+		Assert.True(Engine.StepUntil(() => Run.Player.miniscore >= 15, 900));
+		Assert.True(Engine.StepUntil(() => Object.FindObjectOfType<Dialogue>() != null, 900));
+		ClickThrough();
+		Assert.Equal(1, GameFlow.quests[17].one);
+		Assert.False(suika.wall3.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(600, Camera.maxY);
+		CompletedAndSaved(17, 1);
+		Assert.True(Level.enabled);
+		NoException();
+	}
+
+	[Fact]
+	public void DrinkMonsterLosesWhenFewerThanFifteenAreCaught()
+	{
+		DrinkMonster suika = null;
+		Run.Start(level => suika = Drinker(90));
+
+		Talk();
+		Assert.True(Engine.StepUntil(() => Object.FindObjectOfType<Dialogue>() != null, 1200));
+		Run.Frames(60);
+		Assert.Equal("You couldn't even catch <color=#65C6BBff>15</color>? Lame...", Object.FindObjectOfType<Dialogue>().text.GetComponent<Text>().text);
+		ClickThrough();
+		Assert.Equal(0, GameFlow.quests[17].one);
+		Assert.False(suika.scoreboard.enabled);
+		Assert.False(suika.wall.GetComponent<BoxCollider2D>().enabled);
+		Assert.True(Level.enabled);
+		Assert.Null(Object.FindObjectOfType<QuestComplete>());
+		NoException();
+	}
+
+	static AyaNPC Aya(string level)
+	{
+		// The fight's scene plays the second cave's music (its GameFlow's thislevel in the scene).
+		if (level == "AyaFight") Object.FindObjectOfType<GameFlow>().thislevel = "CaveLevel2";
+		if (level != "BambooForestLevel") return null;
+		var aya = OnNpc<AyaNPC>();
+		aya.gameObject.AddComponent<Rigidbody2D>();
+		Scenes.Box(aya.gameObject, 16, 32);
+		aya.wings = Scenes.Make("Wings", aya.transform).transform;
+		aya.wings.gameObject.AddComponent<Animator>();
+		aya.confirmBox = Scenes.Make("ConfirmBox").transform;
+		aya.confirmBox.gameObject.SetActive(false);
+		return aya;
+	}
+
+	static void Arrive(string scene)
+	{
+		Assert.True(Engine.StepUntil(() => SceneManager.GetActiveScene().name == scene && !ScreenFader.IsFading, 600));
+	}
+
+	[Fact]
+	public void AyaNPCFliesToHerFightBeforeItIsWon()
+	{
+		Run.Start(level => Aya(level));
+
+		Talk();
+		Assert.False(Level.enabled);
+		Arrive("AyaFight");
+		Assert.Equal(37, Run.PlayerPos.x);
+		NoException();
+	}
+
+	[Fact]
+	public void AyaNPCOffersTheHotSpringsOnceHerFightIsWon()
+	{
+		AyaNPC aya = null;
+		Run.Start(level => aya = aya ?? Aya(level));
+		GameFlow.quests[19].one = 1;
+
+		Talk();
+		Assert.Equal(new[] { "Hey, hey, little shrine maiden!" }, Level.talkings);
+		Assert.True(aya.confirmBox.gameObject.activeSelf);
+		Assert.False(GameFlow.Instance.canTalk);
+		aya.Callback1(); // the confirm box's yes button
+		Arrive("HotSprings");
+		Assert.Equal(1848, Run.PlayerPos.x);
+		Assert.True(GameFlow.Instance.canTalk);
+		NoException();
+	}
 }
