@@ -14,7 +14,7 @@ public class SuwaStart : MonoBehaviour
 	public Transform kanako;
 
 	void NPCDone(){
-
+		StartCoroutine (Begin ());
 	}
 
 	void Start(){
