@@ -30,17 +30,17 @@ public class CutsceneTests
 		for (int i = 0; i < 200 && Object.FindObjectOfType<Dialogue>() == null; i++) Run.Hold("d", 1);
 	}
 
-	/// <summary>Clicks through every dialogue box until none has come for half a second; each box's full text,
-	/// checking gameplay time is stopped while it shows.</summary>
-	static List<string> Said()
+	/// <summary>Clicks through every dialogue box until none has come for `quiet` frames; each box's full text,
+	/// checking gameplay time is stopped while a cutscene's box shows.</summary>
+	static List<string> Said(int quiet = 60, bool stopped = true)
 	{
 		var said = new List<string>();
-		for (int idle = 0, i = 0; idle < 30 && i < 4000; i++)
+		for (int idle = 0, i = 0; idle < quiet && i < 4000; i++)
 		{
 			Dialogue d = Object.FindObjectOfType<Dialogue>();
 			if (d == null) { idle++; Run.Frames(1); continue; }
 			idle = 0;
-			Assert.Equal(0, GameFlow.Instance.timeScale);
+			if (stopped) Assert.Equal(0, GameFlow.Instance.timeScale);
 			Text text = d.text.GetComponent<Text>();
 			string t;
 			do { t = text.text; Run.Frames(2); } while (text.text != t);
@@ -184,6 +184,250 @@ public class CutsceneTests
 		Run.Frames(1);
 		Assert.Equal(0.5f, scene.transform.GetChild(0).GetChild(0).GetComponent<SpriteRenderer>().color.a, 2);
 		Assert.Equal(0.25f, scene.transform.GetChild(1).GetChild(0).GetComponent<SpriteRenderer>().color.a, 2);
+		NoException();
+	}
+
+	static NPC Npc(GameObject go)
+	{
+		var npc = go.AddComponent<NPC>();
+		npc.talkings = new List<string> { "*Hi." };
+		npc.xwidth = 8;
+		npc.enabled = false;
+		return npc;
+	}
+
+	[Fact]
+	public void KappaCutscene()
+	{
+		KappaCutscene kappa = null;
+		Run.Start(level =>
+		{
+			GameFlow.quests[12].one = 1;
+			kappa = At<KappaCutscene>(200, true);
+			Scenes.Sprite(kappa.gameObject);
+			Npc(kappa.gameObject);
+		});
+		Assert.False(Run.Player.canWallClimb);
+
+		WalkIn();
+		List<string> said = Said();
+		Assert.Equal(6, said.Count);
+		Assert.Equal("It's a pair of <color=#65C6BBff>kappa climbing gloves</color>!!", said[2]);
+		Run.Frames(60);
+		Assert.Equal(1, GameFlow.quests[23].one);
+		Assert.True(Run.Player.canWallClimb);
+		Assert.True(kappa.GetComponent<NPC>().enabled);
+		NoException();
+	}
+
+	[Fact]
+	public void KappaCutsceneWaitsForNitoriThenPlaysOnlyOnce()
+	{
+		Run.Start(level => At<KappaCutscene>(200, true));
+		Assert.Null(Object.FindObjectOfType<KappaCutscene>());
+
+		Run.Start(level => { GameFlow.quests[12].one = 1; GameFlow.quests[23].one = 1; Npc(At<KappaCutscene>(200, true).gameObject); });
+		Assert.True(Run.Player.canWallClimb);
+		Run.Hold("d", 90);
+		Assert.Null(Object.FindObjectOfType<Dialogue>());
+		Assert.True(Object.FindObjectOfType<KappaCutscene>().GetComponent<NPC>().enabled);
+	}
+
+	[Fact]
+	public void KeroCutscene1()
+	{
+		KeroCutscene1 scene = null;
+		Run.Start(level =>
+		{
+			scene = At<KeroCutscene1>(200, true);
+			scene.child = Scenes.Make("Child", null, new Vector3(260, 40)).transform;
+			var monster = Scenes.Make("Monster", null, new Vector3(300, 40));
+			var enemy = monster.AddComponent<Enemy>();
+			enemy.sprite = Art("Sprite", monster.transform).transform;
+			enemy.startingHealth = 1;
+			enemy.takeDamage = true;
+			scene.monster = monster.transform;
+			scene.kero = Art("Kero").transform;
+			scene.kero.gameObject.AddComponent<Animator>().enabled = false;
+		});
+
+		WalkIn();
+		Assert.Equal(1990, Camera.maxY);
+		Assert.Equal(new[] { "Bamboo cutscene: line 1.", "Bamboo cutscene: line 2.", "Bamboo cutscene: line 3.", "Bamboo cutscene: line 4.", "Bamboo cutscene: line 5.", "Bamboo cutscene: line 6." }, Said(150));
+		Assert.True(scene.monster == null);
+		Animator kero = scene.kero.GetComponent<Animator>();
+		Assert.True(kero.enabled);
+		Assert.Equal("SuwaScene3", kero.state);
+		Run.Frames(60);
+		Assert.Equal(600, Camera.maxY);
+		Assert.Equal(1, GameFlow.quests[7].one);
+		NoException();
+	}
+
+	[Fact]
+	public void KeroCutscene2()
+	{
+		KeroCutscene2 scene = null;
+		Run.Start(level =>
+		{
+			scene = At<KeroCutscene2>(200, true);
+			scene.kero = Art("Kero").transform;
+			scene.kero.gameObject.AddComponent<Animator>();
+		});
+
+		WalkIn();
+		Assert.Equal(515, Camera.maxY);
+		List<string> said = Said();
+		Assert.Equal(6, said.Count);
+		Assert.Equal("..!!", said[3]);
+		Assert.Equal("SuwaScene2-2", scene.kero.GetComponent<Animator>().state);
+		Run.Frames(80);
+		Assert.Equal(600, Camera.maxY);
+		Assert.Equal(1, GameFlow.quests[8].one);
+		NoException();
+	}
+
+	[Fact]
+	public void KeroCutscene2IsGoneOnceSeen()
+	{
+		KeroCutscene2 scene = null;
+		Run.Start(level =>
+		{
+			GameFlow.quests[8].one = 1;
+			scene = At<KeroCutscene2>(200, true);
+			scene.kero = Art("Kero").transform;
+		});
+		Run.Hold("d", 90);
+		Assert.True(scene.kero == null);
+		Assert.Null(Object.FindObjectOfType<Dialogue>());
+		Assert.Equal(600, Camera.maxY);
+	}
+
+	[Fact]
+	public void KeroCutscene3()
+	{
+		KeroCutscene3 scene = null;
+		Run.Start(level =>
+		{
+			scene = At<KeroCutscene3>(200, true);
+			scene.keroholder = Scenes.Make("KeroHolder", null, new Vector3(260, 40)).transform;
+			scene.kero = Art("Kero", scene.keroholder).transform;
+			scene.kero.gameObject.AddComponent<Animator>();
+		});
+
+		WalkIn();
+		Assert.Equal(155, Camera.maxY);
+		Assert.Equal(-1, scene.keroholder.localScale.x);
+		List<string> said = Said();
+		Assert.Equal(8, said.Count);
+		Assert.Equal("Attention, Tengu of the caves!", said[4]);
+		Assert.Equal("SuwaScene3-2", scene.kero.GetComponent<Animator>().state);
+		Assert.Equal(600, Camera.maxY);
+		Run.Frames(80);
+		Assert.Equal(1, GameFlow.quests[25].one);
+		NoException();
+	}
+
+	static MoriyaCutscene Moriya()
+	{
+		var scene = At<MoriyaCutscene>(200, true);
+		scene.kero = Art("Kero").transform;
+		scene.kero.position = new Vector3(260, 40);
+		Npc(scene.kero.gameObject);
+		return scene;
+	}
+
+	[Fact]
+	public void MoriyaCutscene()
+	{
+		MoriyaCutscene scene = null;
+		Run.Start(level =>
+		{
+			GameFlow.quests[19].one = 1;
+			GameFlow.quests[22].one = 1;
+			scene = Moriya();
+		});
+
+		WalkIn();
+		Assert.Equal(822, Camera.maxY);
+		List<string> said = Said();
+		Assert.Equal(6, said.Count);
+		Assert.Equal("The path to tommorow lies here.", said.Last());
+		Assert.Equal(600, Camera.maxY);
+		Assert.Equal(1, GameFlow.quests[26].one);
+		Run.Frames(60);
+		Assert.True(scene.kero.GetComponent<NPC>().enabled);
+		NoException();
+	}
+
+	[Fact]
+	public void MoriyaCutsceneNeedsBothTheCrowAndTheChallenger()
+	{
+		MoriyaCutscene scene = null;
+		Run.Start(level => { GameFlow.quests[19].one = 1; scene = Moriya(); });
+		Run.Hold("d", 90);
+		Assert.True(scene.kero == null);
+		Assert.Null(Object.FindObjectOfType<Dialogue>());
+		Assert.Equal(0, GameFlow.quests[26].one);
+	}
+
+	[Fact]
+	public void GenericCutscene()
+	{
+		Run.Start(level =>
+		{
+			var pan = At<GenericCutscene>(200, true);
+			pan.startX = 100;
+			pan.startY = 100;
+			pan.endX = 300;
+			pan.endY = 200;
+			pan.time = 4;
+		});
+
+		for (int i = 0; i < 200 && !Run.Player.stopped; i++) Run.Hold("d", 1);
+		Assert.Equal(0, GameFlow.Instance.timeScale);
+		Assert.Equal(100, Camera.minX);
+		Run.Frames(120);
+		Assert.InRange(Camera.minX, 110, 290);
+		Assert.Equal(Camera.minX, Camera.maxX);
+		Assert.True(Engine.StepUntil(() => GameFlow.Instance.timeScale == 1, 300));
+		Assert.Equal(0, Camera.minX);
+		Assert.Equal(800, Camera.maxX);
+		Assert.Equal(600, Camera.maxY);
+		Run.Frames(15);
+		Assert.False(Run.Player.stopped);
+		NoException();
+	}
+
+	[Fact]
+	public void SuwaStart()
+	{
+		SuwaStart suwa = null;
+		Sprite newbg = Scenes.Blank(64, 64);
+		Run.Start(level =>
+		{
+			suwa = GameObject.Find("NPC").AddComponent<SuwaStart>();
+			suwa.bg = Art("Background").transform;
+			suwa.newbg = newbg;
+			suwa.suwasprite = Scenes.Blank();
+			suwa.kanablocks = Scenes.Make("KanakoBlocks").transform;
+			suwa.suwablocks = Scenes.Make("SuwakoBlocks").transform;
+			suwa.suwablocks.gameObject.SetActive(false);
+			suwa.kanako = Art("Kanako").transform;
+		});
+
+		Run.Hold("d", 20);
+		Run.Hold("mouse0", 1);
+		Assert.Equal(2, Said(stopped: false).Count);
+		Run.Frames(90);
+		Assert.True(suwa == null);
+		Assert.Equal(newbg, suwa.bg.GetComponent<SpriteRenderer>().sprite);
+		Assert.Equal(new Vector3(11, 27, 0), suwa.bg.localPosition);
+		Assert.False(suwa.kanablocks.gameObject.activeSelf);
+		Assert.True(suwa.suwablocks.gameObject.activeSelf);
+		Assert.False(suwa.kanako.gameObject.activeSelf);
+		Assert.Equal(1320, Camera.maxY);
+		Assert.Equal("Native God ~Creation of a Country~", GUIHelper.Instance.SpellcardName.GetComponent<Text>().text);
 		NoException();
 	}
 }
