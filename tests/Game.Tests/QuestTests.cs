@@ -242,6 +242,10 @@ public class QuestTests
 		Assert.True(bomb == null);
 		Assert.True(near == null);
 		Assert.True(far != null);
+
+		Talk();
+		Assert.Equal(new[] { "kappa_npc_4_9" }, Level.talkings);
+		Assert.NotNull(Object.FindObjectOfType<Bomb>());
 		NoException();
 	}
 
@@ -481,6 +485,66 @@ public class QuestTests
 		Arrive("HotSprings");
 		Assert.Equal(1848, Run.PlayerPos.x);
 		Assert.True(GameFlow.Instance.canTalk);
+		NoException();
+	}
+
+	[Fact]
+	public void HarvesterNamesOnlyTheCropsStillMissing()
+	{
+		Run.Start(level => OnNpc<Harvester>());
+		GameFlow.quests[1].one = 1;
+		GameFlow.quests[3].one = 1;
+
+		Talk();
+		Locale l = Locale.Instance;
+		string line = l.Translate("farmland_npc4_8") + l.Translate("farmland_npc4_9") + l.Translate("farmland_npc4_11");
+		Assert.Equal(new[] { line.Substring(0, line.Length - 1) + "." }, Level.talkings);
+		Assert.Equal(1, GameFlow.quests[1].one);
+	}
+
+	[Fact]
+	public void PickedCropsFrogsAndTheToolboxStayGoneOnLoad()
+	{
+		var gone = new List<Component>();
+		Run.Start(level =>
+		{
+			GameFlow.quests[3].one = 1;
+			GameFlow.quests[13].one = 1;
+			GameFlow.quests[5].one = 2;
+			var crop = Npc<Crop>(170);
+			crop.cropid = 1;
+			var frog = Npc<MiniFrog>(200);
+			frog.questid = 13;
+			gone.AddRange(new Component[] { crop, frog, Npc<Toolbox>(230) });
+		});
+
+		foreach (Component c in gone)
+		{
+			Assert.False(c.GetComponent<NPC>().enabled);
+			Assert.False(c.GetComponent<SpriteRenderer>().enabled);
+		}
+	}
+
+	[Fact]
+	public void BarrelThatIsBadKnocksThePlayerUpAndScoresNothing()
+	{
+		GameObject barrel = null;
+		Run.Start(level =>
+		{
+			barrel = Scenes.Make("BadBarrel", null, new Vector3(90, 40));
+			Scenes.Box(barrel, 16, 16, true);
+			var enemy = barrel.AddComponent<Enemy>();
+			enemy.sprite = barrel.transform;
+			Scenes.Sprite(barrel);
+			enemy.startingHealth = 1;
+			barrel.AddComponent<Barrel>();
+		});
+		float y = Run.PlayerPos.y;
+
+		Run.Hold("d", 20);
+		Assert.True(barrel == null);
+		Assert.True(Run.PlayerPos.y > y + 10);
+		Assert.Equal(0, Run.Player.miniscore);
 		NoException();
 	}
 }
