@@ -233,23 +233,26 @@ public class CutsceneTests
 		Assert.True(Object.FindObjectOfType<KappaCutscene>().GetComponent<NPC>().enabled);
 	}
 
+	static KeroCutscene1 Kero1()
+	{
+		var scene = At<KeroCutscene1>(200, true);
+		scene.child = Scenes.Make("Child", null, new Vector3(260, 40)).transform;
+		var monster = Scenes.Make("Monster", null, new Vector3(300, 40));
+		var enemy = monster.AddComponent<Enemy>();
+		enemy.sprite = Art("Sprite", monster.transform).transform;
+		enemy.startingHealth = 1;
+		enemy.takeDamage = true;
+		scene.monster = monster.transform;
+		scene.kero = Art("Kero").transform;
+		scene.kero.gameObject.AddComponent<Animator>().enabled = false;
+		return scene;
+	}
+
 	[Fact]
 	public void KeroCutscene1()
 	{
 		KeroCutscene1 scene = null;
-		Run.Start(level =>
-		{
-			scene = At<KeroCutscene1>(200, true);
-			scene.child = Scenes.Make("Child", null, new Vector3(260, 40)).transform;
-			var monster = Scenes.Make("Monster", null, new Vector3(300, 40));
-			var enemy = monster.AddComponent<Enemy>();
-			enemy.sprite = Art("Sprite", monster.transform).transform;
-			enemy.startingHealth = 1;
-			enemy.takeDamage = true;
-			scene.monster = monster.transform;
-			scene.kero = Art("Kero").transform;
-			scene.kero.gameObject.AddComponent<Animator>().enabled = false;
-		});
+		Run.Start(level => scene = Kero1());
 
 		WalkIn();
 		Assert.Equal(1990, Camera.maxY);
@@ -262,6 +265,17 @@ public class CutsceneTests
 		Assert.Equal(600, Camera.maxY);
 		Assert.Equal(1, GameFlow.quests[7].one);
 		NoException();
+	}
+
+	[Fact]
+	public void KeroCutscene1OnceSeenLeavesTheMonsterGoneAndKeroWaiting()
+	{
+		KeroCutscene1 scene = null;
+		Run.Start(level => { GameFlow.quests[7].one = 1; scene = Kero1(); });
+		Run.Hold("d", 90);
+		Assert.True(scene.monster == null);
+		Assert.Equal("SuwaScene4", scene.kero.GetComponent<Animator>().state);
+		Assert.Null(Object.FindObjectOfType<Dialogue>());
 	}
 
 	[Fact]
