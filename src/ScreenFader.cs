@@ -3,7 +3,8 @@
  * scene loads; its children hold one overlay sprite per FadeType, named after it, and follow the
  * camera. FadeSceneOut raises the alpha of the overlay for its type from 0 to 1, and FadeSceneIn
  * lowers the last overlay shown from 1 to 0, the black one if none has been shown yet, so the first
- * scene fades in from black. IsFading is true while either runs.
+ * scene fades in from black. IsFading is true from the start of a fade out until the fade in after
+ * the load ends, so input stays blocked while the new scene loads.
  */
 using System.Collections;
 using UnityEngine;
@@ -51,7 +52,6 @@ public class ScreenFader : MonoBehaviour {
 			yield return null;
 		}
 		SetAlpha(1);
-		IsFading = false;
 	}
 
 	public static IEnumerator FadeSceneIn(float duration) {
