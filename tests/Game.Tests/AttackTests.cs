@@ -165,6 +165,7 @@ public class AttackTests
 
 		suika.barrel = suika.badbarrel = bad;
 		Assert.True(Engine.StepUntil(() => GameObject.Find("BadBarrel(Clone)") != null, 60));
+		foreach (Barrel thrown in Object.FindObjectsOfType<Barrel>().Where(b => b.good)) Object.Destroy(thrown.gameObject);
 		int score = Run.Player.miniscore;
 		Vector3 before = Run.PlayerPos;
 		GameObject.Find("BadBarrel(Clone)").transform.position = before + new Vector3(0, 20, 0);

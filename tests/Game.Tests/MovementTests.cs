@@ -113,7 +113,7 @@ public class MovementTests
 		NoExceptions();
 	}
 
-	/// <summary>A tap jump's and a double jump's tops, a dash's distance and the height after clinging to a wall for a second.</summary>
+	/// <summary>A tap jump's and a double jump's tops, a dash's distance, the height after clinging to a wall and the drop while sliding down it.</summary>
 	static float[] Abilities(bool unlocked)
 	{
 		Start(level =>
@@ -135,24 +135,30 @@ public class MovementTests
 		Input.SetKey("d", true);
 		Run.Hold("w", 12);
 		Run.Frames(90);
-		Input.SetKey("d", false);
 		float hang = Run.PlayerPos.y;
+		Input.SetKey("s", true);
+		Run.Frames(15);
+		Input.SetKey("s", false);
+		Input.SetKey("d", false);
+		float slide = hang - Run.PlayerPos.y;
 		NoExceptions();
-		return new[] { single, twice, dash, hang };
+		return new[] { single, twice, dash, hang, slide };
 	}
 
 	[Fact]
-	public void MovementDoubleJumpDashAndWallHangComeWithQuests9_11And23()
+	public void MovementDoubleJumpDashAndWallHangAndSlideComeWithQuests9_11And23()
 	{
 		float[] locked = Abilities(false);
 		Assert.Equal(locked[0], locked[1], 2f);
 		Assert.Equal(0f, locked[2], 0.5f);
 		Assert.Equal(36f, locked[3], 0.5f);
+		Assert.Equal(0f, locked[4], 0.5f);
 
 		float[] open = Abilities(true);
 		Assert.True(open[1] > open[0] + 8, "double " + open[1] + " single " + open[0]);
 		Assert.InRange(open[2], 60, 90);
 		Assert.True(open[3] > 70, "hang " + open[3]);
+		Assert.InRange(open[4], 80f * 13 / 60, 80f * 16 / 60);
 		Assert.True(Run.Player.canDoubleJump && Run.Player.canDash && Run.Player.canWallClimb);
 	}
 
