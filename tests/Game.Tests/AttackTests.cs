@@ -40,7 +40,12 @@ public class AttackTests
 	public void Attack()
 	{
 		Enemy enemy = null;
-		Start(level => enemy = MakeEnemy("Kodama", 78, 36));
+		Start(level =>
+		{
+			enemy = MakeEnemy("FlyingBunny", 78, 36);
+			enemy.gameObject.AddComponent<FlyingBunny>();
+			GameFlow.quests[0].one = 1;
+		});
 
 		Strike(-100);
 		Assert.Equal(2, enemy.GetHealth());
@@ -49,6 +54,7 @@ public class AttackTests
 		Assert.Equal(3, Run.Player.getHealth());
 		Strike(100);
 		Assert.True(enemy == null);
+		Assert.Equal(1, GameFlow.quests[0].two);
 		Assert.Contains(Object.FindObjectsOfType<SpriteRenderer>(), s => s.name == "PixelDeath(Clone)" && s.transform.parent != null);
 		NoExceptions();
 	}
