@@ -33,7 +33,7 @@ public class CoreClassTests
 			elevator.targets = new List<int> { 40, 140 };
 			elevator.state = 0;
 		});
-		SoundEffects.Instance.sounds.Add(Scenes.Clip("elevator", 3f));
+		SoundEffects.Instance.sounds.Insert(0, Scenes.Clip("elevator", 3f));
 
 		AudioSource hum = null;
 		Assert.Equal(new[] { "elevator" }, Played(() => elevator.SendMessage("NPCDone")));
