@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Play;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>Jobs 31-37: each boss's fight as its scene holds it, from the talk that starts it to its end.</summary>
+public class BossTests1
+{
+	static AudioSource Music { get { return PersistentDataManager.Instance.GetComponent<AudioSource>(); } }
+	static SpriteRenderer Healthbar { get { return GUIHelper.Instance.healthbar.GetComponent<SpriteRenderer>(); } }
+	static string Spellcard { get { return GUIHelper.Instance.SpellcardName.GetComponent<UnityEngine.UI.Text>().text; } }
+
+	/// <summary>Starts the game, then loads the level the boss lives in; build adds the boss's objects to that level only.</summary>
+	static void StartIn(string level, Action build)
+	{
+		Run.Start(l => { if (l == level) build(); });
+		if (level == GameFlow.level) return;
+		GameFlow.Instance.LoadScene(level);
+		Engine.StepUntil(() => SceneManager.GetActiveScene().name == level && !ScreenFader.IsFading, 600);
+	}
+
+	/// <summary>Clicks until no dialogue is left on screen.</summary>
+	static void ClickThrough(int clicks = 80)
+	{
+		while (Object.FindObjectOfType<Dialogue>() != null && clicks-- > 0) Run.Hold("mouse0", 1);
+		Assert.Null(Object.FindObjectOfType<Dialogue>());
+	}
+
+	static bool Talking { get { return Object.FindObjectOfType<Dialogue>() != null; } }
+
+	static int Count(string prefab) { return Object.FindObjectsOfType<Transform>().Count(t => t.name == prefab + "(Clone)"); }
+
+	/// <summary>A strike of the umbrella aimed at the boss, once the player may move again; tells the health it took.</summary>
+	static int Strike(Enemy target)
+	{
+		Run.Frames(12);
+		int before = target.GetHealth();
+		Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
+		Run.Hold("mouse0", 3);
+		Run.Frames(20);
+		return before - target.GetHealth();
+	}
+
+	/// <summary>Runs frames and tells the most copies of the prefab that were out at once.</summary>
+	static int Fired(string prefab, int frames)
+	{
+		int most = 0;
+		for (int i = 0; i < frames; i++) { Run.Frames(1); most = Math.Max(most, Count(prefab)); }
+		return most;
+	}
+
+	/// <summary>Takes the boss's current stage to zero health and lets it react.</summary>
+	static void Drain(Enemy boss, int frames = 2)
+	{
+		boss.SetHealth(0);
+		Run.Frames(frames);
+	}
+
+	static void NoExceptions() { Assert.DoesNotContain(Debug.Logged, l => l.Contains("Exception")); }
+
+	/// <summary>The boss body: a sprite child with its animator, a trigger box and a body, and its Enemy.</summary>
+	static GameObject Boss(string name, Vector3 pos, int health, bool npc = false)
+	{
+		var boss = Scenes.Make(name, null, pos);
+		var sprite = Scenes.Make("EnemySprite", boss.transform);
+		sprite.AddComponent<Animator>();
+		Scenes.Sprite(sprite, 32, 32);
+		boss.AddComponent<Rigidbody2D>().gravityScale = 0;
+		Scenes.Box(boss, 20, 30, true);
+		var enemy = boss.AddComponent<Enemy>();
+		enemy.sprite = sprite.transform;
+		enemy.startingHealth = health;
+		enemy.destroyOnDeath = false;
+		enemy.doesDamage = false;
+		if (npc) boss.AddComponent<NPC>().talkings = new List<string> { "*So you came.", "*Then fight me!" };
+		return boss;
+	}
+
+	static Transform Prefab(string name, bool bullet = false, bool body = false)
+	{
+		var p = Scenes.Prefab(name);
+		Scenes.Sprite(p, 8, 8);
+		if (body) p.AddComponent<Rigidbody2D>();
+		if (bullet) p.AddComponent<Bullet>();
+		return p.transform;
+	}
+
+	static Transform Wall(string name, float x)
+	{
+		var wall = Scenes.Make(name, null, new Vector3(x, 64));
+		wall.layer = Scenes.Solid;
+		Scenes.Box(wall, 16, 80).enabled = false;
+		return wall.transform;
+	}
+
+	// ---- 31 Aki ----
+
+	static Aki aki;
+	static Harvester harvester;
+
+	static void BuildAki()
+	{
+		var go = Boss("Aki", new Vector3(200, 40), 20, true);
+		aki = go.AddComponent<Aki>();
+		aki.sprite = go.transform.GetChild(0);
+		aki.wall1 = Wall("Wall1", 8);
+		aki.wall2 = Wall("Wall2", 330);
+		var shizuha = Scenes.Make("Shizuha");
+		Scenes.Sprite(shizuha).enabled = false;
+		shizuha.AddComponent<Animator>();
+		aki.shizuha = shizuha.transform;
+		aki.bossbg = Scenes.Clip("akiTheme", 60);
+		aki.spellcardFace = Scenes.Blank();
+		aki.goldbullet = Prefab("GoldBullet", false, true);
+		aki.leavesbullet = Prefab("LeavesBullet", false, true);
+		aki.harvestbullet = Prefab("HarvestBullet", true);
+		aki.grapebullet = Prefab("GrapeBullet", true);
+		aki.indicator = Prefab("Indicator");
+		aki.streak = Prefab("Streak");
+		go.SetActive(false);
+
+		var h = Scenes.Make("Harvester", null, new Vector3(20, 40));
+		Scenes.Sprite(h, 16, 32);
+		h.AddComponent<NPC>().talkings = new List<string> { "farmland_npc4_1" };
+		harvester = h.AddComponent<Harvester>();
+		harvester.aki = go.transform;
+		harvester.dark = Scenes.Sprite(Scenes.Make("Dark"), 480, 270).transform;
+		harvester.campfire = Scenes.Make("Campfire").transform;
+		harvester.campfire.gameObject.SetActive(false);
+		go.transform.SetParent(null);
+		aki.harvester = h.transform;
+	}
+
+	[Fact]
+	public void AkiFightRunsFromTheHarvestFestivalToHerDefeat()
+	{
+		StartIn("FarmlandLevel", BuildAki);
+		GameFlow.quests[1].one = 1;
+		GameFlow.quests[2].one = GameFlow.quests[3].one = GameFlow.quests[4].one = 1;
+		Run.Player.invincibleTimer = 1e6f;
+
+		// The harvester hears of the three crops, and Aki comes down to the campfire.
+		Run.Hold("mouse0", 1);
+		ClickThrough();
+		Run.Frames(90);
+		Assert.Equal(3, GameFlow.quests[1].one);
+		Assert.True(aki.gameObject.activeSelf);
+		Assert.True(aki.wall1.GetComponent<BoxCollider2D>().enabled);
+
+		Run.Hold("d", 70);
+		Run.Hold("mouse0", 1);
+		ClickThrough();
+		Assert.Equal("akiTheme", Music.clip.name);
+		Assert.True(Healthbar.enabled);
+		Enemy enemy = aki.GetComponent<Enemy>();
+		Assert.Equal(1, Strike(enemy));
+
+		Assert.Equal(15, Fired("GoldBullet", 100));
+		Drain(enemy);
+		Assert.True(Fired("HarvestBullet", 300) >= 40);
+		Assert.Equal(Locale.Instance.Translate("farmland_aki_6"), Spellcard);
+		Drain(enemy);
+		Assert.True(Fired("GrapeBullet", 300) >= 15);
+		Drain(enemy);
+		Assert.Equal(30, Fired("LeavesBullet", 240));
+
+		Drain(enemy, 200);
+		Assert.False(Healthbar.enabled);
+		Assert.False(aki.wall1.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(4, GameFlow.quests[1].one);
+		Assert.False(harvester.campfire.gameObject.activeSelf);
+		Assert.Equal(0f, harvester.dark.GetComponent<SpriteRenderer>().color.a);
+		Assert.Equal(new List<string> { "farmland_aki_4", "farmland_aki_5" }, aki.GetComponent<NPC>().talkings);
+		Assert.Equal("music1", Music.clip.name);
+		NoExceptions();
+	}
+}
