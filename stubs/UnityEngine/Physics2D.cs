@@ -191,6 +191,7 @@ namespace UnityEngine
 		{
 			var cols = Colliders().ToList();
 			var bodies = cols.Select(c => c.attachedRigidbody).Where(b => b != null && b.simulated).Distinct().ToList();
+			var moved = new Dictionary<Rigidbody2D, Vector2>();
 			foreach (Rigidbody2D rb in bodies)
 			{
 				if (rb.bodyType == RigidbodyType2D.Static) continue;
@@ -198,6 +199,7 @@ namespace UnityEngine
 				if ((rb.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) rb.velocity.x = 0;
 				if ((rb.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) rb.velocity.y = 0;
 				rb.transform.position += (Vector3)(rb.velocity * dt);
+				moved[rb] = rb.velocity * dt;
 			}
 			foreach (Rigidbody2D rb in bodies.Where(b => b.bodyType == RigidbodyType2D.Dynamic))
 				foreach (Collider2D mine in cols.Where(c => !c.isTrigger && c.attachedRigidbody == rb))
@@ -208,7 +210,10 @@ namespace UnityEngine
 						if (!Overlap(a, b, 0)) continue;
 						float dx = a.center.x < b.center.x ? b.min.x - a.max.x : b.max.x - a.min.x;
 						float dy = a.center.y < b.center.y ? b.min.y - a.max.y : b.max.y - a.min.y;
-						if (Math.Abs(dx) < Math.Abs(dy))
+						// The side it came in by, as contacts tell it: a body that was above or below the other before this step's move lands on it (so it slides over a row of tiles), one beside it is pushed back.
+						Vector2 d = moved.TryGetValue(rb, out Vector2 m) ? m : Vector2.zero;
+						bool apartY = a.min.y - d.y >= b.max.y - 0.01f || a.max.y - d.y <= b.min.y + 0.01f, apartX = a.min.x - d.x >= b.max.x - 0.01f || a.max.x - d.x <= b.min.x + 0.01f;
+						if (apartY ? false : apartX || Math.Abs(dx) < Math.Abs(dy))
 						{
 							rb.transform.position += new Vector3(dx, 0, 0);
 							if (rb.velocity.x * dx < 0) rb.velocity.x = 0;

@@ -18,6 +18,7 @@ public class BossTests1
 	static void StartIn(string level, Action build)
 	{
 		Run.Start(l => { if (l == level) build(); });
+		UnityEngine.Random.InitState(1);
 		if (level == GameFlow.level) return;
 		GameFlow.Instance.LoadScene(level);
 		Engine.StepUntil(() => SceneManager.GetActiveScene().name == level && !ScreenFader.IsFading, 600);
@@ -34,12 +35,15 @@ public class BossTests1
 
 	static int Count(string prefab) { return Object.FindObjectsOfType<Transform>().Count(t => t.name == prefab + "(Clone)"); }
 
-	/// <summary>A strike of the umbrella aimed at the boss, once the player may move again; tells the health it took.</summary>
+	/// <summary>A strike of the umbrella aimed at the boss, once the player may move again and has walked up to it; tells the health it took.</summary>
 	static int Strike(Enemy target)
 	{
 		Run.Frames(12);
+		for (int n = 0; n < 30 && Mathf.Abs(target.transform.position.x - Run.PlayerPos.x) > 25; n++)
+			Run.Hold(target.transform.position.x > Run.PlayerPos.x ? "d" : "a", 2);
 		int before = target.GetHealth();
 		Input.mousePosition = Camera.main.WorldToScreenPoint(target.transform.position);
+		Console.WriteLine("strike " + Run.PlayerPos + " -> " + target.transform.position + " " + target.takeDamage + Run.Player.stopped);
 		Run.Hold("mouse0", 3);
 		Run.Frames(20);
 		return before - target.GetHealth();
@@ -63,14 +67,16 @@ public class BossTests1
 	static void NoExceptions() { Assert.DoesNotContain(Debug.Logged, l => l.Contains("Exception")); }
 
 	/// <summary>The boss body: a sprite child with its animator, a trigger box and a body, and its Enemy.</summary>
-	static GameObject Boss(string name, Vector3 pos, int health, bool npc = false)
+	static GameObject Boss(string name, Vector3 pos, int health, bool npc = false, bool solid = false)
 	{
 		var boss = Scenes.Make(name, null, pos);
 		var sprite = Scenes.Make("EnemySprite", boss.transform);
 		sprite.AddComponent<Animator>();
 		Scenes.Sprite(sprite, 32, 32);
-		boss.AddComponent<Rigidbody2D>().gravityScale = 0;
-		Scenes.Box(boss, 20, 30, true);
+		var body = boss.AddComponent<Rigidbody2D>();
+		body.gravityScale = 0;
+		body.mass = 1000;
+		Scenes.Box(boss, 20, 30, !solid);
 		var enemy = boss.AddComponent<Enemy>();
 		enemy.sprite = sprite.transform;
 		enemy.startingHealth = health;
@@ -176,6 +182,83 @@ public class BossTests1
 		Assert.Equal(0f, harvester.dark.GetComponent<SpriteRenderer>().color.a);
 		Assert.Equal(new List<string> { "farmland_aki_4", "farmland_aki_5" }, aki.GetComponent<NPC>().talkings);
 		Assert.Equal("music1", Music.clip.name);
+		NoExceptions();
+	}
+
+	// ---- 37 Mokou ----
+
+	static Mokou mokou;
+
+	static void BuildMokou()
+	{
+		var go = Boss("Mokou", new Vector3(200, 40), 12, false, true);
+		go.AddComponent<NPC>().enabled = false;
+		go.AddComponent<Velocity>().enabled = false;
+		go.AddComponent<HorizMovement>().enabled = false;
+		go.AddComponent<TowardsPlayer>();
+		mokou = go.AddComponent<Mokou>();
+		mokou.sprite = go.transform.GetChild(0);
+		var hitbox = Scenes.Make("Hitbox", go.transform);
+		Scenes.Box(hitbox, 16, 28, true);
+		mokou.hitbox = hitbox.transform;
+		mokou.wall1 = Wall("Wall1", 8);
+		mokou.wall2 = Wall("Wall2", 330);
+		mokou.wall3 = Wall("Wall3", 600);
+		mokou.bgmusic = Scenes.Make("BGMusic").transform;
+		var lever = Scenes.Make("Lever", null, new Vector3(300, 40));
+		Scenes.Sprite(lever);
+		var l = lever.AddComponent<Lever>();
+		l.id = 2;
+		l.left = Scenes.Blank();
+		l.right = Scenes.Blank();
+		mokou.lever = lever.transform;
+		mokou.bossbg = Scenes.Clip("mokouTheme", 60);
+		mokou.spellcardFace = Scenes.Blank();
+		mokou.yakitori = Prefab("Yakitori", false, true);
+		mokou.fireball = Prefab("Fireball", false, true);
+		mokou.light = Prefab("Light");
+		mokou.streak = Prefab("Streak");
+		mokou.streak.gameObject.AddComponent<Animator>();
+	}
+
+	[Fact]
+	public void MokouFightRunsFromHerChallengeToTheDoubleJump()
+	{
+		StartIn("BambooForestLevel", BuildMokou);
+		Run.Player.invincibleTimer = 1e6f;
+		Enemy enemy = mokou.GetComponent<Enemy>();
+
+		Run.Hold("d", 60);
+		Assert.True(Talking);
+		ClickThrough();
+		Assert.Equal("mokouTheme", Music.clip.name);
+		Assert.Equal(0.8f, Music.volume);
+		Assert.True(Healthbar.enabled);
+		Assert.True(mokou.wall3.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(1, Strike(enemy));
+
+		Drain(enemy, 200);
+		Assert.True(Fired("Yakitori", 400) > 0);
+		Drain(enemy, 20);
+		ClickThrough();
+		Assert.True(Fired("Fireball", 700) > 0);
+		Assert.Equal(Locale.Instance.Translate("bamboo_mokou_19"), Spellcard);
+		Assert.True(Count("Streak") > 0);
+		Drain(enemy, 400);
+		Assert.True(Fired("Light", 300) > 0);
+		Assert.Equal(Locale.Instance.Translate("bamboo_mokou_20"), Spellcard);
+
+		Drain(enemy, 20);
+		Assert.False(Healthbar.enabled);
+		Assert.Equal(1, GameFlow.switches[2]);
+		Assert.Same(mokou.lever.GetComponent<Lever>().right, mokou.lever.GetComponent<SpriteRenderer>().sprite);
+		Run.Frames(100);
+		ClickThrough();
+		Assert.Equal(1, GameFlow.quests[(int)Quest.MOKOU].one);
+		Assert.True(Run.Player.canDoubleJump);
+		Run.Frames(240);
+		Assert.True(mokou.GetComponent<NPC>().enabled);
+		Assert.Equal("music0", Music.clip.name);
 		NoExceptions();
 	}
 }
