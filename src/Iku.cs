@@ -41,7 +41,7 @@ public class Iku : MonoBehaviour
             GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth() / enemy.startingHealth);
         }
 
-        if (enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0f)
+        if (enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0f && state != "Dead")
         {
             NoHealth();
         }

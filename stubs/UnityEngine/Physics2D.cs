@@ -207,12 +207,15 @@ namespace UnityEngine
 					{
 						if (other.isTrigger || other.attachedRigidbody == rb || ignored.Contains((mine, other))) continue;
 						Bounds a = mine.bounds, b = other.bounds;
-						if (!Overlap(a, b, 0)) continue;
-						float dx = a.center.x < b.center.x ? b.min.x - a.max.x : b.max.x - a.min.x;
-						float dy = a.center.y < b.center.y ? b.min.y - a.max.y : b.max.y - a.min.y;
-						// The side it came in by, as contacts tell it: a body that was above or below the other before this step's move lands on it (so it slides over a row of tiles), one beside it is pushed back.
+						// Where it was before this step's move tells the side it came in by, as contacts do: one that was above or
+						// below lands (so it slides over a row of tiles, and a fast fall does not pass through), one beside is pushed back.
 						Vector2 d = moved.TryGetValue(rb, out Vector2 m) ? m : Vector2.zero;
-						bool apartY = a.min.y - d.y >= b.max.y - 0.01f || a.max.y - d.y <= b.min.y + 0.01f, apartX = a.min.x - d.x >= b.max.x - 0.01f || a.max.x - d.x <= b.min.x + 0.01f;
+						Bounds was = a, swept = new Bounds(a.center - (Vector3)d / 2, a.size + new Vector3(Math.Abs(d.x), Math.Abs(d.y), 0));
+						was.center -= (Vector3)d;
+						if (!Overlap(swept, b, 0)) continue;
+						float dx = was.center.x < b.center.x ? b.min.x - a.max.x : b.max.x - a.min.x;
+						float dy = was.center.y < b.center.y ? b.min.y - a.max.y : b.max.y - a.min.y;
+						bool apartY = was.min.y >= b.max.y - 0.01f || was.max.y <= b.min.y + 0.01f, apartX = was.min.x >= b.max.x - 0.01f || was.max.x <= b.min.x + 0.01f;
 						if (apartY ? false : apartX || Math.Abs(dx) < Math.Abs(dy))
 						{
 							rb.transform.position += new Vector3(dx, 0, 0);

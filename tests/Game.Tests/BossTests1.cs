@@ -31,6 +31,8 @@ public class BossTests1
 		Assert.Null(Object.FindObjectOfType<Dialogue>());
 	}
 
+	static CameraHandler Cam { get { return GameFlow.Instance.cameraHandler.GetComponent<CameraHandler>(); } }
+
 	static bool Talking { get { return Object.FindObjectOfType<Dialogue>() != null; } }
 
 	static int Count(string prefab) { return Object.FindObjectsOfType<Transform>().Count(t => t.name == prefab + "(Clone)"); }
@@ -259,6 +261,173 @@ public class BossTests1
 		Run.Frames(240);
 		Assert.True(mokou.GetComponent<NPC>().enabled);
 		Assert.Equal("music0", Music.clip.name);
+		NoExceptions();
+	}
+
+	// ---- 35 GiantFrog ----
+
+	static GiantFrog frog;
+
+	static void BuildFrog()
+	{
+		var go = Boss("GiantFrog", new Vector3(200, 44), 10, false, true);
+		go.GetComponent<Enemy>().takeDamage = go.GetComponent<Enemy>().doesDamage = true;
+		go.AddComponent<TowardsPlayer>();
+		frog = go.AddComponent<GiantFrog>();
+		frog.head = go.transform.GetChild(0);
+		frog.wall1 = Wall("Wall1", 8);
+		frog.wall2 = Wall("Wall2", 330);
+		frog.grave = Scenes.Make("Grave", null, new Vector3(200, 32)).transform;
+		frog.grave.gameObject.SetActive(false);
+		frog.streak = Prefab("Streak");
+		frog.tongue = Prefab("Tongue");
+		frog.tongue.gameObject.AddComponent<LineRenderer>();
+		frog.tongue.gameObject.AddComponent<GiantFrogTongue>();
+		frog.tongue.gameObject.AddComponent<Destroyer>();
+		frog.tongue.gameObject.AddComponent<DestroyAfter>().time = 0.5f;
+	}
+
+	[Fact]
+	public void GiantFrogFightRunsFromItsAmbushToItsGrave()
+	{
+		StartIn("BambooForestLevel", BuildFrog);
+		Run.Player.invincibleTimer = 1e6f;
+		Enemy enemy = frog.GetComponent<Enemy>();
+
+		Run.Hold("d", 10);
+		Assert.True(frog.wall1.GetComponent<BoxCollider2D>().enabled);
+		Assert.True(Healthbar.enabled);
+		Assert.Equal(1810, Cam.maxX);
+		Assert.True(Fired("Tongue", 150) > 0);
+		Assert.Equal(1, Strike(enemy));
+
+		Drain(enemy);
+		Assert.True(frog == null);
+		Assert.True(Count("PixelDeath") > 0);
+		Assert.True(frog.grave.gameObject.activeSelf);
+		Assert.Equal(1, GameFlow.quests[10].one);
+		Assert.False(frog.wall2.GetComponent<BoxCollider2D>().enabled);
+		Assert.False(Healthbar.enabled);
+		Assert.Equal(800, Cam.maxX);
+		NoExceptions();
+	}
+
+	// ---- 36 ShrineMonster ----
+
+	static ShrineMonster shrine;
+
+	static Enemy Part(string name, Transform parent, Vector3 local)
+	{
+		var go = Scenes.Make(name, parent, local);
+		Scenes.Sprite(go, 16, 16);
+		Scenes.Box(go, 16, 16, true);
+		var e = go.AddComponent<Enemy>();
+		e.sprite = go.transform;
+		e.doesDamage = false;
+		return e;
+	}
+
+	static void BuildShrine()
+	{
+		var rig = Scenes.Make("ShrineMonsterRig", null, new Vector3(20, 40));
+		var go = Boss("ShrineMonster", Vector3.zero, 30, true);
+		go.transform.SetParent(rig.transform, false);
+		go.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+		shrine = go.AddComponent<ShrineMonster>();
+		shrine.foot1 = Part("Foot1", go.transform, new Vector3(-20, -10)).transform;
+		shrine.foot2 = Part("Foot2", go.transform, new Vector3(0, -10)).transform;
+		shrine.foot3 = Part("Foot3", go.transform, new Vector3(20, -10)).transform;
+		shrine.arm1 = Part("Arm1", go.transform, new Vector3(-30, 10)).transform;
+		shrine.arm2 = Part("Arm2", go.transform, new Vector3(30, 10)).transform;
+		shrine.head = go.transform.GetChild(0);
+		shrine.head.gameObject.GetComponent<Animator>().enabled = false;
+		shrine.wall = Wall("Wall1", 8);
+		shrine.wall2 = Wall("Wall2", 330);
+		shrine.indicator = Prefab("Indicator");
+		shrine.indicator.gameObject.AddComponent<Destroyer>();
+		shrine.indicator.gameObject.AddComponent<DestroyAfter>().time = 1f;
+	}
+
+	[Fact]
+	public void ShrineMonsterFightRunsFromTheShrineToQuestThree()
+	{
+		StartIn("BambooForestLevel", BuildShrine);
+		GameFlow.quests[0].one = 2;
+		Run.Player.invincibleTimer = 1e6f;
+		Enemy enemy = shrine.GetComponent<Enemy>();
+		Transform rig = shrine.transform.parent;
+
+		Run.Hold("mouse0", 1);
+		ClickThrough();
+		Assert.True(shrine.wall.GetComponent<BoxCollider2D>().enabled);
+		Assert.True(shrine.head.GetComponent<Animator>().enabled);
+		Assert.Equal(5430, Cam.maxX);
+		Assert.True(Fired("Indicator", 200) > 0);
+		Assert.True(enemy.takeDamage);
+		Assert.Equal(1, Strike(enemy));
+
+		enemy.SetHealth(10);
+		bool slapped = false;
+		for (int i = 0; i < 200; i++) { Run.Frames(1); slapped |= shrine.arm1.GetComponent<Enemy>().doesDamage || shrine.arm2.GetComponent<Enemy>().doesDamage; }
+		Assert.True(slapped);
+
+		Drain(enemy);
+		Assert.True(rig == null);
+		Assert.Equal(3, GameFlow.quests[0].one);
+		Assert.False(Healthbar.enabled);
+		Assert.Equal(800, Cam.maxX);
+		Assert.True(Count("QuestComplete") > 0);
+		NoExceptions();
+	}
+
+	// ---- 34 Iku ----
+
+	static Iku iku;
+
+	static void BuildIku()
+	{
+		Resources.Assets["Music/iku"] = Scenes.Clip("iku", 60);
+		var go = Boss("Iku", new Vector3(200, 40), 10);
+		var npc = go.AddComponent<NPC>();
+		npc.talkings = new List<string>();
+		npc.enabled = false;
+		iku = go.AddComponent<Iku>();
+		iku.sprite = go.transform.GetChild(0);
+		iku.Wall1 = Wall("Wall1", 8);
+		iku.Wall1.GetComponent<BoxCollider2D>().enabled = true;
+		iku.Wall1.gameObject.SetActive(false);
+		iku.Wall2 = Wall("Wall2", 330);
+		iku.spellcardFace = Scenes.Blank();
+		iku.SkyBg = Scenes.Sprite(Scenes.Make("SkyBg"), 480, 270).transform;
+	}
+
+	[Fact]
+	public void IkuFightRunsFromHerStressToBecomingAnNpc()
+	{
+		StartIn("TenshiLevel", BuildIku);
+		Run.Player.invincibleTimer = 1e6f;
+		Enemy enemy = iku.GetComponent<Enemy>();
+
+		Run.Hold("d", 30);
+		Assert.True(Talking);
+		ClickThrough();
+		Assert.True(iku.Wall1.gameObject.activeSelf);
+		Assert.False(iku.Wall2.gameObject.activeSelf);
+		Assert.Equal("iku", Music.clip.name);
+		Assert.True(Healthbar.enabled);
+		Assert.Equal(3070, Cam.maxX);
+		Assert.Equal(1, Strike(enemy));
+
+		Drain(enemy, 30);
+		Assert.False(Healthbar.enabled);
+		ClickThrough();
+		Assert.False(iku.Wall1.gameObject.activeSelf);
+		Assert.Equal(800, Cam.maxX);
+		Run.Frames(120);
+		Assert.True(iku.GetComponent<NPC>().enabled);
+		Assert.False(enemy.doesDamage || enemy.takeDamage);
+		Assert.True(GameFlow.Instance.canTalk);
+		Assert.Equal("music3", Music.clip.name);
 		NoExceptions();
 	}
 }
