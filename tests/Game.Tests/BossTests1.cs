@@ -430,4 +430,106 @@ public class BossTests1
 		Assert.Equal("music3", Music.clip.name);
 		NoExceptions();
 	}
+
+	// ---- 33 Hina ----
+
+	static Hina hina;
+
+	static Transform Particles(string name, Transform parent)
+	{
+		var go = Scenes.Make(name, parent);
+		go.AddComponent<ParticleSystem>();
+		return go.transform;
+	}
+
+	static void BuildHina()
+	{
+		var go = Boss("Hina", new Vector3(240, 40), 20, false, true);
+		go.AddComponent<NPC>().enabled = false;
+		go.AddComponent<Velocity>().enabled = false;
+		hina = go.AddComponent<Hina>();
+		hina.sprite = go.transform.GetChild(0);
+		var hitbox = Scenes.Make("Hitbox", go.transform);
+		Scenes.Box(hitbox, 16, 28, true);
+		hina.hitbox = hitbox.transform;
+		hina.dark = Scenes.Sprite(Scenes.Make("Dark"), 480, 270).transform;
+		hina.wall1 = Wall("Wall1", 8);
+		hina.wall2 = Wall("Wall2", 330);
+		hina.wallstop = Wall("WallStop", 300);
+		hina.particles = Particles("Particles", go.transform);
+		hina.absorb = Particles("Absorb", go.transform);
+		hina.desorb = Particles("Desorb", go.transform);
+		hina.bossbg = Scenes.Clip("hinaTheme", 60);
+		hina.spellcardFace = Scenes.Blank();
+		hina.inverted = new Material((Shader)null) { name = "inverted" };
+		hina.regularSprite = new Material((Shader)null) { name = "regular" };
+		hina.streak = Prefab("Streak");
+		hina.lightBullet = Prefab("LightBullet", true);
+		hina.lightBullet.gameObject.AddComponent<ShrinkOut>();
+		hina.darkBullet = Prefab("DarkBullet", true);
+		hina.darkBullet.gameObject.AddComponent<ShrinkOut>();
+		hina.darkBullet.gameObject.AddComponent<Velocity>();
+		hina.darkBulletBig = Prefab("DarkBulletBig", true);
+		hina.darkBulletCombo = Prefab("DarkBulletCombo", true);
+		hina.blackBullet = Prefab("BlackBullet", true);
+		hina.blackBulletCombo = Prefab("BlackBulletCombo", true);
+		hina.typhoonPrefab = Prefab("Typhoon");
+		Scenes.Sprite(Scenes.Make("Sprite", hina.typhoonPrefab));
+		hina.hinadoll = Prefab("HinaDoll");
+		hina.lightning = Prefab("Lightning");
+		hina.light = Prefab("Light");
+	}
+
+	[Fact]
+	public void HinaFightRunsFromHerMisfortuneToTheDash()
+	{
+		StartIn("FarmlandLevel", BuildHina);
+		Run.Player.invincibleTimer = 1e6f;
+		Enemy enemy = hina.GetComponent<Enemy>();
+
+		Run.Hold("d", 20);
+		Assert.True(hina.wallstop.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal(5890, Cam.maxX);
+		ClickThrough();
+		Run.Frames(130);
+		ClickThrough();
+		Assert.False(hina.wallstop.GetComponent<BoxCollider2D>().enabled);
+		Run.Frames(70);
+		Assert.Equal("hinaTheme", Music.clip.name);
+		Assert.Same(hina.inverted, hina.sprite.GetComponent<SpriteRenderer>().material);
+		ClickThrough();
+		Assert.True(Healthbar.enabled);
+		Assert.False(GameFlow.Instance.canTalk);
+		Assert.Equal(1, Strike(enemy));
+		Assert.True(Fired("DarkBullet", 200) + Count("DarkBulletCombo") > 0);
+
+		Drain(enemy, 300);
+		Assert.Equal(Locale.Instance.Translate("farmland_hina_19"), Spellcard);
+		Assert.Equal(1, Count("Typhoon"));
+		Drain(enemy, 300);
+		Assert.Equal(0, Count("Typhoon"));
+		Assert.True(Fired("BlackBulletCombo", 200) > 0);
+		Drain(enemy, 120);
+		Drain(enemy, 400);
+		Assert.Equal(5, Count("HinaDoll"));
+		Assert.True(Fired("LightBullet", 30) > 0);
+
+		Drain(enemy, 80);
+		Assert.Equal(0, Count("HinaDoll"));
+		ClickThrough();
+		Run.Frames(400);
+		ClickThrough();
+		Assert.False(Healthbar.enabled);
+		Assert.False(hina.wall1.GetComponent<BoxCollider2D>().enabled);
+		Run.Frames(70);
+		ClickThrough();
+		Run.Frames(80);
+		Assert.Equal(1, GameFlow.quests[11].one);
+		Assert.True(Run.Player.canDash);
+		Assert.Equal(800, Cam.maxX);
+		Assert.Equal(new List<string> { "farmland_hina_10" }, hina.GetComponent<NPC>().talkings);
+		Assert.True(GameFlow.Instance.canTalk);
+		Assert.Equal("music1", Music.clip.name);
+		NoExceptions();
+	}
 }
