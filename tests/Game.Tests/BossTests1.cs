@@ -139,7 +139,6 @@ public class BossTests1
 		harvester.dark = Scenes.Sprite(Scenes.Make("Dark"), 480, 270).transform;
 		harvester.campfire = Scenes.Make("Campfire").transform;
 		harvester.campfire.gameObject.SetActive(false);
-		go.transform.SetParent(null);
 		aki.harvester = h.transform;
 	}
 
