@@ -192,6 +192,7 @@ namespace UnityEngine
 			var cols = Colliders().ToList();
 			// A body moves whether or not it has an enabled collider.
 			var bodies = Engine.objects.ToArray().Where(go => !go.destroyed && go.activeInHierarchy).SelectMany(go => go.components.OfType<Rigidbody2D>()).Where(b => !b.destroyed && b.simulated).ToList();
+			var moved = new Dictionary<Rigidbody2D, Vector2>();
 			foreach (Rigidbody2D rb in bodies)
 			{
 				if (rb.bodyType == RigidbodyType2D.Static) continue;
@@ -199,6 +200,7 @@ namespace UnityEngine
 				if ((rb.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) rb.velocity.x = 0;
 				if ((rb.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) rb.velocity.y = 0;
 				rb.transform.position += (Vector3)(rb.velocity * dt);
+				moved[rb] = rb.velocity * dt;
 			}
 			foreach (Rigidbody2D rb in bodies.Where(b => b.bodyType == RigidbodyType2D.Dynamic))
 				foreach (Collider2D mine in cols.Where(c => !c.isTrigger && c.attachedRigidbody == rb))
@@ -206,10 +208,16 @@ namespace UnityEngine
 					{
 						if (other.isTrigger || other.attachedRigidbody == rb || ignored.Contains((mine, other))) continue;
 						Bounds a = mine.bounds, b = other.bounds;
-						if (!Overlap(a, b, -0.01f)) continue; // a hairline overlap (float error at a tile seam) is no contact
-						float dx = a.center.x < b.center.x ? b.min.x - a.max.x : b.max.x - a.min.x;
-						float dy = a.center.y < b.center.y ? b.min.y - a.max.y : b.max.y - a.min.y;
-						if (Math.Abs(dx) < Math.Abs(dy))
+						// Where it was before this step's move tells the side it came in by, as contacts do: one that was above or
+						// below lands (so it slides over a row of tiles, and a fast fall does not pass through), one beside is pushed back.
+						Vector2 d = moved.TryGetValue(rb, out Vector2 m) ? m : Vector2.zero;
+						Bounds was = a, swept = new Bounds(a.center - (Vector3)d / 2, a.size + new Vector3(Math.Abs(d.x), Math.Abs(d.y), 0));
+						was.center -= (Vector3)d;
+						if (!Overlap(swept, b, 0)) continue;
+						float dx = was.center.x < b.center.x ? b.min.x - a.max.x : b.max.x - a.min.x;
+						float dy = was.center.y < b.center.y ? b.min.y - a.max.y : b.max.y - a.min.y;
+						bool apartY = was.min.y >= b.max.y - 0.01f || was.max.y <= b.min.y + 0.01f, apartX = was.min.x >= b.max.x - 0.01f || was.max.x <= b.min.x + 0.01f;
+						if (apartY ? false : apartX || Math.Abs(dx) < Math.Abs(dy))
 						{
 							rb.transform.position += new Vector3(dx, 0, 0);
 							if (rb.velocity.x * dx < 0) rb.velocity.x = 0;
