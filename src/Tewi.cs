@@ -273,8 +273,8 @@ public class Tewi : MonoBehaviour {
                         }
                     }
                 }
-                u1.transform.position = this.transform.position;
-                u1.transform.eulerAngles = this.transform.eulerAngles;
+                u1.transform.position = t.position;
+                u1.transform.eulerAngles = t.eulerAngles;
                 u1.GetComponent<Destroyer>().Destroy(1.1f);
                 if (pixeldeathscale) {
                     u1.transform.localScale = t.localScale;

@@ -190,7 +190,7 @@ namespace UnityEngine
 		internal static void Step(float dt)
 		{
 			var cols = Colliders().ToList();
-			var bodies = cols.Select(c => c.attachedRigidbody).Where(b => b != null && b.simulated).Distinct().ToList();
+			var bodies = Engine.FindAll(typeof(Rigidbody2D)).Cast<Rigidbody2D>().Where(b => b.simulated).ToList();
 			foreach (Rigidbody2D rb in bodies)
 			{
 				if (rb.bodyType == RigidbodyType2D.Static) continue;
