@@ -74,6 +74,8 @@ public class BossTests2
 		Run.Frames(2);
 	}
 
+	static int Count(string prefix) { return UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith(prefix)); }
+
 	static void NoExceptions() { Assert.DoesNotContain(Debug.Logged, l => l.Contains("Exception")); }
 
 	// ---- Tewi (job 43) ----
@@ -138,6 +140,116 @@ public class BossTests2
 		Assert.Equal(new List<string> { "Didya like my prank?" }, tewi.GetComponent<NPC>().talkings);
 		Assert.False(enemy.takeDamage);
 		Assert.False(tewi.Wall1.gameObject.activeSelf);
+		NoExceptions();
+	}
+
+	// ---- Nitori (job 39) ----
+
+	static Nitori nitori;
+
+	static Transform Block(string name, Vector3 pos, float w, float h, bool on)
+	{
+		var go = Scenes.Make(name, null, pos);
+		go.layer = Scenes.Solid;
+		Scenes.Box(go, w, h).enabled = on;
+		return go.transform;
+	}
+
+	static void BuildNitori(string level)
+	{
+		var arena = Scenes.Make("NitoriArena", null, new Vector3(1733, 1800, 0));
+		var go = Body("Nitori", Vector3.zero);
+		go.transform.SetParent(arena.transform, false);
+		go.transform.localPosition = new Vector3(-33, -250, 0);
+		nitori = go.AddComponent<Nitori>();
+		nitori.sprite = go.transform.Find("EnemySprite");
+		nitori.hitbox = Scenes.Make("Hitbox", go.transform).transform;
+		Scenes.Box(nitori.hitbox.gameObject, 32, 32, true);
+		nitori.wall1 = Block("Wall1", new Vector3(1610, 1600, 0), 16, 200, false);
+		nitori.wall2 = Block("Wall2", new Vector3(1856, 1600, 0), 16, 200, false);
+		nitori.wall3 = Block("Wall3", new Vector3(1780, 1600, 0), 16, 200, true);
+		nitori.bossbg = Scenes.Clip("nitori", 60);
+		nitori.realitymarble = Scenes.Sprite(Scenes.Make("RealityMarble"), 64, 64).transform;
+		var kappa = Scenes.Make("KappaCutscene", null, new Vector3(1650, 1546, 0));
+		Scenes.Box(kappa, 16, 32, true);
+		var npc = kappa.AddComponent<NPC>();
+		npc.talkings = new List<string> { "*Gloves!" };
+		npc.enabled = false;
+		kappa.AddComponent<KappaCutscene>();
+		kappa.SetActive(false);
+		nitori.kappacutscene = kappa.transform;
+		nitori.spellcardFace = Scenes.Blank();
+		nitori.waterbeam = P("Waterbeam");
+		nitori.waterbeamDelay = P("WaterbeamDelay");
+		nitori.lasergap = P("Lasergap");
+		nitori.fallingRobot1 = P("FallingRobot1");
+		nitori.fallingRobot2 = P("FallingRobot2");
+		var vending = Body("KappaVending", Vector3.zero, 16, 16, true);
+		vending.GetComponent<Enemy>().startingHealth = 1;
+		vending.GetComponent<Enemy>().takeDamage = true;
+		nitori.kappaVending = vending.transform;
+		nitori.waterBulletSmall = P("WaterBulletSmall", typeof(Bullet));
+		nitori.waterBulletMedium = P("WaterBulletMedium", typeof(Bullet));
+		nitori.streak = P("Streak");
+		nitori.shockwave = P("Shockwave");
+		nitori.bighands = P("BigHands", typeof(SurrogateEnemy));
+		nitori.gear = P("Gear");
+		nitori.wrench = P("Wrench");
+		Floor(1600, 1860, 1534);
+	}
+
+	/// <summary>Waits until the boss can be hurt in play, then strikes it.</summary>
+	static void Hit(Transform boss, Enemy enemy)
+	{
+		Engine.StepUntil(() => enemy.takeDamage && GameFlow.Instance.gameplayDeltaTime() > 0, 900);
+		Run.Player.invincibleTimer = 100;
+		Strike(boss);
+	}
+
+	[Fact]
+	public void NitoriFight()
+	{
+		Run.Start(BuildNitori);
+		Enemy enemy = nitori.GetComponent<Enemy>();
+		Put(new Vector3(1620, 1546, 0));
+		Run.Frames(2);
+		Talk();
+		Assert.True(nitori.wall1.GetComponent<BoxCollider2D>().enabled);
+		Run.Frames(60);
+		Assert.False(nitori.wall3.GetComponent<BoxCollider2D>().enabled);
+		var vendings = UnityEngine.Object.FindObjectsOfType<Enemy>().Where(e => e.name.StartsWith("KappaVending")).ToList();
+		Assert.Equal(3, vendings.Count);
+		foreach (Enemy v in vendings) Strike(v.transform);
+		Put(nitori.transform.position + new Vector3(-60, 0, 0));
+		Run.Frames(2);
+		Talk();
+		Assert.True(enemy.takeDamage);
+		Assert.Equal("nitori", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
+		Run.Player.invincibleTimer = 100;
+		Run.Frames(180);
+
+		Assert.True(Count("Streak") + Count("Waterbeam") > 0);
+		int[] bars = { 10, 15, 10, 30 };
+		string[] attacks = { "FallingRobot", "Shockwave", "Lasergap", "Gear" };
+		for (int i = 0; i < 4; i++)
+		{
+			int bar = bars[i];
+			enemy.SetHealth(1);
+			Hit(nitori.transform, enemy);
+			Talk();
+			Engine.StepUntil(() => enemy.GetHealth() > 0, 600);
+			Assert.Equal(bar, enemy.startingHealth);
+			Run.Player.invincibleTimer = 100;
+			Assert.True(Engine.StepUntil(() => Count(attacks[i]) > 0, 400), attacks[i]);
+		}
+		enemy.SetHealth(1);
+		Hit(nitori.transform, enemy);
+		Run.Frames(240);
+		Talk();
+		Assert.Equal(1, GameFlow.quests[12].one);
+		Assert.True(nitori.kappacutscene.gameObject.activeSelf);
+		Assert.True(nitori.kappacutscene.GetComponent<NPC>().enabled);
+		Assert.False(nitori.wall1.GetComponent<BoxCollider2D>().enabled);
 		NoExceptions();
 	}
 }
