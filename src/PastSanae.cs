@@ -284,7 +284,7 @@ public class PastSanae : MonoBehaviour
 			if (counter2 > 0f && canStar)
 			{
 				counter2 = -10f;
-				StartCoroutine(Wind());
+				attack = StartCoroutine(Wind());
 				sprite.GetComponent<Animator>().Play(Animator.StringToHash("PastSanaeCasting"));
 				SoundEffects.Instance.MakeSound("fivepoint");
 				GetComponent<Velocity>().velocity = new Vector2(0f, 0f);

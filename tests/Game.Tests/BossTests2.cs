@@ -69,6 +69,7 @@ public class BossTests2
 	/// <summary>Clicks through whatever dialogue is open.</summary>
 	static void Talk(int max = 40)
 	{
+		Engine.StepUntil(() => UnityEngine.Object.FindObjectOfType<Dialogue>() != null, 600);
 		Input.mousePosition = new Vector3(640, 360, 0);
 		for (int i = 0; i < max && UnityEngine.Object.FindObjectOfType<Dialogue>() != null; i++) Run.Hold("mouse0", 2);
 		Run.Frames(2);
@@ -76,7 +77,11 @@ public class BossTests2
 
 	static int Count(string prefix) { return UnityEngine.Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith(prefix)); }
 
-	static void NoExceptions() { Assert.DoesNotContain(Debug.Logged, l => l.Contains("Exception")); }
+	static void NoExceptions()
+	{
+		string found = string.Join("\n", Debug.Logged.Where(l => l.Contains("Exception")));
+		Assert.True(found == "", found);
+	}
 
 	// ---- Tewi (job 43) ----
 
@@ -250,6 +255,102 @@ public class BossTests2
 		Assert.True(nitori.kappacutscene.gameObject.activeSelf);
 		Assert.True(nitori.kappacutscene.GetComponent<NPC>().enabled);
 		Assert.False(nitori.wall1.GetComponent<BoxCollider2D>().enabled);
+		NoExceptions();
+	}
+
+	// ---- PastSanae with SanaeClone (job 40) ----
+
+	/// <summary>The Moriya scenes keep the player and the camera under a level root at x -1935: the camera
+	/// bounds the bosses set are local to it (Kanako's 1232 is her x -703), and Kanako reads the player's localPosition.</summary>
+	static void Shift()
+	{
+		var root = Scenes.Make("Level", null, new Vector3(-1935, 0, 0)).transform;
+		GameFlow.Instance.player.SetParent(root, false);
+		GameFlow.Instance.cameraHandler.SetParent(root, false);
+	}
+
+	/// <summary>A prefab whose sprite is on a named child, as the bullets and leaves that turn their art
+	/// (so the child, not the Bullet, hears OnBecameInvisible).</summary>
+	static Transform PC(string name, string child, params Type[] parts)
+	{
+		var go = Scenes.Prefab(name);
+		foreach (Type t in parts) go.AddComponent(t);
+		Scenes.Sprite(Scenes.Make(child, go.transform), 8, 8);
+		return go.transform;
+	}
+
+	static PastSanae sanae;
+
+	static void BuildPastSanae(string level)
+	{
+		Shift();
+		var go = Body("PastSanae", new Vector3(-600, 644, -2));
+		go.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+		go.AddComponent<Velocity>();
+		sanae = go.AddComponent<PastSanae>();
+		sanae.sprite = go.transform.Find("EnemySprite");
+		sanae.spellcardFace = Scenes.Blank();
+		sanae.leafprefab = PC("Leaves", "LeavesSprites", typeof(Velocity));
+		sanae.leafSmall = PC("LeafSmall", "LeavesSprites", typeof(Velocity));
+		sanae.floodprefab = PC("Flood", "LeavesSprites", typeof(Velocity));
+		sanae.starbullet = P("Starbullet", typeof(Bullet));
+		sanae.starbulletspin = P("StarbulletSpin", typeof(Bullet));
+		sanae.starbulletwind = PC("StarbulletWind", "StarbulletSpin", typeof(Bullet));
+		sanae.linebullet = PC("Linebullet", "Linebullet", typeof(Bullet));
+		sanae.linebulletred = PC("LinebulletRed", "LinebulletRed", typeof(Bullet));
+		sanae.greenbullet = P("Greenbullet", typeof(Bullet));
+		sanae.blankbullet = P("Blankbullet", typeof(Bullet));
+		sanae.indicator = P("Indicator");
+		sanae.indicatorSanae = P("IndicatorSanae");
+		sanae.sanaebomb = P("SanaeBomb");
+		var clone = Scenes.Prefab("SanaeClone");
+		clone.AddComponent<Velocity>();
+		var cloneSprite = Scenes.Make("Sprite", clone.transform);
+		cloneSprite.AddComponent<Animator>();
+		Scenes.Sprite(cloneSprite, 32, 32);
+		var sc = clone.AddComponent<SanaeClone>();
+		sc.sprite = cloneSprite.transform;
+		sc.sanaebomb = sanae.sanaebomb;
+		sanae.sanaeClone1 = sanae.sanaeClone2 = clone.transform;
+		sanae.bossbg = Scenes.Clip("sanae", 60);
+		sanae.introCutscene = Scenes.Make("IntroCutscene").transform;
+		sanae.wall1 = Block("Wall1", new Vector3(-910, 700, 0), 16, 300, false);
+		sanae.wall2 = Block("Wall2", new Vector3(-290, 700, 0), 16, 300, false);
+		Floor(-920, -280, 632);
+	}
+
+	[Fact]
+	public void PastSanaeFightWithSanaeClones()
+	{
+		Run.Start(BuildPastSanae);
+		Enemy enemy = sanae.GetComponent<Enemy>();
+		Put(new Vector3(-680, 644, 0));
+		Run.Frames(2);
+		Assert.True(sanae.introCutscene == null);
+		Run.Frames(90);
+		Assert.True(Count("Leaves") > 0);
+		Talk();
+		Assert.True(sanae.wall1.GetComponent<BoxCollider2D>().enabled);
+		Assert.Equal("sanae", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
+		Assert.True(Engine.StepUntil(() => Count("Starbullet") > 0, 600));
+
+		string[] attacks = { "Flood", "StarbulletSpin", "SanaeClone", "Linebullet", "StarbulletWind" };
+		int[] bars = { 10, 10, 10, 10, 25 };
+		for (int i = 0; i < 5; i++)
+		{
+			enemy.SetHealth(1);
+			Hit(sanae.transform, enemy);
+			Assert.Equal(bars[i], enemy.startingHealth);
+			Assert.True(Engine.StepUntil(() => Count(attacks[i]) > 0, 900), attacks[i]);
+			if (i == 2) Assert.True(Engine.StepUntil(() => Count("SanaeBomb") > 0, 300));
+		}
+		enemy.SetHealth(1);
+		Hit(sanae.transform, enemy);
+		Talk();
+		Run.Frames(240);
+		Assert.Equal(1, GameFlow.quests[20].one);
+		Assert.False(sanae.wall1.GetComponent<BoxCollider2D>().enabled);
+		Assert.False(sanae.sprite.GetComponent<SpriteRenderer>().enabled);
 		NoExceptions();
 	}
 }
