@@ -206,7 +206,7 @@ public class BossTests2
 	/// <summary>Waits until the boss can be hurt in play, then strikes it.</summary>
 	static void Hit(Transform boss, Enemy enemy)
 	{
-		Engine.StepUntil(() => enemy.takeDamage && GameFlow.Instance.gameplayDeltaTime() > 0, 900);
+		Engine.StepUntil(() => enemy.takeDamage && GameFlow.Instance.gameplayDeltaTime() > 0 && !Run.Player.stopped, 900);
 		Run.Player.invincibleTimer = 100;
 		Strike(boss);
 	}
@@ -351,6 +351,134 @@ public class BossTests2
 		Assert.Equal(1, GameFlow.quests[20].one);
 		Assert.False(sanae.wall1.GetComponent<BoxCollider2D>().enabled);
 		Assert.False(sanae.sprite.GetComponent<SpriteRenderer>().enabled);
+		NoExceptions();
+	}
+
+	// ---- Tenshi (job 42) ----
+
+	static Tenshi tenshi;
+
+	/// <summary>A flying platform: a Solid body with a "Sprite" child holding the art, an Animator, the rock particles and a PlatformCatcher.</summary>
+	static Transform Plat(string name, Vector3 pos, bool prefab, bool active = true)
+	{
+		var go = prefab ? Scenes.Prefab(name) : Scenes.Make(name, null, pos);
+		go.layer = Scenes.Solid;
+		Scenes.Box(go, 48, 8);
+		var sprite = Scenes.Make("Sprite", go.transform);
+		Scenes.Sprite(sprite, 48, 8);
+		sprite.AddComponent<Animator>();
+		sprite.AddComponent<PlatformCatcher>();
+		Scenes.Make("RockChunks", sprite.transform).AddComponent<ParticleSystem>();
+		var fly = go.AddComponent<FlyingPlatformSmall>();
+		fly.sprite = sprite.transform;
+		fly.animator = sprite.GetComponent<Animator>();
+		fly.permanent = !prefab;
+		go.SetActive(active);
+		return go.transform;
+	}
+
+	/// <summary>One half of Tenshi's stage: a pivot at the arena's centre whose "Blocks" child is the floor that rises and sinks.</summary>
+	static Transform Half(string name, float side)
+	{
+		var wall = Scenes.Make(name, null, new Vector3(-1670, 408, 0));
+		var blocks = Scenes.Make("Blocks", wall.transform, new Vector3(side * 110, -16, 0));
+		blocks.layer = Scenes.Solid;
+		Scenes.Box(blocks, 220, 32);
+		Scenes.Make("RockChunks", blocks.transform).AddComponent<ParticleSystem>();
+		return wall.transform;
+	}
+
+	static void BuildTenshi(string level)
+	{
+		var arena = Scenes.Make("TenshiArena", null, new Vector3(-1510, 410, 0));
+		var go = Body("Tenshi", Vector3.zero);
+		go.transform.SetParent(arena.transform, false);
+		go.transform.localPosition = new Vector3(-60, 14, 0);
+		go.GetComponent<Rigidbody2D>().gravityScale = 40;
+		go.AddComponent<NPC>().enabled = false;
+		tenshi = go.AddComponent<Tenshi>();
+		tenshi.sprite = go.transform.Find("EnemySprite");
+		tenshi.streak = P("Streak");
+		tenshi.dmghitbox = Scenes.Make("DmgHitbox", go.transform).transform;
+		tenshi.wephitbox = Scenes.Make("WepHitbox", go.transform).transform;
+		tenshi.largesolid = Block("LargeSolid", Vector3.zero, 96, 16, true);
+		tenshi.largesolid.gameObject.SetActive(false);
+		tenshi.spellcardFace = Scenes.Blank();
+		tenshi.smallPlat = Plat("SmallPlat", Vector3.zero, true);
+		tenshi.smallMidPlat = Plat("SmallMidPlat", new Vector3(-1670, 440, 0), false, false);
+		tenshi.smallLeftPlat = Plat("SmallLeftPlat", new Vector3(-1800, 480, 0), false, false);
+		tenshi.smallRightPlat = Plat("SmallRightPlat", new Vector3(-1540, 520, 0), false, false);
+		tenshi.TenshiPlatSmall = Plat("TenshiPlatSmall", new Vector3(-1670, 400, 0), false);
+		tenshi.TenshiPlatLarge = Plat("TenshiPlatLarge", new Vector3(-1670, 500, 0), false, false);
+		tenshi.TenshiPlatLargeHitbox = Scenes.Make("TenshiPlatLargeHitbox").transform;
+		tenshi.TenshiPlatLargeHitbox.gameObject.SetActive(false);
+		tenshi.HiddenWall1 = Wall("HiddenWall1", -1880, 500, false);
+		tenshi.HiddenWall2 = Wall("HiddenWall2", -1450, 500, false);
+		tenshi.HiddenWall3 = Wall("HiddenWall3", -1450, 700, true);
+		tenshi.Wall1 = Half("Wall1", -1);
+		tenshi.Wall2 = Half("Wall2", 1);
+		tenshi.DarkClouds = Scenes.Make("DarkClouds").transform;
+		tenshi.SkyBg = Scenes.Sprite(Scenes.Make("SkyBg"), 64, 64).transform;
+		tenshi.RockLaser = PC("RockLaser", "Sprite", typeof(Bullet));
+		tenshi.indicator = P("Indicator");
+		tenshi.DistanceVersusSpeed = Curve;
+		tenshi.bossbg = Scenes.Clip("tenshi", 60);
+		var pit = Scenes.Make("Pit", null, new Vector3(-1670, 100, 0));
+		Scenes.Box(pit, 800, 40, true);
+		pit.AddComponent<DieOnHit>();
+		Floor(-1800, -1500, 2128);
+	}
+
+	[Fact]
+	public void TenshiFightThenElevatorTalk()
+	{
+		Run.Start(BuildTenshi);
+		Enemy enemy = tenshi.GetComponent<Enemy>();
+		Put(new Vector3(-1680, 420, 0));
+		Run.Frames(2);
+		Talk();
+		Assert.Equal("Idle", tenshi.state);
+		Assert.Equal("tenshi", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
+		var states = new HashSet<string>();
+		for (int i = 0; i < 300; i++) { Run.Frames(1); states.Add(tenshi.state); }
+		Assert.True(states.Count > 2, string.Join(",", states));
+
+		// A fall into the pit: the player is brought back and a rescue platform waits below the respawn point.
+		Put(new Vector3(-1700, 200, 0));
+		Assert.True(Engine.StepUntil(() => Count("SmallPlat(") > 0, 120));
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<FlyingPlatformSmall>(), f => f.name.StartsWith("SmallPlat(") && f.transform.position == new Vector3(-1670, 370, 0));
+		Run.Frames(40);
+		Assert.True(Run.PlayerPos.y > 400);
+		int[] bars = { 15, 20, 20 };
+		foreach (int bar in bars)
+		{
+			enemy.SetHealth(1);
+			Engine.StepUntil(() => tenshi.state == "Idle" && enemy.takeDamage, 900);
+			Hit(tenshi.transform, enemy);
+			Assert.True(Engine.StepUntil(() => enemy.startingHealth == bar && enemy.GetHealth() > 0, 900), "stage to " + bar);
+		}
+		enemy.SetHealth(1);
+		Engine.StepUntil(() => tenshi.state == "Idle" && enemy.takeDamage, 900);
+		Hit(tenshi.transform, enemy);
+		Talk();
+		Run.Frames(200);
+		Assert.Equal(1, GameFlow.quests[22].one);
+		Assert.True(tenshi.GetComponent<NPC>().enabled);
+		Assert.True(Run.PlayerPos.y > 2100);
+
+		// Coming back later, she takes the player up when talked to.
+		GameFlow.Instance.LoadScene(GameFlow.level);
+		Engine.StepUntil(() => tenshi == null, 300);
+		Engine.StepUntil(() => tenshi != null && !ScreenFader.IsFading, 300);
+		Assert.Equal("Dead", tenshi.state);
+		Assert.Equal("You're back?", tenshi.GetComponent<NPC>().talkings[0]);
+		Put(tenshi.transform.position + new Vector3(-20, 0, 0));
+		Run.Frames(5);
+		Input.mousePosition = new Vector3(640, 360, 0);
+		Run.Hold("mouse0", 1);
+		Talk();
+		Run.Frames(60);
+		Assert.True(Run.PlayerPos.y > 2100, "elevator " + Run.PlayerPos);
 		NoExceptions();
 	}
 }
