@@ -481,4 +481,59 @@ public class BossTests2
 		Assert.True(Run.PlayerPos.y > 2100, "elevator " + Run.PlayerPos);
 		NoExceptions();
 	}
+
+	// ---- Suwako (job 41) ----
+
+	static Suwako suwako;
+
+	static void BuildSuwako(string level)
+	{
+		var go = Body("Suwako", new Vector3(520, 40, 0));
+		go.GetComponent<Enemy>().startingHealth = 12;
+		go.GetComponent<Enemy>().takeDamage = true;
+		suwako = go.AddComponent<Suwako>();
+		suwako.sprite = go.transform.Find("EnemySprite");
+		suwako.spellcardFace = Scenes.Blank();
+		suwako.indicator = P("Indicator");
+		var wheat = Scenes.Prefab("WheatRise");
+		Scenes.Sprite(Scenes.Make("EnemySprite", Scenes.Make("Wheat", wheat.transform).transform), 8, 32);
+		suwako.wheat = wheat.transform;
+		suwako.frogbounce = P("FrogBounce", typeof(Rigidbody2D));
+		suwako.snake = P("Snake");
+		suwako.snakesmash = P("Snakesmash", typeof(Velocity));
+		suwako.bg = Scenes.Make("Bg").transform;
+		suwako.hitbox = Scenes.Make("Hitbox", go.transform).transform;
+		suwako.light = Scenes.Make("Light").transform;
+	}
+
+	[Fact]
+	public void SuwakoFightAsFarAsItsCodeGoes()
+	{
+		Run.Start(BuildSuwako);
+		Enemy enemy = suwako.GetComponent<Enemy>();
+		Assert.True(GUIHelper.Instance.healthbar.GetComponent<SpriteRenderer>().enabled);
+		Run.Frames(150);
+		Assert.True(Count("Indicator") > 0);
+		Assert.True(Count("WheatRise") > 0);
+		Assert.True(suwako.GetComponent<Rigidbody2D>().velocity.x != 0 || suwako.transform.position.x != 520);
+
+		Run.Player.invincibleTimer = 100;
+		Strike(suwako.transform);
+		Assert.Equal(11, enemy.GetHealth());
+		enemy.SetHealth(1);
+		Strike(suwako.transform);
+		Assert.Equal(6, enemy.startingHealth);
+		Assert.False(enemy.takeDamage);
+		Run.Frames(60);
+		Assert.Contains("Wind God", GUIHelper.Instance.SpellcardName.GetComponent<UnityEngine.UI.Text>().text);
+
+		// Stage 1 has no logic of its own: no attack starts any more, and Frogspawn and Snakesmash are started by nothing.
+		Run.Frames(120);
+		int wheat = Count("WheatRise"), marks = Count("Indicator");
+		Run.Frames(400);
+		Assert.Equal(wheat, Count("WheatRise"));
+		Assert.Equal(marks, Count("Indicator"));
+		Assert.Equal(0, Count("FrogBounce") + Count("Snakesmash"));
+		NoExceptions();
+	}
 }
