@@ -150,7 +150,7 @@ public class Kanako : MonoBehaviour
         {
             lastid -= amountToPool;
         }
-        for (int i = lastid; i < pooledBullets.Count; i++)
+        for (int n = 0, i = lastid; n < pooledBullets.Count; n++, i = lastid % pooledBullets.Count)
         {
             lastid++;
             if (!pooledBullets[i].activeInHierarchy)
@@ -957,7 +957,7 @@ public class Kanako : MonoBehaviour
         yield return new WaitForSeconds(0.3f);
         for (int i = 0; i < 1; i++)
         {
-            beamaim1 = (Transform)Instantiate(waterbeam, pillar2.position + new Vector3(Mathf.Cos((targetpillar2 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar2 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
+            beamaim1 = (Transform)Instantiate(waterbeam, pillar1.position + new Vector3(Mathf.Cos((targetpillar1 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar1 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
             beamaim1.eulerAngles = new Vector3(0, 0, pillar1.eulerAngles.z + 90);
         }
         for (int i = 0; i < 1; i++)

@@ -536,4 +536,186 @@ public class BossTests2
 		Assert.Equal(0, Count("FrogBounce") + Count("Snakesmash"));
 		NoExceptions();
 	}
+
+	// ---- Kanako (job 38) ----
+
+	static Kanako kanako;
+
+	static Transform Lit(string name) { var go = Scenes.Make(name); go.AddComponent<Light>(); return go.transform; }
+
+	static Transform Particles(string name) { var go = Scenes.Make(name); go.AddComponent<ParticleSystem>(); return go.transform; }
+
+	/// <summary>MoriyaLevel: the player enters beside Kanako on the mountain path that runs to the shrine's view at x 4700.</summary>
+	static void BuildKanako(string level)
+	{
+		if (level != "MoriyaLevel") return;
+		Shift();
+		GameFlow.Instance.player.localPosition = new Vector3(1180, 892, 0);
+		Floor(-1000, 4900, 880);
+		var go = Body("Kanako", new Vector3(-705, 1000, 0), 32, 48);
+		go.GetComponent<Rigidbody2D>().gravityScale = 0;
+		go.GetComponent<Enemy>().takeDamage = true;
+		go.AddComponent<Velocity>().enabled = false;
+		go.AddComponent<NPC>().enabled = false;
+		kanako = go.AddComponent<Kanako>();
+		kanako.sprite = go.transform.Find("EnemySprite");
+		kanako.hitbox = Scenes.Make("Hitbox", go.transform).transform;
+		Scenes.Box(kanako.hitbox.gameObject, 32, 48, true);
+		kanako.hitbox.gameObject.AddComponent<Bullet>().speed = 0;
+		kanako.spellcardFace = kanako.faithsprite = Scenes.Blank();
+		kanako.sunrisebg = Scenes.Blank(); kanako.sunrisebg.name = "sunrise";
+		kanako.daybg = Scenes.Blank(); kanako.daybg.name = "day";
+		var bullet = Scenes.Prefab("KanakoBullet");
+		Scenes.Sprite(Scenes.Make("Sprites", bullet.transform), 8, 8);
+		bullet.AddComponent<Bullet>();
+		bullet.AddComponent<GrowIn>().time = 0.2f;
+		bullet.AddComponent<ShrinkOut>().deactivate = true;
+		kanako.kanakobullet = bullet.transform;
+		kanako.amountToPool = 300;
+		kanako.waterbeam = P("Waterbeam");
+		kanako.streak = P("Streak");
+		kanako.bigpillar = P("BigPillar");
+		kanako.pillarfront = P("PillarFront");
+		kanako.pillarplatform = P("PillarPlatform", typeof(Velocity));
+		kanako.pillarhoriz = P("PillarHoriz", typeof(Velocity));
+		kanako.typhoon = PC("Typhoon", "Sprite", typeof(Bullet));
+		kanako.cloud = P("Cloud");
+		var lightning = Scenes.Prefab("Lightning");
+		Scenes.Make("LightningStart", lightning.transform);
+		Scenes.Make("LightningEnd", lightning.transform);
+		Scenes.Box(Scenes.Make("Hitbox", lightning.transform), 10, 20, true);
+		kanako.lightning = lightning.transform;
+		kanako.indicator = P("Indicator");
+		kanako.kanakobomb = P("KanakoBomb");
+		var plat = Scenes.Prefab("SmallPlat");
+		plat.layer = Scenes.Solid;
+		Scenes.Box(plat, 48, 8);
+		kanako.smallPlat = plat.transform;
+		kanako.bg = Scenes.Sprite(Scenes.Make("Bg"), 64, 64).transform;
+		kanako.light = Lit("Light");
+		kanako.plightkanako = Lit("PointLightKanako");
+		kanako.plightplayer = Lit("PointLightPlayer");
+		Transform Pillar(string name, float x) { return Scenes.Sprite(Scenes.Make(name, null, new Vector3(x, 960, 0)), 16, 64).transform; }
+		kanako.pillar1 = Pillar("Pillar1", -900);
+		kanako.pillar2 = Pillar("Pillar2", -820);
+		kanako.pillar3 = Pillar("Pillar3", -600);
+		kanako.pillar4 = Pillar("Pillar4", -520);
+		kanako.secondary = Scenes.Make("Secondary", go.transform).transform;
+		kanako.secondary.gameObject.SetActive(false);
+		kanako.primary = Scenes.Make("Primary", go.transform).transform;
+		kanako.finalplat = Scenes.Make("FinalPlat").transform;
+		kanako.cloudparticles = Particles("CloudParticles");
+		kanako.cloudparticles.gameObject.SetActive(false);
+		kanako.mountain = Scenes.Sprite(Scenes.Make("Mountain"), 64, 64).transform;
+		kanako.raingen = Particles("RainGen");
+		kanako.faithgen = Particles("FaithGen");
+		kanako.ec = Scenes.Make("EndingCutscene", null, new Vector3(4700, 892, 0)).transform;
+		kanako.ec.gameObject.AddComponent<Animator>();
+		Scenes.Make("Suwako", kanako.ec, new Vector3(40, 0, 0));
+		kanako.moriyaback = Scenes.Make("MoriyaBack").transform;
+		kanako.moriyaback.gameObject.SetActive(false);
+		kanako.bossbg = Scenes.Clip("kanako", 60);
+		kanako.endbg = Scenes.Clip("kanakoend", 60);
+	}
+
+	static void StartKanako()
+	{
+		Run.Start(BuildKanako);
+		GameFlow.Instance.LoadScene("MoriyaLevel");
+		Engine.StepUntil(() => kanako != null && !ScreenFader.IsFading, 600);
+	}
+
+	static readonly HashSet<string> seen = new HashSet<string>();
+
+	/// <summary>Steps frames until the condition holds, keeping the player safe and where the fight needs it, noting Kanako's animations.</summary>
+	static bool Play(Func<bool> until, int frames, Func<Vector3> where = null)
+	{
+		for (int i = 0; i < frames; i++)
+		{
+			if (until()) return true;
+			Run.Player.invincibleTimer = 100;
+			if (where != null && i % 30 == 0) Put(where());
+			Run.Frames(1);
+			seen.Add(kanako.sprite.GetComponent<Animator>().state);
+		}
+		return until();
+	}
+
+	static Vector3 Camera() { return new Vector3(GameFlow.Instance.camera.position.x, 892, 0); }
+
+	static void NextStage(Enemy enemy, int bar)
+	{
+		enemy.SetHealth(1);
+		Hit(kanako.transform, enemy);
+		Assert.True(Play(() => enemy.startingHealth == bar, 600), "stage to " + bar);
+	}
+
+	[Fact]
+	public void KanakoFightToTheCredits()
+	{
+		StartKanako();
+		seen.Clear();
+		Enemy enemy = kanako.GetComponent<Enemy>();
+		Talk();
+		Assert.Equal("kanako", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
+		Assert.True(Play(() => Count("KanakoBullet(Clone)") > 0, 200));
+		NextStage(enemy, 8);
+		NextStage(enemy, 10);
+		// Onbashira Cannon: each beam starts at its own pillar.
+		Assert.True(Play(() => Count("Waterbeam") > 0, 600));
+		Assert.True(Vector2.Distance(kanako.beamaim1.position, kanako.pillar1.position) < 21);
+		Assert.True(Vector2.Distance(kanako.beamaim2.position, kanako.pillar2.position) < 21);
+
+		enemy.SetHealth(1);
+		Hit(kanako.transform, enemy);
+		Talk();
+		Talk();
+		Assert.Equal("sunrise", kanako.bg.GetComponent<SpriteRenderer>().sprite.name);
+		// Rising Sun: the screen slides east along the path until Kanako lands by the shrine.
+		Assert.True(Play(() => enemy.startingHealth == 30, 6000, Camera));
+		Assert.True(seen.Contains("KanakoSmashdown") || seen.Contains("KanakoCircle"), string.Join(",", seen));
+		Assert.True(Play(() => UnityEngine.Object.FindObjectOfType<Dialogue>() != null, 600, () => new Vector3(4220, 892, 0)));
+		Talk();
+		Assert.True(Play(() => Count("Typhoon") > 0, 900));
+		Assert.Equal("day", kanako.bg.GetComponent<SpriteRenderer>().sprite.name);
+		NextStage(enemy, 10);
+		Assert.True(Play(() => Count("Lightning") > 0, 600));
+		NextStage(enemy, 10);
+		Assert.True(Play(() => Count("KanakoBomb") > 0, 600));
+		NextStage(enemy, 20);
+		Assert.True(Play(() => Count("KanakoBullet(Clone)") >= 144, 900));
+		Assert.True(Play(() => Count("PillarHoriz") > 0, 600));
+		enemy.SetHealth(1);
+		Hit(kanako.transform, enemy);
+		Play(() => false, 300);
+
+		// The ending: beyond x 4700 the reunion plays, then the credits.
+		Play(() => UnityEngine.Object.FindObjectOfType<Dialogue>() != null, 300, () => new Vector3(4720, 892, 0));
+		for (int i = 0; i < 8 && GameFlow.quests[21].one == 0; i++) Talk();
+		Assert.Equal(1, GameFlow.quests[21].one);
+		string save = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "PlayerData.dat"));
+		Assert.Equal(1, System.Text.Json.JsonDocument.Parse(save).RootElement.GetProperty("questsone")[21].GetInt32());
+		Assert.Contains("REUNITED", Steamworks.SteamUserStats.Achievements);
+		NoExceptions();
+		SpriteRenderer credits = UnityEngine.Object.FindObjectOfType<ScreenFader>().transform.Find("Credits").GetComponent<SpriteRenderer>();
+		Assert.True(Engine.StepUntil(() => credits.color.a > 0.9f, 400));
+		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Credits", 400));
+	}
+
+	[Fact]
+	public void KanakoPoolHandsOutAFreeBulletBeforeTheLastOneGiven()
+	{
+		StartKanako();
+		List<GameObject> pool = kanako.pooledBullets;
+		Assert.Equal(300, pool.Count);
+		Assert.All(pool, b => Assert.False(b.activeSelf));
+		for (int i = 0; i < pool.Count; i++) Assert.Same(pool[i], kanako.GetPooledObject());
+		Assert.Null(kanako.GetPooledObject());
+		pool[0].SetActive(false);
+		Assert.Same(pool[0], kanako.GetPooledObject());
+		pool[0].SetActive(false);
+		Assert.Same(pool[0], kanako.GetPooledObject());
+		pool[5].SetActive(false);
+		Assert.Same(pool[5], kanako.GetPooledObject());
+	}
 }
