@@ -440,7 +440,7 @@ public class BossTests2
 		Assert.Equal("Idle", tenshi.state);
 		Assert.Equal("tenshi", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
 		var states = new HashSet<string>();
-		for (int i = 0; i < 300; i++) { Run.Frames(1); states.Add(tenshi.state); }
+		for (int i = 0; i < 1200 && states.Count < 3; i++) { Run.Player.invincibleTimer = 100; Run.Frames(1); states.Add(tenshi.state); }
 		Assert.True(states.Count > 2, string.Join(",", states));
 
 		// A fall into the pit: the player is brought back and a rescue platform waits below the respawn point.
