@@ -112,8 +112,6 @@ namespace UnityEngine
 	public static class Physics2D
 	{
 		public static Vector2 gravity = new Vector2(0, -9.81f);
-		/// <summary>As in Unity's physics settings: no body moves faster than this (Box2D scales its velocity down).</summary>
-		public static float maxTranslationSpeed = 100f;
 		public const int DefaultRaycastLayers = ~4;
 		public const int AllLayers = -1;
 		public static bool queriesHitTriggers = true;
@@ -199,7 +197,6 @@ namespace UnityEngine
 				if (rb.bodyType == RigidbodyType2D.Dynamic) rb.velocity += gravity * rb.gravityScale * dt;
 				if ((rb.constraints & RigidbodyConstraints2D.FreezePositionX) != 0) rb.velocity.x = 0;
 				if ((rb.constraints & RigidbodyConstraints2D.FreezePositionY) != 0) rb.velocity.y = 0;
-				if (rb.velocity.magnitude > maxTranslationSpeed) rb.velocity = rb.velocity.normalized * maxTranslationSpeed;
 				rb.transform.position += (Vector3)(rb.velocity * dt);
 			}
 			foreach (Rigidbody2D rb in bodies.Where(b => b.bodyType == RigidbodyType2D.Dynamic))

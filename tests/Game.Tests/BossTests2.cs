@@ -123,7 +123,7 @@ public class BossTests2
 		tewi.Wall1 = Block("Wall1", 870, 700, 16, 200, true, false);
 		tewi.Wall2 = Block("Wall2", 860, 700, 16, 200);
 		Block("Wall3", 1270, 700, 16, 200);
-		Floor(860, 1280, 624);
+		Floor(500, 1700, 624);
 		Transform Mob(string name) { return Body(name, Vector3.zero, 16, 16, true).transform; }
 		tewi.Bunny = Mob("Bunny"); tewi.GunBunny = Mob("GunBunny");
 		tewi.FlyingBunny = Mob("FlyingBunny"); tewi.WarriorBunny = Mob("WarriorBunny");
@@ -178,6 +178,8 @@ public class BossTests2
 		var go = Body("Nitori", Vector3.zero);
 		go.transform.SetParent(Scenes.Make("NitoriArena", null, new Vector3(1733, 1800, 0)).transform, false);
 		go.transform.localPosition = new Vector3(-33, -250, 0);
+		// She keeps her height (her jumps are drawn and she is placed by hand), or the robot's rise would carry her off.
+		go.GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.FreezePositionY;
 		nitori = go.AddComponent<Nitori>();
 		nitori.sprite = go.transform.Find("EnemySprite");
 		nitori.hitbox = O("Hitbox", go.transform);
@@ -185,7 +187,7 @@ public class BossTests2
 		nitori.wall1 = Block("Wall1", 1610, 1600, 16, 200, false);
 		nitori.wall2 = Block("Wall2", 1856, 1600, 16, 200, false);
 		nitori.wall3 = Block("Wall3", 1780, 1600, 16, 200);
-		Floor(1600, 1860, 1534);
+		Floor(1400, 2100, 1534);
 		nitori.bossbg = Scenes.Clip("nitori", 60);
 		nitori.realitymarble = Scenes.Sprite(Scenes.Make("RealityMarble"), 64, 64).transform;
 		var kappa = Scenes.Make("KappaCutscene", null, new Vector3(1650, 1546, 0));
@@ -243,7 +245,7 @@ public class BossTests2
 		{
 			enemy.SetHealth(1);
 			Hit(nitori.transform, enemy);
-			Talk();
+				Talk();
 			Engine.StepUntil(() => enemy.GetHealth() > 0, 600);
 			Assert.Equal(bars[i], enemy.startingHealth);
 			Run.Player.invincibleTimer = 100;
