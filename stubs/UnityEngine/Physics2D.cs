@@ -190,8 +190,7 @@ namespace UnityEngine
 		internal static void Step(float dt)
 		{
 			var cols = Colliders().ToList();
-			// A body moves whether or not it has an enabled collider.
-			var bodies = Engine.objects.ToArray().Where(go => !go.destroyed && go.activeInHierarchy).SelectMany(go => go.components.OfType<Rigidbody2D>()).Where(b => !b.destroyed && b.simulated).ToList();
+			var bodies = Engine.FindAll(typeof(Rigidbody2D)).Cast<Rigidbody2D>().Where(b => b.simulated).ToList();
 			var moved = new Dictionary<Rigidbody2D, Vector2>();
 			foreach (Rigidbody2D rb in bodies)
 			{
