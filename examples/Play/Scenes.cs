@@ -45,6 +45,7 @@ namespace Play
 			Resources.Assets["Sounds/MasterAudio"] = new AudioMixer { name = "MasterAudio" };
 			UnityEngine.SceneManagement.SceneManager.Register("Title", _ => BuildTitle());
 			UnityEngine.SceneManagement.SceneManager.Register("UIMenu", _ => BuildMenu());
+			UnityEngine.SceneManagement.SceneManager.Register("Credits", _ => BuildCredits());
 			UnityEngine.SceneManagement.SceneManager.RegisterDefault(BuildLevel);
 		}
 
@@ -123,6 +124,15 @@ namespace Play
 			foreach (string name in new[] { "Start", "Quit" }) Button(name, null);
 		}
 
+		/// <summary>The credits roll behind the Credits overlay: no level, no GameFlow.</summary>
+		static void BuildCredits()
+		{
+			BuildManagers();
+			var cam = Make("Main Camera", null, new Vector3(0, 0, -30));
+			cam.tag = "MainCamera";
+			cam.AddComponent<Camera>().orthographicSize = 135;
+		}
+
 		static GameObject Button(string name, Transform parent)
 		{
 			var b = Make(name, parent);
@@ -145,7 +155,8 @@ namespace Play
 			BuildManagers();
 
 			var flow = Make("GameFlow").AddComponent<GameFlow>();
-			flow.thislevel = level;
+			// The Aya fight's scene plays the second cave track, under the name the music tables give it.
+			flow.thislevel = level == "AyaFight" ? "CaveLevel2" : level;
 			flow.platformMask = 1 << Solid;
 			flow.onewayMask = 1 << OneWay;
 

@@ -655,6 +655,8 @@ public class BossTests2
 		SpriteRenderer credits = Obj.FindObjectOfType<ScreenFader>().transform.Find("Credits").GetComponent<SpriteRenderer>();
 		Assert.True(Engine.StepUntil(() => credits.color.a > 0.9f, 400));
 		Assert.True(Engine.StepUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Credits", 400));
+		Run.Frames(2);
+		NoExceptions();
 	}
 
 	[Fact]

@@ -440,8 +440,6 @@ public class QuestTests
 
 	static AyaNPC Aya(string level)
 	{
-		// The fight's scene plays the second cave's music (its GameFlow's thislevel in the scene).
-		if (level == "AyaFight") Object.FindObjectOfType<GameFlow>().thislevel = "CaveLevel2";
 		if (level != "BambooForestLevel") return null;
 		var aya = OnNpc<AyaNPC>();
 		aya.gameObject.AddComponent<Rigidbody2D>();
