@@ -11,7 +11,6 @@ namespace UnityEngine
 		internal string stateName;
 		public float normalizedTime { get; internal set; }
 		public int shortNameHash { get { return Animator.StringToHash(stateName ?? ""); } }
-		public int fullPathHash { get { return shortNameHash; } }
 		public float length { get { return 1f; } }
 		public bool IsName(string name) { return stateName == name; }
 	}
@@ -60,14 +59,8 @@ namespace UnityEngine
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { stateName = state, normalizedTime = normalizedTime }; }
 		public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layer) { return new[] { new AnimatorClipInfo { clip = new AnimationClip { name = state ?? "" } } }; }
 
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters.Remove(name); }
-		public void SetBool(string name, bool v) { parameters[name] = v; }
 		public void SetFloat(string name, float v) { parameters[name] = v; }
-		public void SetInteger(string name, int v) { parameters[name] = v; }
-		public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
 		public float GetFloat(string name) { return parameters.TryGetValue(name, out object v) && v is float f ? f : 0; }
-		public int GetInteger(string name) { return parameters.TryGetValue(name, out object v) && v is int i ? i : 0; }
 
 		internal static void Advance(float dt)
 		{
@@ -95,9 +88,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
-		public bool playOnAwake = true;
-		public AudioMixerGroup outputAudioMixerGroup;
 		public float time;
 		public bool isPlaying { get; private set; }
 		public List<AudioClip> OneShots = new List<AudioClip>();
@@ -105,8 +95,6 @@ namespace UnityEngine
 		public void Play() { isPlaying = clip != null; }
 		public void Play(ulong delay) { Play(); }
 		public void Stop() { isPlaying = false; time = 0; }
-		public void Pause() { isPlaying = false; }
-		public void UnPause() { isPlaying = clip != null; }
 		public void PlayOneShot(AudioClip c) { OneShots.Add(c); }
 		public void PlayOneShot(AudioClip c, float volumeScale) { OneShots.Add(c); }
 
@@ -125,25 +113,15 @@ namespace UnityEngine
 		}
 	}
 
-	public class AudioListener : Behaviour
-	{
-		public static float volume = 1f;
-	}
 }
 
 namespace UnityEngine.Audio
 {
-	public class AudioMixerGroup : Object
-	{
-		public AudioMixer audioMixer;
-	}
-
 	/// <summary>Keeps the exposed parameters' values.</summary>
 	public class AudioMixer : Object
 	{
 		public readonly Dictionary<string, float> values = new Dictionary<string, float>();
 		public bool SetFloat(string name, float value) { values[name] = value; return true; }
 		public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
-		public AudioMixerGroup[] FindMatchingGroups(string path) { return new[] { new AudioMixerGroup { audioMixer = this, name = path } }; }
 	}
 }

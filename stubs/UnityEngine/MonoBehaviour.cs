@@ -14,14 +14,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public class WaitForSecondsRealtime : YieldInstruction
-	{
-		internal readonly float seconds;
-		public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
-	}
-
-	public class WaitForEndOfFrame : YieldInstruction { }
-	public class WaitForFixedUpdate : YieldInstruction { }
 
 	public class Coroutine : YieldInstruction
 	{
@@ -31,7 +23,6 @@ namespace UnityEngine
 		internal bool done;
 		internal int resumeFrame;
 		internal float resumeTime = -1;
-		internal float resumeRealtime = -1;
 		internal Func<bool> waitingFor;
 
 		internal Coroutine(IEnumerator routine, string methodName)
@@ -47,7 +38,6 @@ namespace UnityEngine
 			{
 				if (Engine.frame < resumeFrame) return false;
 				if (resumeTime >= 0 && Time.time < resumeTime) return false;
-				if (resumeRealtime >= 0 && Time.realtimeSinceStartup < resumeRealtime) return false;
 				if (waitingFor != null && !waitingFor()) return false;
 				return true;
 			}
@@ -56,7 +46,7 @@ namespace UnityEngine
 		/// <summary>Runs the routine up to its next yield; nested routines run in place.</summary>
 		internal void Run(MonoBehaviour owner)
 		{
-			resumeTime = resumeRealtime = -1;
+			resumeTime = -1;
 			waitingFor = null;
 			while (!done && !owner.destroyed)
 			{
@@ -80,20 +70,10 @@ namespace UnityEngine
 				if (y is IEnumerator nested) { stack.Push(nested); continue; }
 				if (y is Coroutine c) { if (c.done) continue; waitingFor = () => c.done; }
 				else if (y is WaitForSeconds w) resumeTime = Time.time + w.seconds;
-				else if (y is WaitForSecondsRealtime r) resumeRealtime = Time.realtimeSinceStartup + r.seconds;
 				else if (y is AsyncOperation op) waitingFor = () => op.isDone;
-				else if (y is CustomYieldInstruction cy) waitingFor = () => !cy.keepWaiting;
 				break;
 			}
 		}
-	}
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -104,7 +84,6 @@ namespace UnityEngine
 		readonly List<Coroutine> coroutines = new List<Coroutine>();
 		readonly List<KeyValuePair<float, string>> invokes = new List<KeyValuePair<float, string>>();
 
-		public bool useGUILayout;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Begin(routine, null); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -164,8 +143,6 @@ namespace UnityEngine
 		public void Invoke(string methodName, float time) { invokes.Add(new KeyValuePair<float, string>(Time.time + time, methodName)); }
 		public void CancelInvoke() { invokes.Clear(); }
 		public void CancelInvoke(string methodName) { invokes.RemoveAll(p => p.Value == methodName); }
-		public bool IsInvoking(string methodName) { return invokes.Exists(p => p.Value == methodName); }
 
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

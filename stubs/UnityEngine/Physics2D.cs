@@ -18,22 +18,16 @@ namespace UnityEngine
 		/// <summary>The layer table the start fills (Unity's project settings).</summary>
 		public static readonly Dictionary<string, int> Layers = new Dictionary<string, int> { { "Default", 0 } };
 		public static int NameToLayer(string name) { return Layers.TryGetValue(name, out int l) ? l : -1; }
-		public static string LayerToName(int layer) { return Layers.FirstOrDefault(p => p.Value == layer).Key ?? ""; }
-		public static int GetMask(params string[] names) { int m = 0; foreach (string n in names) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
 	}
 
 	public class Rigidbody2D : Component
 	{
 		public Vector2 velocity;
-		public float angularVelocity;
 		public float gravityScale = 1f;
 		public float mass = 1f;
-		public float drag;
-		public bool isKinematic { get { return bodyType == RigidbodyType2D.Kinematic; } set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; } }
 		public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
 		public RigidbodyConstraints2D constraints;
 		public bool simulated = true;
-		public bool freezeRotation { get { return (constraints & RigidbodyConstraints2D.FreezeRotation) != 0; } set { constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation; } }
 		public Vector2 position { get { return transform.position; } set { transform.position = new Vector3(value.x, value.y, transform.position.z); } }
 		public float rotation { get { return transform.eulerAngles.z; } set { transform.eulerAngles = new Vector3(0, 0, value); } }
 		public void AddForce(Vector2 force) { AddForce(force, ForceMode2D.Force); }
@@ -42,8 +36,6 @@ namespace UnityEngine
 			if (bodyType != RigidbodyType2D.Dynamic) return;
 			velocity += mode == ForceMode2D.Impulse ? force / mass : force / mass * Time.fixedDeltaTime;
 		}
-		public void MovePosition(Vector2 p) { position = p; }
-		public bool IsSleeping() { return false; }
 	}
 
 	public class Collider2D : Behaviour
@@ -54,8 +46,6 @@ namespace UnityEngine
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		internal bool Live { get { return enabled && !destroyed && gameObject.activeInHierarchy; } }
 		public bool IsTouching(Collider2D other) { return Live && other != null && other.Live && Physics2D.Overlap(bounds, other.bounds, 0); }
-		public bool IsTouchingLayers(int mask) { return Physics2D.Colliders().Any(c => c != this && (mask & (1 << c.gameObject.layer)) != 0 && IsTouching(c)); }
-		public bool OverlapPoint(Vector2 p) { return bounds.Contains(p); }
 		protected Vector3 Center { get { Vector3 s = transform.lossyScale; return transform.position + new Vector3(offset.x * s.x, offset.y * s.y, 0); } }
 	}
 
@@ -77,8 +67,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class PolygonCollider2D : BoxCollider2D { }
-	public class EdgeCollider2D : BoxCollider2D { }
 
 	public struct ContactPoint2D
 	{
@@ -113,12 +101,10 @@ namespace UnityEngine
 	{
 		public static Vector2 gravity = new Vector2(0, -9.81f);
 		public const int DefaultRaycastLayers = ~4;
-		public const int AllLayers = -1;
 		public static bool queriesHitTriggers = true;
 		static HashSet<(Collider2D, Collider2D)> contacts = new HashSet<(Collider2D, Collider2D)>();
-		static readonly HashSet<(Collider2D, Collider2D)> ignored = new HashSet<(Collider2D, Collider2D)>();
 
-		internal static void Reset() { contacts.Clear(); ignored.Clear(); }
+		internal static void Reset() { contacts.Clear(); }
 
 		internal static IEnumerable<Collider2D> Colliders()
 		{
@@ -133,11 +119,6 @@ namespace UnityEngine
 		internal static bool Overlap(Bounds a, Bounds b, float slack)
 		{
 			return a.min.x < b.max.x + slack && a.max.x > b.min.x - slack && a.min.y < b.max.y + slack && a.max.y > b.min.y - slack;
-		}
-
-		public static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore = true)
-		{
-			if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); } else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
 		}
 
 		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
@@ -205,7 +186,7 @@ namespace UnityEngine
 				foreach (Collider2D mine in cols.Where(c => !c.isTrigger && c.attachedRigidbody == rb))
 					foreach (Collider2D other in cols)
 					{
-						if (other.isTrigger || other.attachedRigidbody == rb || ignored.Contains((mine, other))) continue;
+						if (other.isTrigger || other.attachedRigidbody == rb) continue;
 						Bounds a = mine.bounds, b = other.bounds;
 						// Where it was before this step's move tells the side it came in by, as contacts do: one that was above or
 						// below lands (so it slides over a row of tiles, and a fast fall does not pass through), one beside is pushed back.
@@ -233,7 +214,7 @@ namespace UnityEngine
 			foreach (Collider2D a in withBody)
 				foreach (Collider2D b in cols)
 				{
-					if (a == b || a.attachedRigidbody == b.attachedRigidbody || ignored.Contains((a, b))) continue;
+					if (a == b || a.attachedRigidbody == b.attachedRigidbody) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!trigger && a.attachedRigidbody.bodyType != RigidbodyType2D.Dynamic && (b.attachedRigidbody == null || b.attachedRigidbody.bodyType != RigidbodyType2D.Dynamic)) continue;
 					if (!Overlap(a.bounds, b.bounds, trigger ? 0 : 0.05f)) continue;

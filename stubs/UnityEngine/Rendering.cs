@@ -9,17 +9,12 @@ namespace UnityEngine
 	{
 		public int width { get; protected set; }
 		public int height { get; protected set; }
-		public FilterMode filterMode;
 	}
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureFormat { RGBA32, ARGB32, RGB24 }
 
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		public void Apply() { }
 	}
 
 	public class Sprite : Object
@@ -62,9 +57,7 @@ namespace UnityEngine
 		public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
 		public bool isVisible { get; internal set; }
 		public Material material = new Material((Shader)null);
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public int sortingOrder;
-		public string sortingLayerName = "Default";
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
 		/// <summary>OnBecameVisible and OnBecameInvisible as a renderer enters or leaves the main camera's view.</summary>
@@ -94,8 +87,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite;
 		public Color color = Color.white;
-		public bool flipX;
-		public bool flipY;
 		public override Bounds bounds
 		{
 			get
@@ -107,36 +98,21 @@ namespace UnityEngine
 		}
 	}
 
-	public class MeshRenderer : Renderer { }
-	public class ParticleSystemRenderer : Renderer { }
 
 	public class LineRenderer : Renderer
 	{
 		Vector3[] points = new Vector3[2];
 		public float startWidth = 1, endWidth = 1;
 		public Color startColor = Color.white, endColor = Color.white;
-		public bool useWorldSpace = true;
 		public int positionCount { get { return points.Length; } set { Array.Resize(ref points, value); } }
 		public void SetPosition(int index, Vector3 p) { points[index] = p; }
-		public Vector3 GetPosition(int index) { return points[index]; }
-		public void SetVertexCount(int count) { positionCount = count; }
-		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
 	}
 
-	public class TrailRenderer : Renderer
-	{
-		public float time = 1;
-		public void Clear() { }
-	}
-
-	public enum LightType { Spot, Directional, Point, Area }
 
 	public class Light : Behaviour
 	{
 		public Color color = Color.white;
-		public float intensity = 1;
 		public float range = 10;
-		public LightType type = LightType.Point;
 	}
 
 	/// <summary>Orthographic; the screen is Screen.width by Screen.height pixels.</summary>
@@ -153,9 +129,7 @@ namespace UnityEngine
 			}
 			internal set { mainCamera = value; }
 		}
-		public bool orthographic = true;
 		public float orthographicSize = 5;
-		public Color backgroundColor;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		internal Bounds ViewBounds { get { return new Bounds(new Vector3(transform.position.x, transform.position.y, 0), new Vector3(orthographicSize * 2 * aspect, orthographicSize * 2, 0)); } }
 
@@ -204,7 +178,6 @@ namespace UnityEngine
 			internal Burst[] bursts = new Burst[0];
 			public void SetBursts(Burst[] b) { bursts = b; }
 			public void SetBursts(Burst[] b, int count) { bursts = b.Take(count).ToArray(); }
-			public int burstCount { get { return bursts.Length; } }
 		}
 
 		public class ShapeModule
@@ -222,41 +195,26 @@ namespace UnityEngine
 			public MinMaxCurve x, y, z;
 		}
 
-		public class MainModule
-		{
-			public MinMaxCurve startSpeed = 5, startLifetime = 5, startSize = 1;
-			public Color startColor = Color.white;
-			public bool loop = true;
-			public float duration = 5;
-		}
-
 		EmissionModule emissionModule = new EmissionModule();
 		ShapeModule shapeModule = new ShapeModule();
 		VelocityOverLifetimeModule velocityModule = new VelocityOverLifetimeModule();
-		MainModule mainModule = new MainModule();
 		public EmissionModule emission { get { return emissionModule; } }
 		public ShapeModule shape { get { return shapeModule; } }
 		public VelocityOverLifetimeModule velocityOverLifetime { get { return velocityModule; } }
-		public MainModule main { get { return mainModule; } }
 		public bool isPlaying { get; private set; }
 		public int emitted;
 		public void Play() { isPlaying = true; emitted += emissionModule.bursts.Sum(b => b.maxCount); }
 		public void Stop() { isPlaying = false; }
 		public void Clear() { }
-		public void Emit(int count) { emitted += count; }
 	}
 
 	public static class Gizmos
 	{
 		public static Color color;
 		public static void DrawCube(Vector3 center, Vector3 size) { }
-		public static void DrawWireCube(Vector3 center, Vector3 size) { }
 		public static void DrawLine(Vector3 a, Vector3 b) { }
-		public static void DrawSphere(Vector3 center, float r) { }
-		public static void DrawWireSphere(Vector3 center, float r) { }
 	}
 
-	public enum WrapMode { Once, Loop, PingPong, Default, ClampForever }
 
 	[Serializable]
 	public struct Keyframe
@@ -270,8 +228,6 @@ namespace UnityEngine
 	{
 		public Keyframe[] keys;
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-		public static AnimationCurve Linear(float t0, float v0, float t1, float v1) { return new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)); }
-		public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) { return new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1)); }
 		public float Evaluate(float t)
 		{
 			if (keys == null || keys.Length == 0) return 0;

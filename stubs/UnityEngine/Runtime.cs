@@ -20,9 +20,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get { return unscaledTime; } }
-		public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
-		internal static float levelLoadTime;
-		public static int frameCount { get { return Engine.frame; } }
 
 		internal static void Advance()
 		{
@@ -35,7 +32,7 @@ namespace UnityEngine
 		{
 			timeScale = 1f;
 			fixedDeltaTime = Engine.FrameTime;
-			time = unscaledTime = levelLoadTime = frameDelta = 0;
+			time = unscaledTime = frameDelta = 0;
 		}
 	}
 
@@ -88,8 +85,6 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return GetKeyUp(Name(key)); }
 		public static bool GetMouseButton(int button) { return GetKey("mouse " + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown("mouse " + button); }
-		public static bool GetMouseButtonUp(int button) { return GetKeyUp("mouse " + button); }
-		public static bool anyKeyDown { get { return thisFrame.Any(k => !lastFrame.Contains(k)); } }
 	}
 
 	public static class Debug
@@ -100,7 +95,6 @@ namespace UnityEngine
 		static void Write(string s) { Logged.Add(s); if (Echo) Console.WriteLine(s); }
 		public static void Log(object message) { Write(message == null ? "Null" : message.ToString()); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogWarning(object message) { Write("Warning: " + message); }
 		public static void LogError(object message) { Write("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { Write("Exception: " + e); }
@@ -136,12 +130,6 @@ namespace UnityEngine
 		public static int width = 1280;
 		public static int height = 720;
 		public static bool fullScreen;
-		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-	}
-
-	public static class Cursor
-	{
-		public static bool visible = true;
 	}
 
 	/// <summary>Kept as a JSON file under Application.persistentDataPath.</summary>
@@ -161,11 +149,8 @@ namespace UnityEngine
 		public static bool HasKey(string key) { return Load().ContainsKey(key); }
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void SetString(string key, string value) { Set(key, value); }
 		public static int GetInt(string key, int d = 0) { return Load().TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : d; }
 		public static float GetFloat(string key, float d = 0) { return Load().TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : d; }
-		public static string GetString(string key, string d = "") { return Load().TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : d; }
-		public static void DeleteAll() { if (File.Exists(FilePath)) File.Delete(FilePath); }
 		public static void Save() { }
 	}
 
@@ -201,7 +186,6 @@ namespace UnityEngine
 		}
 
 		public static T FromJson<T>(string json) { return (T)FromNode(JsonNode.Parse(json), typeof(T), null); }
-		public static void FromJsonOverwrite(string json, object target) { FromNode(JsonNode.Parse(json), target.GetType(), target); }
 
 		static object FromNode(JsonNode n, Type t, object target)
 		{

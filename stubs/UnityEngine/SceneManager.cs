@@ -23,8 +23,6 @@ namespace UnityEngine.SceneManagement
 		internal int handle;
 		public string name { get; internal set; }
 		public int buildIndex { get; internal set; }
-		public bool isLoaded { get { int h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
-		public bool IsValid() { return handle != 0; }
 		public static bool operator ==(Scene a, Scene b) { return a.handle == b.handle; }
 		public static bool operator !=(Scene a, Scene b) { return a.handle != b.handle; }
 		public override bool Equals(object o) { return o is Scene s && s.handle == handle; }
@@ -45,7 +43,6 @@ namespace UnityEngine.SceneManagement
 		public static void Register(string name, Action<string> build) { builders[name] = build; }
 		/// <summary>The builder used for any name that has none of its own (the level builder).</summary>
 		public static void RegisterDefault(Action<string> build) { anyBuilder = build; }
-		public static bool Known(string name) { return builders.ContainsKey(Short(name)) || anyBuilder != null; }
 
 		internal static void Reset()
 		{
@@ -59,7 +56,6 @@ namespace UnityEngine.SceneManagement
 		static Scene NewScene(string name) { return new Scene { handle = ++handles, name = name, buildIndex = handles }; }
 
 		public static Scene GetActiveScene() { return active; }
-		public static int sceneCount { get { return loaded.Count; } }
 
 		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
 		public static void LoadScene(string name, LoadSceneMode mode) { Load(Short(name), mode); }
@@ -120,7 +116,6 @@ namespace UnityEngine.SceneManagement
 			if (build == null) Debug.Log("Scene '" + name + "' is not registered: an empty scene is loaded.");
 			try { Engine.Build(() => { if (build != null) build(name); }); }
 			finally { Engine.sceneForNewObjects = mode == LoadSceneMode.Single ? scene : before; }
-			Time.levelLoadTime = Time.time;
 			if (mode == LoadSceneMode.Single)
 				foreach (MonoBehaviour mb in Engine.behaviours.ToArray())
 					if (!mb.destroyed && mb.awoken && mb.gameObject.activeInHierarchy) Engine.Call(mb, "OnLevelWasLoaded", scene.buildIndex, true);

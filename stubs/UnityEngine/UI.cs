@@ -1,4 +1,4 @@
-// Stand-in for Unity (not the engine): UI Text, Image, Canvas and RectTransform, and the EventSystem with EventTrigger; values only.
+// Stand-in for Unity (not the engine): UI Text, Canvas and RectTransform, and the EventSystem with EventTrigger; values only.
 using System;
 using System.Collections.Generic;
 
@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public class RectTransform : Transform
 	{
-		public Vector2 sizeDelta;
-		public Vector2 anchoredPosition;
 	}
 
 	public class Canvas : Behaviour
@@ -18,22 +16,12 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-
-	public class UnityEvent
-	{
-		readonly List<UnityAction> listeners = new List<UnityAction>();
-		public void AddListener(UnityAction a) { listeners.Add(a); }
-		public void RemoveAllListeners() { listeners.Clear(); }
-		public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
-	}
 
 	public class UnityEvent<T0>
 	{
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> a) { listeners.Add(a); }
-		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke(T0 arg) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg); }
 	}
 }
@@ -49,30 +37,6 @@ namespace UnityEngine.UI
 	public class Text : Graphic
 	{
 		public string text = "";
-		public int fontSize = 14;
-	}
-
-	public class Image : Graphic
-	{
-		public Sprite sprite;
-		public float fillAmount = 1f;
-	}
-
-	public class Selectable : Behaviour
-	{
-		public bool interactable = true;
-		public void Select() { EventSystems.EventSystem.current?.SetSelectedGameObject(gameObject); }
-	}
-
-	public class Button : Selectable
-	{
-		public Events.UnityEvent onClick = new Events.UnityEvent();
-	}
-
-	public class Slider : Selectable
-	{
-		public float value;
-		public float minValue, maxValue = 1;
 	}
 
 	public static class LayoutRebuilder
@@ -115,7 +79,6 @@ namespace UnityEngine.EventSystems
 		static EventSystem currentSystem;
 		public static EventSystem current { get { return currentSystem != null ? currentSystem : (currentSystem = FindObjectOfType<EventSystem>()); } set { currentSystem = value; } }
 		public GameObject currentSelectedGameObject { get; private set; }
-		public GameObject firstSelectedGameObject;
 
 		public void SetSelectedGameObject(GameObject go)
 		{
