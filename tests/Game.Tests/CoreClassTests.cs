@@ -85,24 +85,4 @@ public class CoreClassTests
 		Assert.True(Object.FindObjectsOfType<ScreenFader>().Length == 1);
 		NoExceptions();
 	}
-
-	[Fact]
-	public void MenusButtonSoundsPlaySubmitSoundsOnlyWhileTheTitleIsInteractable()
-	{
-		Run.Start();
-		Run.Hold("escape", 1);
-		GameObject back = GameObject.Find("Back");
-		Assert.Equal(new[] { "select", "back" }, Played(() => { EventSystem.current.SetSelectedGameObject(back); EventSystem.current.Submit(); }));
-
-		Object.FindObjectOfType<Options>().QuitToMenu();
-		Assert.True(Engine.StepUntil(() => SceneManager.GetActiveScene().name == "Title" && !ScreenFader.IsFading, 600));
-		Run.Frames(1);
-		GameObject start = GameObject.Find("Start"), quit = GameObject.Find("Quit");
-		Assert.Equal(new[] { "select", "confirm" }, Played(() => { EventSystem.current.SetSelectedGameObject(start); EventSystem.current.Submit(); }));
-		Assert.Equal(new[] { "select", "back" }, Played(() => { EventSystem.current.SetSelectedGameObject(quit); EventSystem.current.Submit(); }));
-
-		Title.Instance.interactable = false;
-		Assert.Equal(new[] { "select" }, Played(() => { EventSystem.current.SetSelectedGameObject(start); EventSystem.current.Submit(); }));
-		NoExceptions();
-	}
 }

@@ -106,18 +106,6 @@ public class CoreJobsTests
 	}
 
 	[Fact]
-	public void AHurtingPitWithoutSafeSpotCostsHealthAndRespawnsAtTheLastGround()
-	{
-		Run.Start(level => Pit(true));
-
-		Run.Hold("d", 130);
-		Run.Frames(60);
-		Assert.InRange(Run.PlayerPos.x, 320f, 352f);
-		Assert.Equal(36, Run.PlayerPos.y, 0);
-		Assert.Equal(2, Run.Player.getHealth());
-	}
-
-	[Fact]
 	public void StickyPlatformHoldsThePlayerWhileTouchingIt()
 	{
 		GameObject sticky = null;

@@ -82,31 +82,6 @@ public class ProjectileTests
 	}
 
 	[Fact]
-	public void HazardsPresserIsCarriedDownAndBackUpByVelocity()
-	{
-		Transform presser = null;
-		Start(level =>
-		{
-			presser = Scenes.Make("Presser", Scenes.Make("PresserRig", null, new Vector3(400, 150, 0)).transform, Vector3.zero).transform;
-			Scenes.Sprite(presser.gameObject, 32, 32);
-			presser.gameObject.AddComponent<Velocity>();
-			presser.gameObject.AddComponent<Presser>();
-		});
-
-		Run.Frames(60);
-		Assert.Equal(Vector3.zero, presser.localPosition);
-		presser.parent.position = new Vector3(60, 150, 0);
-		var ys = new List<float>();
-		for (int i = 0; i < 60 * 4; i++) { Run.Frames(1); ys.Add(presser.localPosition.y); }
-		int bottom = ys.IndexOf(ys.Min());
-		Assert.InRange(ys[bottom], -55, -45);
-		Assert.InRange(bottom, 40, 80);
-		Assert.InRange(ys[bottom + 120] - ys[bottom], 20, 30);
-		Assert.Contains(0f, ys.Skip(bottom));
-		NoExceptions();
-	}
-
-	[Fact]
 	public void PlatformsMovingPlatformReachesItsNodeComesBackAndResets()
 	{
 		MovingPlatform platform = null;

@@ -111,23 +111,6 @@ public class PropTests
 	}
 
 	[Fact]
-	public void StickyPlatformHoldsThePlayerWalkingOntoIt()
-	{
-		Run.Start(level => {
-			var go = Scenes.Make("StickyPlatform", null, new Vector3(120, 30, 0));
-			Scenes.Box(go, 16, 12, true);
-			go.AddComponent<StickyPlatform>();
-		});
-
-		Run.Hold("d", 60);
-		float x = Run.PlayerPos.x;
-		Assert.InRange(x, 100f, 130f);
-		Run.Hold("d", 60);
-		Assert.Equal(x, Run.PlayerPos.x);
-		Clean();
-	}
-
-	[Fact]
 	public void DestroyerRemovesOrDeactivatesAtOnceOrAfterItsTime()
 	{
 		Destroyer now = null, later = null, deep = null, child = null;

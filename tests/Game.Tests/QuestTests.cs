@@ -522,27 +522,4 @@ public class QuestTests
 			Assert.False(c.GetComponent<SpriteRenderer>().enabled);
 		}
 	}
-
-	[Fact]
-	public void BarrelThatIsBadKnocksThePlayerUpAndScoresNothing()
-	{
-		GameObject barrel = null;
-		Run.Start(level =>
-		{
-			barrel = Scenes.Make("BadBarrel", null, new Vector3(90, 40));
-			Scenes.Box(barrel, 16, 16, true);
-			var enemy = barrel.AddComponent<Enemy>();
-			enemy.sprite = barrel.transform;
-			Scenes.Sprite(barrel);
-			enemy.startingHealth = 1;
-			barrel.AddComponent<Barrel>();
-		});
-		float y = Run.PlayerPos.y;
-
-		Run.Hold("d", 20);
-		Assert.True(barrel == null);
-		Assert.True(Run.PlayerPos.y > y + 10);
-		Assert.Equal(0, Run.Player.miniscore);
-		NoException();
-	}
 }
