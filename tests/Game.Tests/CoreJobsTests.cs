@@ -77,19 +77,14 @@ public class CoreJobsTests
 		Assert.Empty(Object.FindObjectsOfType<Bullet>());
 	}
 
-	static void Pit(bool dmg)
-	{
-		var pit = Scenes.Make("Pit", null, new Vector3(368, -30, 0));
-		Scenes.Box(pit, 48, 16, true);
-		pit.AddComponent<DieOnHit>().dmg = dmg;
-	}
-
 	[Fact]
 	public void PitsRespawnThePlayerAtTheSafeSpotItPassed()
 	{
 		Run.Start(level =>
 		{
-			Pit(false);
+			var pit = Scenes.Make("Pit", null, new Vector3(368, -30, 0));
+			Scenes.Box(pit, 48, 16, true);
+			pit.AddComponent<DieOnHit>().dmg = false;
 			var safe = Scenes.Make("SafeSpot", null, new Vector3(200, 32, 0));
 			Scenes.Box(safe, 16, 16, true);
 			safe.AddComponent<SafeSpot>();

@@ -188,14 +188,20 @@ public class EnemyTests
 	[Fact]
 	public void HoeLungesAtThePlayerLeavingAfterimages()
 	{
+		Lunges<Hoe>("HoeJump", (h, streak) => h.streak = streak);
+	}
+
+	/// <summary>Hoe and Scythe share one pattern: the attack plays, a lunge at the player after a wait, four afterimages, a hit.</summary>
+	static void Lunges<T>(string attack, System.Action<T, Transform> setStreak) where T : MonoBehaviour
+	{
 		Enemy e = null;
 		Run.Start(_ =>
 		{
-			e = Foe("Hoe", 110, 32, 1, 5000);
+			e = Foe(typeof(T).Name, 110, 32, 1, 5000);
 			e.gameObject.AddComponent<TowardsPlayer>();
-			e.gameObject.AddComponent<Hoe>().streak = Streak();
+			setStreak(e.gameObject.AddComponent<T>(), Streak());
 		});
-		Assert.Equal("HoeJump", Anim(e));
+		Assert.Equal(attack, Anim(e));
 		Assert.Equal(110, e.transform.position.x, 1);
 		Assert.True(Until(() => Count("Streak(Clone)") == 4, 60));
 		Assert.True(e.transform.position.x < 100);
@@ -248,19 +254,7 @@ public class EnemyTests
 	[Fact]
 	public void ScytheLungesAtThePlayerLeavingAfterimages()
 	{
-		Enemy e = null;
-		Run.Start(_ =>
-		{
-			e = Foe("Scythe", 110, 32, 1, 5000);
-			e.gameObject.AddComponent<TowardsPlayer>();
-			e.gameObject.AddComponent<Scythe>().streak = Streak();
-		});
-		Assert.Equal("ScytheAttack", Anim(e));
-		Assert.Equal(110, e.transform.position.x, 1);
-		Assert.True(Until(() => Count("Streak(Clone)") == 4, 60));
-		Assert.True(e.transform.position.x < 100);
-		Assert.True(Until(() => Run.Player.getHealth() == 2, 60));
-		Clean();
+		Lunges<Scythe>("ScytheAttack", (s, streak) => s.streak = streak);
 	}
 
 	[Fact]
