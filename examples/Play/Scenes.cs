@@ -39,7 +39,6 @@ namespace Play
 			LayerMask.Layers["Solid"] = Solid;
 			LayerMask.Layers["OneWay"] = OneWay;
 			LayerMask.Layers["Player"] = PlayerLayer;
-			Physics2D.gravity = new Vector2(0, -1000);
 			Screen.width = 1280;
 			Screen.height = 720;
 			Resources.Assets["Sounds/MasterAudio"] = new AudioMixer { name = "MasterAudio" };

@@ -205,6 +205,16 @@ public class BossTests1
 		mokou.wall1 = Wall("Wall1", 8);
 		mokou.wall2 = Wall("Wall2", 330);
 		mokou.wall3 = Wall("Wall3", 600);
+		// Her arena, where her flights and eruptions set her down: ground whose top is at y 1561, walled at both ends.
+		void Arena(float x, float y, float w, float h)
+		{
+			var ground = Scenes.Make("Arena", null, new Vector3(x, y));
+			ground.layer = Scenes.Solid;
+			Scenes.Box(ground, w, h);
+		}
+		Arena(10, 1361, 800, 400);
+		Arena(-370, 1661, 40, 200);
+		Arena(390, 1661, 40, 200);
 		mokou.bgmusic = Scenes.Make("BGMusic").transform;
 		var lever = Scenes.Make("Lever", null, new Vector3(300, 40));
 		Scenes.Sprite(lever);
@@ -245,9 +255,15 @@ public class BossTests1
 		Assert.True(Fired("Fireball", 700) > 0);
 		Assert.Equal(Locale.Instance.Translate("bamboo_mokou_19"), Spellcard);
 		Assert.True(Count("Streak") > 0);
+		Rigidbody2D body = mokou.GetComponent<Rigidbody2D>();
+		// Struck once her flight has set her down in her arena.
+		Assert.True(Engine.StepUntil(() => mokou.transform.position.y == 1576 && body.velocity == Vector2.zero, 900));
 		Drain(enemy, 400);
 		Assert.True(Fired("Light", 300) > 0);
 		Assert.Equal(Locale.Instance.Translate("bamboo_mokou_20"), Spellcard);
+		// Each eruption drops her back into her arena, where she is struck again.
+		Assert.True(Engine.StepUntil(() => mokou.GetComponent<BoxCollider2D>().enabled && body.velocity.y == 0, 300));
+		Assert.Equal(1576, mokou.transform.position.y, 1);
 
 		Drain(enemy, 20);
 		Assert.False(Healthbar.enabled);
@@ -260,6 +276,10 @@ public class BossTests1
 		Run.Frames(240);
 		Assert.True(mokou.GetComponent<NPC>().enabled);
 		Assert.Equal("music0", Music.clip.name);
+		GameFlow.Instance.player.position = mokou.transform.position + new Vector3(20, 0);
+		Run.Hold("mouse0", 1);
+		Run.Frames(60);
+		Assert.Equal(Locale.Instance.Translate("bamboo_mokou_12"), Object.FindObjectOfType<Dialogue>().text.GetComponent<UnityEngine.UI.Text>().text);
 		NoExceptions();
 	}
 
@@ -606,6 +626,12 @@ public class BossTests1
 		// The player climbs the falling stones above the start.
 		GameFlow.Instance.player.position = new Vector3(100, 160);
 		Assert.True(Fired("Indicator", 200) > 0);
+		// Her chase dive: set 200 above the player, she drops about 50 in its first half second, still within reach.
+		Rigidbody2D body = aya.GetComponent<Rigidbody2D>();
+		Assert.True(Engine.StepUntil(() => body.gravityScale == 40, 900));
+		float from = aya.transform.position.y;
+		Run.Frames(30);
+		Assert.InRange(from - aya.transform.position.y, 30, 100);
 		Drain(enemy);
 		Assert.True(Fired("CrowBig", 700) > 0);
 		Drain(enemy);

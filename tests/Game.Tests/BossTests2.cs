@@ -115,6 +115,7 @@ public class BossTests2
 	{
 		var go = Body("Tewi", new Vector3(1000, 640, 0));
 		go.GetComponent<Rigidbody2D>().gravityScale = 40;
+		go.GetComponent<Rigidbody2D>().mass = 2000;
 		go.GetComponent<Enemy>().startingHealth = 20;
 		go.AddComponent<NPC>().enabled = false;
 		tewi = go.AddComponent<Tewi>();

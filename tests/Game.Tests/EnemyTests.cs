@@ -141,7 +141,7 @@ public class EnemyTests
 			ledge.layer = Scenes.Solid;
 			Scenes.Box(ledge, 64, 16);
 			frog = Scenes.Make("Frog", null, new Vector3(200, 940, 0));
-			frog.AddComponent<Rigidbody2D>();
+			frog.AddComponent<Rigidbody2D>().gravityScale = 50;
 			frog.AddComponent<CircleCollider2D>().radius = 8;
 			frog.AddComponent<Frog>();
 		});
@@ -198,6 +198,7 @@ public class EnemyTests
 		Run.Start(_ =>
 		{
 			e = Foe(typeof(T).Name, 110, 32, 1, 5000);
+			e.GetComponent<Rigidbody2D>().gravityScale = 100;
 			e.gameObject.AddComponent<TowardsPlayer>();
 			setStreak(e.gameObject.AddComponent<T>(), Streak());
 		});

@@ -337,7 +337,7 @@ public class QuestTests
 	{
 		JuggleGuy guy = null;
 		// A ball kept up for ten seconds: the player's juggling, as a slow fall.
-		Run.Start(level => guy = Juggler(0.0025f));
+		Run.Start(level => guy = Juggler(0.25f));
 
 		Talk();
 		Assert.True(guy.scoreboard.enabled);
@@ -362,7 +362,7 @@ public class QuestTests
 	public void JuggleGuyLosesWhenTheBallLandsBeforeTenSeconds()
 	{
 		JuggleGuy guy = null;
-		Run.Start(level => guy = Juggler(1));
+		Run.Start(level => guy = Juggler(100));
 
 		Talk();
 		Assert.True(Engine.StepUntil(() => Object.FindObjectOfType<Dialogue>() != null, 120));
