@@ -65,6 +65,21 @@ public class Suwako : MonoBehaviour
                 StartCoroutine(Wheat());
             }
         }
+
+        if(stage == 1)
+        {
+            if(spellcounter1 > 0f)
+            {
+                spellcounter1 = -3;
+                StartCoroutine(Frogspawn());
+            }
+
+            if(spellcounter2 > 0f)
+            {
+                spellcounter2 = -3;
+                StartCoroutine(Snakesmash());
+            }
+        }
         
 
 

@@ -480,7 +480,7 @@ public class BossTests2
 	}
 
 	[Fact]
-	public void SuwakoFightAsFarAsItsCodeGoes()
+	public void SuwakoFight()
 	{
 		Run.Start(BuildSuwako);
 		Enemy enemy = suwako.GetComponent<Enemy>();
@@ -500,13 +500,8 @@ public class BossTests2
 		Run.Frames(60);
 		Assert.Contains("Wind God", GUIHelper.Instance.SpellcardName.GetComponent<UnityEngine.UI.Text>().text);
 
-		// Stage 1 has no logic: no attack starts any more; Frogspawn and Snakesmash are started by nothing.
-		Run.Frames(120);
-		int wheat = Count("WheatRise"), marks = Count("Indicator");
-		Run.Frames(400);
-		Assert.Equal(wheat, Count("WheatRise"));
-		Assert.Equal(marks, Count("Indicator"));
-		Assert.Equal(0, Count("FrogBounce") + Count("Snakesmash"));
+		// Her second bar: frogs bounce in and snakes smash through.
+		Assert.True(Engine.StepUntil(() => Count("FrogBounce") > 1 && Count("Snakesmash") > 1, 600));
 		NoExceptions();
 	}
 
