@@ -48,6 +48,7 @@ namespace Play
 			string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (w.Length == 0) return true;
 			int frames = w.Length > 1 && int.TryParse(w[w.Length - 1], out int f) ? f : 1;
+			if ((w[0] == "ExitPause" || w[0] == "QuitToMenu") && UnityEngine.Object.FindObjectOfType<Options>() == null) { Console.WriteLine("no pause menu is open"); return true; }
 			switch (w[0])
 			{
 				case "quit": return false;

@@ -37,4 +37,18 @@ public class StartTests
 		Assert.True(Run.Player.canDoubleJump);
 		Assert.Equal("music1", PersistentDataManager.Instance.GetComponent<AudioSource>().clip.name);
 	}
+
+	[Fact]
+	public void PauseMenuLinesTypedWithNoMenuOpenSayNoneIsOpenAndGoOn()
+	{
+		Run.Start();
+		var output = new StringWriter();
+		TextWriter was = System.Console.Out;
+		System.Console.SetOut(output);
+		try { Assert.True(Play.Program.Run("QuitToMenu")); }
+		finally { System.Console.SetOut(was); }
+
+		Assert.Equal("no pause menu is open", output.ToString().Trim());
+		Assert.Equal("BambooForestLevel", SceneManager.GetActiveScene().name);
+	}
 }
