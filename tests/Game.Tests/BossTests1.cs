@@ -206,15 +206,9 @@ public class BossTests1
 		mokou.wall2 = Wall("Wall2", 330);
 		mokou.wall3 = Wall("Wall3", 600);
 		// Her arena, where her flights and eruptions set her down: ground whose top is at y 1561, walled at both ends.
-		void Arena(float x, float y, float w, float h)
-		{
-			var ground = Scenes.Make("Arena", null, new Vector3(x, y));
-			ground.layer = Scenes.Solid;
-			Scenes.Box(ground, w, h);
-		}
-		Arena(10, 1361, 800, 400);
-		Arena(-370, 1661, 40, 200);
-		Arena(390, 1661, 40, 200);
+		BossTests2.Floor(-390, 410, 1561);
+		BossTests2.Block("Arena", -370, 1661, 40, 200);
+		BossTests2.Block("Arena", 390, 1661, 40, 200);
 		mokou.bgmusic = Scenes.Make("BGMusic").transform;
 		var lever = Scenes.Make("Lever", null, new Vector3(300, 40));
 		Scenes.Sprite(lever);

@@ -46,7 +46,7 @@ public class BossTests2
 	static Transform P(string name, Type part) { return P(name, null, part); }
 
 	/// <summary>A Solid block; its collider on or off, its object active or not.</summary>
-	static Transform Block(string name, float x, float y, float w, float h, bool on = true, bool active = true)
+	internal static Transform Block(string name, float x, float y, float w, float h, bool on = true, bool active = true)
 	{
 		var go = Scenes.Make(name, null, new Vector3(x, y, 0));
 		go.layer = Scenes.Solid;
@@ -56,7 +56,7 @@ public class BossTests2
 	}
 
 	/// <summary>Ground whose top is at y from x0 to x1, deep enough that falling bodies stay on it.</summary>
-	static void Floor(float x0, float x1, float top) { Block("Floor", (x0 + x1) / 2, top - 200, x1 - x0, 400); }
+	internal static void Floor(float x0, float x1, float top) { Block("Floor", (x0 + x1) / 2, top - 200, x1 - x0, 400); }
 
 	static readonly AnimationCurve Curve = new AnimationCurve(new Keyframe(0, 10), new Keyframe(1, 10));
 
