@@ -79,9 +79,9 @@ public class CameraHandler1 : MonoBehaviour
               }
               else
               {
-                     // In cutscene mode currentLookAheadX is overwritten with the player's local
-                     // x. That value becomes the starting look-ahead once cutscene is cleared.
-                     currentLookAheadX =target.localPosition.x;
+                     // In cutscene mode currentLookAheadX follows the held camera's offset from the
+                     // focus area, so the camera eases on from where it was once cutscene is cleared.
+                     currentLookAheadX =transform.position.x-focusArea.centre.x;
               }
 
               

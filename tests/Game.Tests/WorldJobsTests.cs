@@ -311,6 +311,10 @@ public class WorldJobsTests
 		focus.cutscene = true;
 		Run.Hold("d", 30);
 		Assert.Equal(x, focus.transform.position.x);
+		// Once the cutscene ends the camera eases on from where it was held.
+		focus.cutscene = false;
+		Run.Frames(1);
+		Assert.InRange(focus.transform.position.x - x, 0f, 20f);
 		NoExceptions();
 	}
 
