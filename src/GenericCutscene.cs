@@ -38,10 +38,10 @@ public class GenericCutscene : MonoBehaviour {
     void OnTriggerEnter2D(Collider2D other)
     {
         
-        X = startX;
-        Y = startY;
         if (other.gameObject.name == "Player" && !activated)
         {
+            X = startX;
+            Y = startY;
             GameFlow.Instance.SetCamera(startY,startY,startX,startX);
             activated = true;
             StartCoroutine(Cutscene());
@@ -61,7 +61,8 @@ public class GenericCutscene : MonoBehaviour {
         GameFlow.Instance.setTimeScale(0f);
 
         // time is lowered by 2 before the step size is computed. E.g. time 4 becomes 2, giving
-        // (int)(2/0.1) = 20 steps; a start x of 0 and end x of 200 then move 10 per tick.
+        // (int)(2/0.1) = 20 steps; a start x of 0 and end x of 200 then move 10 per tick. There is
+        // at least one step, and each moves at least 1.
         time -= 2;
         yield return new WaitForSeconds(1f);
 
@@ -74,12 +75,12 @@ public class GenericCutscene : MonoBehaviour {
                 // passes its end, and the pan ends when both have.
                 if (X < endX)
                 {
-                    X += (endX - startX) / (int)(time / 0.1);
+                    X += Mathf.Max((endX - startX) / Mathf.Max((int)(time / 0.1), 1), 1);
                 }
 
                 if (Y < endY)
                 {
-                    Y += (endY - startY) / (int)(time / 0.1);
+                    Y += Mathf.Max((endY - startY) / Mathf.Max((int)(time / 0.1), 1), 1);
                 }
 
 

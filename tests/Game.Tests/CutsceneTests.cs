@@ -413,6 +413,27 @@ public class CutsceneTests
 		NoException();
 	}
 
+	[Theory]
+	[InlineData(2, 200)] // the default time leaves no time to pan: one step
+	[InlineData(4, 110)] // a span shorter than the 20 steps
+	public void GenericCutsceneEndsWithItsDefaultTimeOrAShortSpan(int time, int endY)
+	{
+		Run.Start(level =>
+		{
+			var pan = At<GenericCutscene>(200, true);
+			pan.startX = 100;
+			pan.startY = 100;
+			pan.endX = 300;
+			pan.endY = endY;
+			pan.time = time;
+		});
+
+		for (int i = 0; i < 200 && !Run.Player.stopped; i++) Run.Hold("d", 1);
+		Assert.True(Engine.StepUntil(() => GameFlow.Instance.timeScale == 1, 400));
+		Assert.Equal(800, Camera.maxX);
+		NoException();
+	}
+
 	[Fact]
 	public void SuwaStart()
 	{
