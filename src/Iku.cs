@@ -83,7 +83,7 @@ public class Iku : MonoBehaviour
     private void Cutscene1Callback()
     {
         Wall1.gameObject.SetActive(true);
-        Wall2.gameObject.SetActive(false);
+        Wall2.gameObject.SetActive(true);
         enemy.doesDamage = true;
         enemy.takeDamage = true;
         PersistentDataManager.Instance.SetClip(Resources.Load("Music/iku") as AudioClip, 1f);
@@ -116,7 +116,7 @@ public class Iku : MonoBehaviour
     {
         GetComponent<Enemy>().takeDamage = false;
         yield return new WaitForSeconds(1.2f);
-        GetComponent<Enemy>().takeDamage = true;
+        GetComponent<Enemy>().takeDamage = state != "Dead";
     }
 
     private void FightDone()
@@ -134,7 +134,7 @@ public class Iku : MonoBehaviour
     {
         global::GameFlow.Instance.ResetCamera();
         Wall1.gameObject.SetActive(false);
-        Wall1.gameObject.SetActive(false);
+        Wall2.gameObject.SetActive(false);
         StartCoroutine(Quest());
     }
 

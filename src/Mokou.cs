@@ -313,6 +313,7 @@ public class Mokou : MonoBehaviour {
 				animator.Play(Animator.StringToHash(aniPre + "Dead"));
 				StartCoroutine(Done());
 				if (fly != null) StopCoroutine(fly);
+				GetComponent<BoxCollider2D>().enabled = true;
 				GetComponent<Rigidbody2D>().gravityScale = 300f;
 				transform.position = new Vector3(transform.position.x, Mathf.Min(1576.7f, transform.position.y), 0f);
 				stage = 5f;

@@ -116,7 +116,7 @@ public class Tenshi : MonoBehaviour {
 		if(state != "Cutscene1" && state != "Dead"){
 			GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth()/enemy.startingHealth);
 		}
-		if(enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0){
+		if(enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0 && state != "Dead"){
 			NoHealth();
 		}
 		
@@ -861,7 +861,7 @@ public class Tenshi : MonoBehaviour {
 		Vector3 center = GameFlow.Instance.player.position;
 		float radius = UnityEngine.Random.Range(70,120);
 		
-		for(int i = 0; i<UnityEngine.Random.Range(3,4); i++){
+		for(int i = 0; i<UnityEngine.Random.Range(3,5); i++){
 			SoundEffects.Instance.MakeSound("rock");
 			Vector3 pos = RandomCircle(center,radius);
 			Quaternion rot = Quaternion.LookRotation (Vector3.forward, pos-center);
@@ -1026,7 +1026,7 @@ public class Tenshi : MonoBehaviour {
 	IEnumerator NoDamage(){
 		GetComponent<Enemy>().takeDamage = false;
 		yield return new WaitForSeconds(1.2f);
-		GetComponent<Enemy>().takeDamage = true;
+		GetComponent<Enemy>().takeDamage = state != "Dead";
 	}
 	
 	

@@ -171,7 +171,7 @@ public class Tewi : MonoBehaviour {
         }
         GetComponent<BoxCollider2D>().enabled = true;
         animator.Play(Animator.StringToHash("Tewi"));
-        state = "Idle";
+        if (state != "Dead") state = "Idle";
     }
 
     IEnumerator SmallJump() {
@@ -183,7 +183,7 @@ public class Tewi : MonoBehaviour {
         GetComponent<Rigidbody2D>().gravityScale = 120;
         yield return new WaitForSeconds(0.4f);
         GetComponent<Rigidbody2D>().gravityScale = 40;
-        state = "Idle";
+        if (state != "Dead") state = "Idle";
     }
 
     IEnumerator SpawnMobs() {
@@ -196,7 +196,7 @@ public class Tewi : MonoBehaviour {
         } else {
             mobs = 1;
         }
-        while (mobs > 0) {
+        while (mobs > 0 && state != "Dead") {
             float r = Random.value;
             float x = Random.Range(880, 1250);
             if (Random.value < 0.3f) {

@@ -259,7 +259,10 @@ public class BossTests1
 		Assert.True(Engine.StepUntil(() => mokou.GetComponent<BoxCollider2D>().enabled && body.velocity.y == 0, 300));
 		Assert.Equal(1576, mokou.transform.position.y, 1);
 
+		// The final blow mid-eruption, while her body's collider is off.
+		Assert.True(Engine.StepUntil(() => !mokou.GetComponent<BoxCollider2D>().enabled, 600));
 		Drain(enemy, 20);
+		Assert.True(mokou.GetComponent<BoxCollider2D>().enabled);
 		Assert.False(Healthbar.enabled);
 		Assert.Equal(1, GameFlow.switches[2]);
 		Assert.Same(mokou.lever.GetComponent<Lever>().right, mokou.lever.GetComponent<SpriteRenderer>().sprite);
@@ -269,6 +272,7 @@ public class BossTests1
 		Assert.True(Run.Player.canDoubleJump);
 		Run.Frames(240);
 		Assert.True(mokou.GetComponent<NPC>().enabled);
+		Assert.Equal(1576, mokou.transform.position.y, 1);
 		Assert.Equal("music0", Music.clip.name);
 		GameFlow.Instance.player.position = mokou.transform.position + new Vector3(20, 0);
 		Run.Hold("mouse0", 1);
@@ -410,6 +414,7 @@ public class BossTests1
 		iku.Wall1.GetComponent<BoxCollider2D>().enabled = true;
 		iku.Wall1.gameObject.SetActive(false);
 		iku.Wall2 = Wall("Wall2", 330);
+		iku.Wall2.gameObject.SetActive(false);
 		iku.spellcardFace = Scenes.Blank();
 		iku.SkyBg = Scenes.Sprite(Scenes.Make("SkyBg"), 480, 270).transform;
 	}
@@ -425,16 +430,17 @@ public class BossTests1
 		Assert.True(Talking);
 		ClickThrough();
 		Assert.True(iku.Wall1.gameObject.activeSelf);
-		Assert.False(iku.Wall2.gameObject.activeSelf);
+		Assert.True(iku.Wall2.gameObject.activeSelf);
 		Assert.Equal("iku", Music.clip.name);
 		Assert.True(Healthbar.enabled);
 		Assert.Equal(3070, Cam.maxX);
 		Assert.Equal(1, Strike(enemy));
 
-		Drain(enemy, 30);
+		// Her closing line clicked away at once: the quest's disable comes before NoDamage's 1.2 s are out.
+		Drain(enemy);
 		Assert.False(Healthbar.enabled);
 		ClickThrough();
-		Assert.False(iku.Wall1.gameObject.activeSelf);
+		Assert.False(iku.Wall1.gameObject.activeSelf || iku.Wall2.gameObject.activeSelf);
 		Assert.Equal(800, Cam.maxX);
 		Run.Frames(120);
 		Assert.True(iku.GetComponent<NPC>().enabled);

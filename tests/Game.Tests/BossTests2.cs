@@ -153,6 +153,9 @@ public class BossTests2
 		Strike(tewi.transform);
 		Assert.Equal(19, enemy.GetHealth());
 		enemy.SetHealth(1);
+		// A wave of bunnies, one a second, is under way when she falls; its first is out and solid.
+		tewi.counter = 9.5f;
+		Run.Frames(40);
 		List<Vector3> mobs = tewi.bunnies.Cast<Transform>().Select(t => t.position).ToList();
 		Strike(tewi.transform);
 		Assert.Equal("Dead", tewi.state);
@@ -162,6 +165,7 @@ public class BossTests2
 		foreach (Vector3 m in mobs) Assert.Contains(bursts, b => (b - m).magnitude < 60);
 		Talk();
 		Run.Frames(90);
+		Assert.Equal(0, tewi.bunnies.childCount);
 		Assert.Equal(1, GameFlow.quests[27].one);
 		Assert.True(tewi.GetComponent<NPC>().enabled);
 		Assert.Equal(new List<string> { "Didya like my prank?" }, tewi.GetComponent<NPC>().talkings);
