@@ -260,9 +260,9 @@ public class PersistentDataManager : MonoBehaviour {
 
     // global functions
     public void PlayMusic(string name, bool fade = false, bool resume = true, float vol = 1f) {
-        // The track title is shown except on the title screen and for CaveLevel2 and KanakoFight2,
-        // which reuse the clips of other scenes.
-        if (name != "Title" && GameFlow.Instance.thislevel != "Title" && name != "CaveLevel2" && name != "KanakoFight2") {
+        // The track title is shown except on the title screen, for the credits, and for CaveLevel2
+        // and KanakoFight2, which reuse the clips of other scenes.
+        if (name != "Title" && GameFlow.Instance.thislevel != "Title" && name != "CaveLevel2" && name != "KanakoFight2" && name != "Credits") {
             GUIHelper.Instance.ShowMusicname(musicnames[name]);
         }
         if (loaded) {

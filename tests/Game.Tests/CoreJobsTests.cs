@@ -325,5 +325,8 @@ public class CoreJobsTests
 		Assert.Equal("music2", music.clip.name);
 		Assert.Equal(0.7f, music.volume);
 		Assert.Equal(0f, music.time);
+
+		PersistentDataManager.Instance.PlayMusic("Credits");
+		Assert.Equal("music11", music.clip.name);
 	}
 }
