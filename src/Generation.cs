@@ -276,7 +276,7 @@ public class Generation : MonoBehaviour
 
                     int tileID = prefabdata[x, y];
 
-                    if (tileID != 0)
+                    if (tileID != 0 && prefabTransforms[x, y] == null)
                     {
                         Transform t2 = (Transform)Instantiate(prefabs[tileID - 257]);
                         t2.parent = levelContent;
@@ -290,7 +290,7 @@ public class Generation : MonoBehaviour
 
                     tileID = prefabdatabg[x, y];
 
-                    if (tileID != 0)
+                    if (tileID != 0 && prefabTransformsbg[x, y] == null)
                     {
                         Transform t = (Transform)Instantiate(prefabs[tileID -257]);
                         t.parent = levelContent;

@@ -37,8 +37,9 @@ public class GrowIn : MonoBehaviour
         timepassed += GameFlow.Instance.gameplayDeltaTime();
 
 
-        // With ratio 1 and time 2, the scale is 0.5 at 1 s.
-        transform.localScale = new Vector3(ratio*Mathf.Sign(transform.localScale.x)*(timepassed / time), ratio*(timepassed / time), 1);
+        // With ratio 1 and time 2, the scale is 0.5 at 1 s. x keeps at least a thousandth, so its
+        // sign survives a frame with no gameplay time.
+        transform.localScale = new Vector3(ratio*Mathf.Sign(transform.localScale.x)*Mathf.Max(timepassed / time, 0.001f), ratio*(timepassed / time), 1);
         
         if (timepassed > time)
         {

@@ -91,9 +91,9 @@ public class PastSanae : MonoBehaviour
 
 	public GameObject GetPooledObject()
 	{
-		for (int i = lastid; i < pooledBullets.Count; i++)
+		for (int n = 0, i = lastid; n < pooledBullets.Count; n++, i = lastid)
 		{
-			lastid++;
+			lastid = (lastid + 1) % pooledBullets.Count;
 			if (!pooledBullets[i].activeInHierarchy)
 			{
 				pooledBullets[i].SetActive(value: true);

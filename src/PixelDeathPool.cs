@@ -31,12 +31,12 @@ public class PixelDeathPool : MonoBehaviour {
 	}
 
     /// <summary>
-    /// Scans from lastid onward and activates the first idle object, or returns null if it finds
-    /// none. Callers hand an object back by deactivating it.
+    /// Scans from lastid onward, round to the start, and activates the first idle object, or
+    /// returns null if it finds none. Callers hand an object back by deactivating it.
     /// </summary>
     public GameObject GetPooledObject() {
-        for (int i = lastid; i < pooledObjects.Count; i++) {
-            lastid++;
+        for (int n = 0, i = lastid; n < pooledObjects.Count; n++, i = lastid) {
+            lastid = (lastid + 1) % pooledObjects.Count;
             if (!pooledObjects[i].activeInHierarchy) {
                 pooledObjects[i].SetActive(true);
                 return pooledObjects[i];

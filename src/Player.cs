@@ -117,7 +117,8 @@ public class Player : MonoBehaviour {
 
     private Vector2 dir;
     /// <summary>
-    /// Conveyor push written by OnTriggerStay2D; computeMovements consumes it and clears it.
+    /// Conveyor push written by OnTriggerStay2D; computeMovements adds it on every frame until
+    /// FixedUpdate clears it before the next physics step.
     /// </summary>
     private Vector2 platformMovement;
 
@@ -219,6 +220,10 @@ public class Player : MonoBehaviour {
     // Update is called once per frame
     void Update() {
 
+    }
+
+    void FixedUpdate() {
+        platformMovement = new Vector2(0, 0);
     }
 
     /// <summary>
@@ -517,11 +522,10 @@ public class Player : MonoBehaviour {
             dashtimer -= GameFlow.Instance.gameplayDeltaTime();
         }
 
-        // Knockback or dash speed and the conveyor push are added after run speed. The push is
-        // then zeroed, so it lasts only while OnTriggerStay2D keeps resending it.
+        // Knockback or dash speed and the conveyor push are added after run speed. The push lasts
+        // only while OnTriggerStay2D keeps resending it on each physics step.
         movement = movement + sidejump;
         movement = movement + new Vector2(platformMovement.x, 0);
-        platformMovement = new Vector2(0, 0);
 
         // Landing refills jumps only once jump is released, so holding jump through a landing
         // gives no refill. Knockback momentum survives the landing frame that clears knocked_back.
@@ -791,9 +795,11 @@ public class Player : MonoBehaviour {
     }
 
     /// <summary>
-    /// Waits until the swing is 90% through, then restores the normal material.
+    /// Waits a frame for the swing to become the current state and then until it is 90% through,
+    /// then restores the normal material.
     /// </summary>
     IEnumerator OnCompleteAttackAnimation() {
+        yield return null;
         while (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < .9f) {
             yield return null;
         }

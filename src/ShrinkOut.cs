@@ -72,8 +72,9 @@ public class ShrinkOut : MonoBehaviour
     {
         if (fade_on_solid && other.gameObject.layer == LayerMask.NameToLayer("Solid"))
         {
-            // Setting timepassed to delay starts the shrink on the next Update.
-            timepassed = delay;
+            // Raising timepassed to delay starts the shrink on the next Update; a shrink under way
+            // goes on.
+            timepassed = Mathf.Max(timepassed, delay);
             GetComponent<Bullet>().speed = 0;
         }
     }
