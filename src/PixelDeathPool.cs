@@ -42,9 +42,6 @@ public class PixelDeathPool : MonoBehaviour {
                 return pooledObjects[i];
             }
         } 
-        if (lastid >= amountToPool) {
-            lastid = lastid - amountToPool;
-        }
         return null;
     }
 }
