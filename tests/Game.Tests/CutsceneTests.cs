@@ -385,8 +385,8 @@ public class CutsceneTests
 		Assert.Equal(0, GameFlow.quests[26].one);
 	}
 
-	[Fact]
-	public void GenericCutscene()
+	/// <summary>A GenericCutscene trigger at x 200 that pans from (100, 100) to (300, endY); walks in until it stops the player.</summary>
+	static void PanIn(int time, int endY)
 	{
 		Run.Start(level =>
 		{
@@ -394,11 +394,17 @@ public class CutsceneTests
 			pan.startX = 100;
 			pan.startY = 100;
 			pan.endX = 300;
-			pan.endY = 200;
-			pan.time = 4;
+			pan.endY = endY;
+			pan.time = time;
 		});
 
 		for (int i = 0; i < 200 && !Run.Player.stopped; i++) Run.Hold("d", 1);
+	}
+
+	[Fact]
+	public void GenericCutscene()
+	{
+		PanIn(4, 200);
 		Assert.Equal(0, GameFlow.Instance.timeScale);
 		Assert.Equal(100, Camera.minX);
 		Run.Frames(120);
@@ -418,17 +424,7 @@ public class CutsceneTests
 	[InlineData(4, 110)] // a span shorter than the 20 steps
 	public void GenericCutsceneEndsWithItsDefaultTimeOrAShortSpan(int time, int endY)
 	{
-		Run.Start(level =>
-		{
-			var pan = At<GenericCutscene>(200, true);
-			pan.startX = 100;
-			pan.startY = 100;
-			pan.endX = 300;
-			pan.endY = endY;
-			pan.time = time;
-		});
-
-		for (int i = 0; i < 200 && !Run.Player.stopped; i++) Run.Hold("d", 1);
+		PanIn(time, endY);
 		Assert.True(Engine.StepUntil(() => GameFlow.Instance.timeScale == 1, 400));
 		Assert.Equal(800, Camera.maxX);
 		NoException();
