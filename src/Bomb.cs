@@ -30,10 +30,10 @@ public class Bomb : MonoBehaviour {
 			GUIHelper.Instance.Screenflash(new Color(1,1,1));
 			CameraShake.Instance.Shake(3f);
 			SoundEffects.Instance.MakeSound("exuprosion");
-			foreach (GameObject obj in GameObject.FindGameObjectsWithTag("Loose")) {
-				if (Mathf.Abs(obj.transform.position.x-GameFlow.Instance.player.position.x) < 60) {
-					if (Mathf.Abs(obj.transform.position.y-GameFlow.Instance.player.position.y) < 60) {
-						Destroy(obj);
+			foreach (GameObject loose in GameObject.FindGameObjectsWithTag("Loose")) {
+				if (Mathf.Abs(loose.transform.position.x-GameFlow.Instance.player.position.x) < 60) {
+					if (Mathf.Abs(loose.transform.position.y-GameFlow.Instance.player.position.y) < 60) {
+						Destroy(loose);
 					}
 				}
 			}
