@@ -20,12 +20,12 @@ public class ButtonSounds : MonoBehaviour
 
         EventTrigger.Entry entry = new EventTrigger.Entry();
         entry.eventID = EventTriggerType.Select;
-        entry.callback.AddListener((data) => { OnSelectDelegate((BaseEventData)data); });
+        entry.callback.AddListener((data) => { OnSelectDelegate(data); });
         trigger.triggers.Add(entry);
 
         EventTrigger.Entry entry2 = new EventTrigger.Entry();
         entry2.eventID = EventTriggerType.Submit;
-        entry2.callback.AddListener((data) => { OnSubmitDelegate((BaseEventData)data); });
+        entry2.callback.AddListener((data) => { OnSubmitDelegate(data); });
         trigger.triggers.Add(entry2);
 
     }
