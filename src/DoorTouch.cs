@@ -6,12 +6,10 @@ using UnityEngine;
 
 public class DoorTouch : MonoBehaviour
 {
-	// Token: 0x06000457 RID: 1111 RVA: 0x00017C83 File Offset: 0x00015E83
 	private void Start()
 	{
 	}
 
-	// Token: 0x06000458 RID: 1112 RVA: 0x00017C88 File Offset: 0x00015E88
 	public void Touch()
 	{
 		if (!this.transitioned)
@@ -31,15 +29,11 @@ public class DoorTouch : MonoBehaviour
 		}
 	}
 
-	// Token: 0x04000C7F RID: 3199
 	public string scene;
 
-	// Token: 0x04000C80 RID: 3200
 	public Vector2 playerpos;
 
-	// Token: 0x04000C81 RID: 3201
 	public bool playerJump;
 
-	// Token: 0x04000C82 RID: 3202
 	private bool transitioned;
 }
