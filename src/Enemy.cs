@@ -10,7 +10,6 @@ using System.Collections;
 using UnityEngine;
 public class Enemy : MonoBehaviour
 {
-	// Token: 0x060007C6 RID: 1990 RVA: 0x0003C368 File Offset: 0x0003A568
 	private void Start()
 	{
 		// sprite must be set and carry a SpriteRenderer; its material receives the flash
@@ -28,7 +27,6 @@ public class Enemy : MonoBehaviour
 	{
 	}
 
-	// Token: 0x060007C8 RID: 1992 RVA: 0x0003C44C File Offset: 0x0003A64C
 	public void Damage(int dir)
 	{
 		if (this.takeDamage)
@@ -53,52 +51,52 @@ public class Enemy : MonoBehaviour
 				{
 					// Pixel bounds of the sprite inside its texture, used to cut one-pixel
 					// sprites.
-					float num = (float)this.sprite.GetComponent<SpriteRenderer>().sprite.rect.width;
-					float num2 = (float)this.sprite.GetComponent<SpriteRenderer>().sprite.rect.height;
-					float num3 = this.sprite.GetComponent<SpriteRenderer>().sprite.rect.xMin;
-					float num4 = this.sprite.GetComponent<SpriteRenderer>().sprite.rect.yMin;
-					Vector2 vector = base.transform.position - GameFlow.Instance.player.position;
-					float magnitude = vector.magnitude;
-					Vector2 vector2 = vector / magnitude;
-					float num5 = 0.2f;
+					float width = this.sprite.GetComponent<SpriteRenderer>().sprite.rect.width;
+					float height = this.sprite.GetComponent<SpriteRenderer>().sprite.rect.height;
+					float xMin = this.sprite.GetComponent<SpriteRenderer>().sprite.rect.xMin;
+					float yMin = this.sprite.GetComponent<SpriteRenderer>().sprite.rect.yMin;
+					Vector2 offset = base.transform.position - GameFlow.Instance.player.position;
+					float magnitude = offset.magnitude;
+					Vector2 awayDir = offset / magnitude;
+					float chance = 0.2f;
 					// Each pixel spawns a particle with chance 0.2; sprites of 16384 pixels or
 					// more, such as 128x128, drop to 0.05 to limit object count.
-					if (num * num2 >= 16384f)
+					if (width * height >= 16384f)
 					{
-						num5 = 0.05f;
+						chance = 0.05f;
 					}
 					// Invisible parent for the pixels; it is placed at the enemy, copies its
 					// rotation and optionally its scale.
-					Transform transform = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
-					transform.GetComponent<SpriteRenderer>().enabled = false;
-					int num6 = 0;
-					while ((float)num6 < num)
+					Transform burst = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
+					burst.GetComponent<SpriteRenderer>().enabled = false;
+					int x = 0;
+					while (x < width)
 					{
-						for (int i = 0; (float)i < num2; i++)
+						for (int i = 0; i < height; i++)
 						{
-							if (UnityEngine.Random.value < num5)
+							if (UnityEngine.Random.value < chance)
 							{
-								Transform transform2 = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
-								transform2.GetComponent<SpriteRenderer>().sprite = Sprite.Create(this.sprite.GetComponent<SpriteRenderer>().sprite.texture, new Rect((float)num6 + num3, (float)i + num4, 1f, 1f), new Vector2(0.5f, 0.5f), 1f);
-								transform2.parent = transform;
+								Transform pixel = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
+								pixel.GetComponent<SpriteRenderer>().sprite = Sprite.Create(this.sprite.GetComponent<SpriteRenderer>().sprite.texture, new Rect(x + xMin, i + yMin, 1f, 1f), new Vector2(0.5f, 0.5f), 1f);
+								pixel.parent = burst;
 								// At one pixel per unit this centers the pixels on the parent: in
 								// a 32x32 sprite, pixel (0,0) sits at (-16,-16) plus
 								// pixelAdjustment.
-								transform2.localPosition = new Vector3((float)num6 - num / 2f, (float)i - num2 / 2f, 0f) + this.pixelAdjustment;
-								transform2.eulerAngles = new Vector3(0f, 0f, 0f);
+								pixel.localPosition = new Vector3(x - width / 2f, i - height / 2f, 0f) + this.pixelAdjustment;
+								pixel.eulerAngles = new Vector3(0f, 0f, 0f);
 								// A random value in [0,1] is passed to DestroyDeep, so the pixels
 								// disappear at staggered times.
-								transform2.GetComponent<Destroyer>().DestroyDeep(UnityEngine.Random.value * 1f);
+								pixel.GetComponent<Destroyer>().DestroyDeep(UnityEngine.Random.value * 1f);
 							}
 						}
-						num6++;
+						x++;
 					}
-					transform.transform.position = base.transform.position;
-					transform.transform.eulerAngles = base.transform.eulerAngles;
-					transform.GetComponent<Destroyer>().Destroy(1.1f);
+					burst.position = base.transform.position;
+					burst.eulerAngles = base.transform.eulerAngles;
+					burst.GetComponent<Destroyer>().Destroy(1.1f);
 					if (this.pixeldeathscale)
 					{
-						transform.transform.localScale = base.transform.localScale;
+						burst.localScale = base.transform.localScale;
 					}
 					// Without destroyOnDeath the object stays, and each later hit sends Dead
 					// again.
@@ -109,12 +107,11 @@ public class Enemy : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060007C9 RID: 1993 RVA: 0x0003C780 File Offset: 0x0003A980
 	public void Knockback(int dir, Vector2 force)
 	{
 		// The 1,000,000 scale turns small inspector values into AddForce amounts: knockback (0.5,
 		// 0.2) with dir -1 gives (-500000, 200000).
-		this.kbforce = new Vector2(force.x * (float)dir * 1000f * 1000f, force.y * 1000f * 1000f);
+		this.kbforce = new Vector2(force.x * dir * 1000f * 1000f, force.y * 1000f * 1000f);
 		if (this.kbforce.x != 0f || this.kbforce.y != 0f)
 		{
 			// A zero force leaves the flag unset, so FixedUpdate adds nothing.
@@ -122,13 +119,11 @@ public class Enemy : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060007CA RID: 1994 RVA: 0x0003C806 File Offset: 0x0003AA06
 	public void SetHealth(int health_in)
 	{
 		this.health = health_in;
 	}
 
-	// Token: 0x060007CB RID: 1995 RVA: 0x0003C814 File Offset: 0x0003AA14
 	public int GetHealth()
 	{
 		return this.health;
@@ -155,54 +150,38 @@ public class Enemy : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x060007CE RID: 1998 RVA: 0x0000357C File Offset: 0x0000177C
 	private void Dead()
 	{
 	}
 
-	// Token: 0x060007CF RID: 1999 RVA: 0x0000357C File Offset: 0x0000177C
 	private void IsHit()
 	{
 	}
-	// Token: 0x04000E35 RID: 3637
 	public bool doesDamage = true;
 
-	// Token: 0x04000E36 RID: 3638
 	public Transform sprite;
 
-	// Token: 0x04000E37 RID: 3639
 	private SpriteRenderer sr;
 
-	// Token: 0x04000E38 RID: 3640
 	private Rigidbody2D rb;
 
-	// Token: 0x04000E39 RID: 3641
 	public bool destroyOnDeath = true;
 
-	// Token: 0x04000E3A RID: 3642
 	public int startingHealth = 100;
 
-	// Token: 0x04000E3B RID: 3643
 	public Vector2 knockback;
 
-	// Token: 0x04000E3C RID: 3644
 	public bool takeDamage;
 
-	// Token: 0x04000E3D RID: 3645
 	public Vector3 pixelAdjustment = new Vector3(0f, 0f, 0f);
 
-	// Token: 0x04000E3E RID: 3646
 	public bool pixeldeathscale;
 
-	// Token: 0x04000E3F RID: 3647
 	public bool knocked_back;
 
-	// Token: 0x04000E40 RID: 3648
 	private Vector2 kbforce;
 
-	// Token: 0x04000E41 RID: 3649
 	private int health;
 
-	// Token: 0x04000E42 RID: 3650
 	private Transform pixeldeath;
 }
