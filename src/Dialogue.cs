@@ -141,12 +141,12 @@ public class Dialogue : MonoBehaviour {
 		shaking = shake;
 	}
 
-	IEnumerator ShowText(string name){
-		for (int i = 0; i < name.Length; i++) {
+	IEnumerator ShowText(string fulltext){
+		for (int i = 0; i < fulltext.Length; i++) {
 			if(shaking){
 				CameraShake.Instance.Shake(1.0f);
 			}
-			text.GetComponent<Text>().text = ColorProcess(name.Substring (0, i + 1),true);
+			text.GetComponent<Text>().text = ColorProcess(fulltext.Substring (0, i + 1),true);
 			if(!textDone){
 				yield return new WaitForSeconds(0.01f);
 			}

@@ -113,22 +113,22 @@ public class DrinkMonster : MonoBehaviour
     int count = 0;
     private void ThrowGood()
     {
-        int barrelspeed = (int)Mathf.Round((float)totaltime / 30f) * 10;
+        int barrelspeed = (int)Mathf.Round(totaltime / 30f) * 10;
         int randomspeed = UnityEngine.Random.Range(80, 120) + barrelspeed;
-        Transform yeah = Instantiate(barrel);
-        yeah.GetComponent<Bullet>().speed = randomspeed;
-        yeah.position = new Vector3(xpos, transform.position.y, transform.position.z) + new Vector3(50, 0, 0);
+        Transform thrown = Instantiate(barrel);
+        thrown.GetComponent<Bullet>().speed = randomspeed;
+        thrown.position = new Vector3(xpos, transform.position.y, transform.position.z) + new Vector3(50, 0, 0);
         xpos = UnityEngine.Random.Range(-200, 50);
         target = new Vector2(xpos, target.y);
         count = 0;
     }
     private void ThrowBad()
     {
-        int barrelspeed = (int)Mathf.Round((float)totaltime / 30f) * 10;
+        int barrelspeed = (int)Mathf.Round(totaltime / 30f) * 10;
         int randomspeed = UnityEngine.Random.Range(80, 120) + barrelspeed;
-        Transform yeah = Instantiate(badbarrel);
-        yeah.GetComponent<Bullet>().speed = randomspeed;
-        yeah.position = new Vector3(xpos, transform.position.y, transform.position.z) + new Vector3(50, 0, 0);
+        Transform thrown = Instantiate(badbarrel);
+        thrown.GetComponent<Bullet>().speed = randomspeed;
+        thrown.position = new Vector3(xpos, transform.position.y, transform.position.z) + new Vector3(50, 0, 0);
         xpos = UnityEngine.Random.Range(-200, 50);
         target = new Vector2(xpos, target.y);
         count = 0;

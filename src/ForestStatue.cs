@@ -48,7 +48,7 @@ public class ForestStatue : MonoBehaviour {
 		// Ten streaks 0.05 seconds apart keep doesDamage on for about 0.5 seconds. Each streak is
 		// placed 0.1 behind in z and flipped by dir.
 		for (int i = 0; i < 10; i++) {
-			Transform newobj = GameObject.Instantiate(streak, this.transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity) as Transform;
+			Transform newobj = GameObject.Instantiate(streak, this.transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
 			newobj.GetComponent<SpriteRenderer>().sprite = streakSprite;
 			newobj.localScale = new Vector2(dir, 1f);
 			yield return new WaitForSeconds(0.05f);
