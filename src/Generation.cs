@@ -20,12 +20,12 @@ public class Generation : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		SimpleJSON.JSONNode a = SimpleJSON.JSON.Parse(mapjson.text);
-		height = a["height"].AsInt;
-		width = a["width"].AsInt;
-		SimpleJSON.JSONNode mapData = a["layers"][2]["data"];
-        SimpleJSON.JSONNode mapDataBG = a["layers"][0]["data"];
-        SimpleJSON.JSONNode mapDataBG2 = a["layers"][1]["data"];
+		SimpleJSON.JSONNode map = SimpleJSON.JSON.Parse(mapjson.text);
+		height = map["height"].AsInt;
+		width = map["width"].AsInt;
+		SimpleJSON.JSONNode mapData = map["layers"][2]["data"];
+        SimpleJSON.JSONNode mapDataBG = map["layers"][0]["data"];
+        SimpleJSON.JSONNode mapDataBG2 = map["layers"][1]["data"];
 
         tiledata = new int[width, height];
         bgdata = new int[width, height];
@@ -35,10 +35,10 @@ public class Generation : MonoBehaviour
         tiledata_raw = new int[width, height];
 		bgdata_raw = new int[width, height];
         bg2data_raw = new int[width, height];
-        SimpleJSON.JSONNode prefabMapData = a["layers"][3]["data"];
+        SimpleJSON.JSONNode prefabMapData = map["layers"][3]["data"];
         prefabdata = new int[width, height];
 
-        SimpleJSON.JSONNode prefabMapDataBG = a["layers"][4]["data"];
+        SimpleJSON.JSONNode prefabMapDataBG = map["layers"][4]["data"];
         prefabdatabg = new int[width, height];
 
         datatile_ids = new int[width, height];
@@ -160,19 +160,19 @@ public class Generation : MonoBehaviour
 
 					if (tilenum == 4 || tilenum == 164 || tilenum == 165 || tilenum == 166)
 					{
-						t = (Transform)Instantiate(onewayblock);
+						t = Instantiate(onewayblock);
 						t.parent = levelContent;
 						t.localPosition = new Vector3(x*16, y*16, 1.1f);
 					}
 					else if (tilenum == 18 || tilenum == 82 || tilenum == 130 || tilenum == 85)
                     {
-                        t = (Transform)Instantiate(bgblock);
+                        t = Instantiate(bgblock);
                         t.parent = levelContent;
                         t.localPosition = new Vector3(x * 16, y * 16, 0.1f);
                     }
 					else
 					{
-						t = (Transform)Instantiate(collisionblock);
+						t = Instantiate(collisionblock);
 						t.parent = levelContent;
 						t.localPosition = new Vector3(x*16, y*16, 0.1f);
 					}
@@ -193,7 +193,7 @@ public class Generation : MonoBehaviour
 				tilenum = bgdata[x,y];
 				if (tilenum != 0)
 				{
-					Transform t = (Transform)Instantiate(bgblock);
+					Transform t = Instantiate(bgblock);
 					t.parent = levelContent;
 					t.localPosition = new Vector3(x*16, y*16, 1.2f);
 					bgTransforms[x,y] = t;
@@ -210,7 +210,7 @@ public class Generation : MonoBehaviour
                 tilenum = bg2data[x, y];
                 if (tilenum != 0)
                 {
-                    Transform t = (Transform)Instantiate(bgblock);
+                    Transform t = Instantiate(bgblock);
                     t.parent = levelContent;
                     t.localPosition = new Vector3(x * 16, y * 16, 1.11f);
                     bg2Transforms[x, y] = t;
@@ -278,7 +278,7 @@ public class Generation : MonoBehaviour
 
                     if (tileID != 0 && prefabTransforms[x, y] == null)
                     {
-                        Transform t2 = (Transform)Instantiate(prefabs[tileID - 257]);
+                        Transform t2 = Instantiate(prefabs[tileID - 257]);
                         t2.parent = levelContent;
                         t2.localPosition = new Vector3(x * (16), y * (16), 0.9f + Random.Range(0,0.1f));
                         prefabTransforms[x, y] = t2;
@@ -292,7 +292,7 @@ public class Generation : MonoBehaviour
 
                     if (tileID != 0 && prefabTransformsbg[x, y] == null)
                     {
-                        Transform t = (Transform)Instantiate(prefabs[tileID -257]);
+                        Transform t = Instantiate(prefabs[tileID -257]);
                         t.parent = levelContent;
                         t.localPosition = new Vector3(x * (16), y * (16), 1.01f + Random.Range(0, 0.1f));
                         prefabTransformsbg[x, y] = t;

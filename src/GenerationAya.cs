@@ -92,39 +92,39 @@ public class GenerationAya : MonoBehaviour
         width = mapnode["width"].AsInt;
         // Layer order in the export: index 2 is foreground, 0 and 1 are the two background layers,
         // 3 and 4 are the object layers.
-        JSONNode datanode = mapnode["layers"][2]["data"];
-        JSONNode datanode2 = mapnode["layers"][0]["data"];
-		JSONNode datanode3 = mapnode["layers"][1]["data"];
+        JSONNode fgnode = mapnode["layers"][2]["data"];
+        JSONNode bgnode = mapnode["layers"][0]["data"];
+		JSONNode bg2node = mapnode["layers"][1]["data"];
         tiledata = new int[width, height];
         bgdata = new int[width, height];
         bg2data = new int[width, height];
         tiledata_raw = new int[width, height];
         bgdata_raw = new int[width, height];
         bg2data_raw = new int[width, height];
-        JSONNode datanode4 = mapnode["layers"][3]["data"];
+        JSONNode prefabnode = mapnode["layers"][3]["data"];
         prefabdata = new int[width, height];
-        JSONNode datanode5 = mapnode["layers"][4]["data"];
+        JSONNode prefabbgnode = mapnode["layers"][4]["data"];
 	    prefabdatabg = new int[width, height];
 	     
 		datatile_ids = new int[width, height];
 		
-        int nums = 0;
+        int idcount = 0;
         for (int yy = 0; yy < height; yy++) {
 		    for (int xx = 0; xx < width; xx++) {
 		    
 		            // JSON rows run from the top down, so row yy is stored at height - yy - 1;
 		            // with height 40, the first JSON row becomes y = 39.
-		            tiledata_raw[xx, height - yy - 1] = datanode[yy * width + xx].AsInt;
-		            bgdata_raw[xx, height - yy - 1] = datanode2[yy * width + xx].AsInt;
-		            bg2data_raw[xx, height - yy - 1] = datanode3[yy * width + xx].AsInt;
+		            tiledata_raw[xx, height - yy - 1] = fgnode[yy * width + xx].AsInt;
+		            bgdata_raw[xx, height - yy - 1] = bgnode[yy * width + xx].AsInt;
+		            bg2data_raw[xx, height - yy - 1] = bg2node[yy * width + xx].AsInt;
 		            
-		            prefabdata[xx, height - yy - 1] = datanode4[yy * width + xx].AsInt;
-		            prefabdatabg[xx, height - yy - 1] = datanode5[yy * width + xx].AsInt;
+		            prefabdata[xx, height - yy - 1] = prefabnode[yy * width + xx].AsInt;
+		            prefabdatabg[xx, height - yy - 1] = prefabbgnode[yy * width + xx].AsInt;
 		        // Object-layer cells whose value minus 257 is 13 or 45 are numbered in scan order:
 		        // top row first, left to right.
 		        if (prefabdatabg[xx, height - yy - 1] - 1 - 256 == 13 || prefabdatabg[xx, height - yy - 1] - 1 - 256 == 45) {
-		            nums++;
-		            datatile_ids[xx, height - yy - 1] = nums;
+		            idcount++;
+		            datatile_ids[xx, height - yy - 1] = idcount;
 		        }
 		    }  
         }
@@ -143,7 +143,7 @@ public class GenerationAya : MonoBehaviour
 		// cell; values already stored survive a reload.
 		if (!GameFlow.tiledata.ContainsKey(GameFlow.level)) {
 		    GameFlow.tiledata.Add(GameFlow.level, new List<int>());
-		    for (int i = 0; i < nums; i++) {
+		    for (int i = 0; i < idcount; i++) {
 		        GameFlow.tiledata[GameFlow.level].Add(0);
 		    }		    
 		}
@@ -207,7 +207,7 @@ public class GenerationAya : MonoBehaviour
                         //not instanced
                         if (this.bgTransforms[x, y % height] == null)
                         {
-                            Transform newblock = GameObject.Instantiate(bgblock) as Transform;
+                            Transform newblock = GameObject.Instantiate(bgblock);
                             newblock.parent = levelContent;
                             newblock.localPosition = new Vector3(x * 16, y * 16, 1.2f);
                             this.bgTransforms[x, y % height] = newblock;
