@@ -169,7 +169,7 @@ public class Hina : MonoBehaviour {
             GetComponent<Velocity>().enabled = true;
             GetComponent<Velocity>().velocity = new Vector2(dir*20,0);
             for (int i = 0; i < 5; i++) {
-                dolls[i].position = new Vector3(transform.position.x + Mathf.Cos(0.017453292f*(i*72+counter2*60))*120, transform.position.y + Mathf.Sin(0.017453292f*(i*72+counter2*60))*120, -5);
+                dolls[i].position = new Vector3(transform.position.x + Mathf.Cos(Mathf.Deg2Rad*(i*72+counter2*60))*120, transform.position.y + Mathf.Sin(Mathf.Deg2Rad*(i*72+counter2*60))*120, -5);
             }
             if (counter >= 0.05f) {
                 counter = 0;
@@ -178,7 +178,7 @@ public class Hina : MonoBehaviour {
                 }
                 hinacount += 1;
                 for (int i = 0; i < 5; i++) {
-                    var dist = 57.29578f*Mathf.Atan2(GameFlow.Instance.player.position.y - dolls[i].position.y, GameFlow.Instance.player.position.x - dolls[i].position.x);
+                    var angle = 57.29578f*Mathf.Atan2(GameFlow.Instance.player.position.y - dolls[i].position.y, GameFlow.Instance.player.position.x - dolls[i].position.x);
                     var go = Instantiate(lightBullet,dolls[i].position + new Vector3(0,0,-3),Quaternion.identity);
                     go.GetComponent<Bullet>().speed = 60;
                     go.GetComponent<Bullet>().setDirection(hinacount);
@@ -471,7 +471,7 @@ public class Hina : MonoBehaviour {
         state = "Hinamatsuri";
         dolls = new List<Transform>();
         for (int i = 0; i < 5; i++) {
-            dolls.Add(Instantiate(hinadoll,new Vector3(transform.position.x + Mathf.Cos(0.017453292f*i*72)*120,transform.position.y + Mathf.Sin(0.017453292f*i*72)*120,0),Quaternion.identity));
+            dolls.Add(Instantiate(hinadoll,new Vector3(transform.position.x + Mathf.Cos(Mathf.Deg2Rad*i*72)*120,transform.position.y + Mathf.Sin(Mathf.Deg2Rad*i*72)*120,0),Quaternion.identity));
             dolls[i].parent = transform;
         }
         while (stage == 4) {
@@ -485,11 +485,11 @@ public class Hina : MonoBehaviour {
         yield return new WaitForSeconds(1);
         SoundEffects.Instance.MakeSound("missile");
         for (int i = 0; i < 6; i ++) {
-            var dist = 57.29578f*Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 200, GameFlow.Instance.player.position.x - transform.position.x - dir*-100);
+            var angle = 57.29578f*Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 200, GameFlow.Instance.player.position.x - transform.position.x - dir*-100);
             yield return new WaitForSeconds(time/6);
-            var go = Instantiate(darkBulletCombo,transform.position + new Vector3(dir*-100+ UnityEngine.Random.value*100-50,200,0) + new Vector3(-200*Mathf.Cos(dist*0.017453292f),-200*Mathf.Sin(dist*0.017453292f),0), Quaternion.identity);
+            var go = Instantiate(darkBulletCombo,transform.position + new Vector3(dir*-100+ UnityEngine.Random.value*100-50,200,0) + new Vector3(-200*Mathf.Cos(angle*Mathf.Deg2Rad),-200*Mathf.Sin(angle*Mathf.Deg2Rad),0), Quaternion.identity);
             go.GetComponent<Bullet>().speed = UnityEngine.Random.value*200+200;
-            go.eulerAngles = new Vector3(0,0,dist);
+            go.eulerAngles = new Vector3(0,0,angle);
         }
         GetComponent<Velocity>().velocity = new Vector2(0,0);
         animator.Play(Animator.StringToHash(aniPre+"Idle"));
