@@ -54,7 +54,7 @@ public class GiantFrog : MonoBehaviour {
         }
         if (state == "Idle")
         {
-            GUIHelper.Instance.SetHealthbar ((float)GetComponent <Enemy>().GetHealth () / (float)GetComponent <Enemy>().startingHealth);
+            GUIHelper.Instance.SetHealthbar ((float)GetComponent <Enemy>().GetHealth () / GetComponent <Enemy>().startingHealth);
         }
         counter += GameFlow.Instance.gameplayDeltaTime();
         if (counter > 0 && state == "Idle")

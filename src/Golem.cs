@@ -38,10 +38,10 @@ public class Golem : MonoBehaviour {
 		SoundEffects.Instance.MakeSound("rocksmash");
 		// Unity's emission module writes through to the particle system, so setting rateOverTime
 		// on this copy takes effect later.
-		ParticleSystem.EmissionModule em1 = transform.Find("EnemySprite/RockChunks").GetComponent<ParticleSystem>().emission;
+		ParticleSystem.EmissionModule em = transform.Find("EnemySprite/RockChunks").GetComponent<ParticleSystem>().emission;
 		yield return new WaitForSeconds(1.3f);
-		em1.rateOverTime = 400;
+		em.rateOverTime = 400;
 		yield return new WaitForSeconds(0.1f);
-		em1.rateOverTime = 0;
+		em.rateOverTime = 0;
 	}
 }

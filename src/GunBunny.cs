@@ -67,7 +67,7 @@ public class GunBunny : MonoBehaviour {
 		
 		GetComponent<Enemy>().takeDamage = false;
 		
-		Transform b = GameObject.Instantiate(bunnybullet) as Transform;
+		Transform b = GameObject.Instantiate(bunnybullet);
 		// Spawns 3 units above the bunny. A single force, its x part signed by dir, launches the
 		// bullet.
 		b.position = this.transform.position + new Vector3(0, 3f, 0);

@@ -43,7 +43,7 @@ public class Hoe : MonoBehaviour {
 		for (int i = 0; i < 4; i++) {
 			// Four afterimages, 0.1 seconds apart, each copying the current sprite frame and
 			// offset 0.1 on z from the enemy.
-			Transform streak_ = (Transform)Instantiate(streak,transform.position+new Vector3(0,0,0.1f),Quaternion.identity);
+			Transform streak_ = Instantiate(streak,transform.position+new Vector3(0,0,0.1f),Quaternion.identity);
 			streak_.GetComponent<SpriteRenderer>().sprite = GetComponent<Enemy>().sprite.GetComponent<SpriteRenderer>().sprite;
 			streak_.localScale = new Vector2(GetComponent<TowardsPlayer>().dir,1);
 			yield return new WaitForSeconds(0.1f);

@@ -42,12 +42,12 @@ public class HorizMovement : MonoBehaviour {
 		// sprite flips.
 		Debug.DrawRay(transform.position+new Vector3(-width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),(-Vector3.up)*distToGround, Color.blue);
 		Debug.DrawRay(transform.position+new Vector3(width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),(-Vector3.up) * distToGround, Color.blue);
-		bool val = Physics2D.Raycast(transform.position+new Vector3(-width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),-Vector3.up, distToGround, GameFlow.Instance.platformMask) || 
+		bool onSolid = Physics2D.Raycast(transform.position+new Vector3(-width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),-Vector3.up, distToGround, GameFlow.Instance.platformMask) || 
 			Physics2D.Raycast(transform.position+new Vector3(width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),-Vector3.up, distToGround, GameFlow.Instance.platformMask);
-		bool val2 = Physics2D.Raycast(transform.position+new Vector3(-width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),-Vector3.up, distToGround, GameFlow.Instance.onewayMask) || 
+		bool onOneway = Physics2D.Raycast(transform.position+new Vector3(-width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),-Vector3.up, distToGround, GameFlow.Instance.onewayMask) || 
 			Physics2D.Raycast(transform.position+new Vector3(width/2 + GetComponent<BoxCollider2D>().offset.x*transform.localScale.x,0,0),-Vector3.up, distToGround, GameFlow.Instance.onewayMask);
 		// floating skips both ray results, so a floating object always counts as grounded and
 		// keeps walking.
-		return val || val2 || floating;
+		return onSolid || onOneway || floating;
 	}
 }
