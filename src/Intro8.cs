@@ -3,21 +3,17 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x0200013E RID: 318
 public class Intro8 : MonoBehaviour
 {
-	// Token: 0x06000945 RID: 2373 RVA: 0x00014050 File Offset: 0x00012250
 	private void Start()
 	{
 	}
 
-	// Token: 0x06000946 RID: 2374 RVA: 0x0002E260 File Offset: 0x0002C460
 	private void DialogueEnd()
 	{
 		this.done = true;
 	}
 
-	// Token: 0x06000947 RID: 2375 RVA: 0x0002E26C File Offset: 0x0002C46C
 	private void Update()
 	{
 		if (this.over)
@@ -31,7 +27,6 @@ public class Intro8 : MonoBehaviour
 		}
 	}
 
-	// Token: 0x06000948 RID: 2376 RVA: 0x0002E2BC File Offset: 0x0002C4BC
 	private IEnumerator Cutscene()
 	{
 		GameFlow.Instance.setTimeScale(0f);
@@ -60,9 +55,7 @@ public class Intro8 : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x04000B70 RID: 2928
 	private bool done;
 
-	// Token: 0x04000B71 RID: 2929
 	private bool over;
 }

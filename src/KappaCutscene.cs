@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x0200014B RID: 331
 public class KappaCutscene : MonoBehaviour
 {
-	// Token: 0x060009B5 RID: 2485 RVA: 0x000364EE File Offset: 0x000346EE
 	private void Start()
 	{
 		if (GameFlow.quests[12].one == 0)
@@ -17,12 +15,10 @@ public class KappaCutscene : MonoBehaviour
 		base.GetComponent<NPC>().enabled = true;
 	}
 
-	// Token: 0x060009B6 RID: 2486 RVA: 0x00014050 File Offset: 0x00012250
 	private void Update()
 	{
 	}
 
-	// Token: 0x060009B7 RID: 2487 RVA: 0x0003651E File Offset: 0x0003471E
 	private void OnTriggerEnter2D(Collider2D other)
 	{
 		if (other.gameObject.name == "Player" && !this.activated && GameFlow.quests[23].one == 0)
@@ -32,13 +28,11 @@ public class KappaCutscene : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060009B8 RID: 2488 RVA: 0x000023FD File Offset: 0x000005FD
 	private void DialogueEnd()
 	{
 		this.done = true;
 	}
 
-	// Token: 0x060009B9 RID: 2489 RVA: 0x00036559 File Offset: 0x00034759
 	private IEnumerator Cutscene()
 	{
 		GameFlow.Instance.setTimeScale(0f);
@@ -64,9 +58,7 @@ public class KappaCutscene : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x04000BBF RID: 3007
 	private bool done;
 
-	// Token: 0x04000BC0 RID: 3008
 	private bool activated;
 }

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x0200014C RID: 332
 public class KeroCutscene1 : MonoBehaviour
 {
-	// Token: 0x060009BB RID: 2491 RVA: 0x00036568 File Offset: 0x00034768
 	private void Start()
 	{
 		if (GameFlow.quests[7].one == 1)
@@ -18,12 +16,10 @@ public class KeroCutscene1 : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060009BC RID: 2492 RVA: 0x00014050 File Offset: 0x00012250
 	private void Update()
 	{
 	}
 
-	// Token: 0x060009BD RID: 2493 RVA: 0x000365CE File Offset: 0x000347CE
 	private void OnTriggerEnter2D(Collider2D other)
 	{
 		if (other.gameObject.name == "Player" && !this.activated)
@@ -34,13 +30,11 @@ public class KeroCutscene1 : MonoBehaviour
 		}
 	}
 
-	// Token: 0x060009BE RID: 2494 RVA: 0x000023FD File Offset: 0x000005FD
 	private void DialogueEnd()
 	{
 		this.done = true;
 	}
 
-	// Token: 0x060009BF RID: 2495 RVA: 0x0003660E File Offset: 0x0003480E
 	private IEnumerator Cutscene()
 	{
 		GameFlow.Instance.setTimeScale(0f);
@@ -86,18 +80,13 @@ public class KeroCutscene1 : MonoBehaviour
 		yield break;
 	}
 
-	// Token: 0x04000BC1 RID: 3009
 	public Transform child;
 
-	// Token: 0x04000BC2 RID: 3010
 	public Transform monster;
 
-	// Token: 0x04000BC3 RID: 3011
 	public Transform kero;
 
-	// Token: 0x04000BC4 RID: 3012
 	private bool done;
 
-	// Token: 0x04000BC5 RID: 3013
 	private bool activated;
 }
