@@ -3,21 +3,17 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x0200013F RID: 319
 public class Intro9 : MonoBehaviour
 {
-	// Token: 0x0600094B RID: 2379 RVA: 0x00014050 File Offset: 0x00012250
 	private void Start()
 	{
 	}
 
-	// Token: 0x0600094C RID: 2380 RVA: 0x0002E3BF File Offset: 0x0002C5BF
 	private void DialogueEnd()
 	{
 		this.done = true;
 	}
 
-	// Token: 0x0600094D RID: 2381 RVA: 0x0002E3C8 File Offset: 0x0002C5C8
 	private void Update()
 	{
 		if (this.over)
@@ -31,7 +27,6 @@ public class Intro9 : MonoBehaviour
 		}
 	}
 
-	// Token: 0x0600094E RID: 2382 RVA: 0x0002E418 File Offset: 0x0002C618
 	private IEnumerator Cutscene()
 	{
 		GameFlow.Instance.setTimeScale(0f);
@@ -71,11 +66,11 @@ public class Intro9 : MonoBehaviour
 			yield return new WaitForSeconds(0.1f);
 		}
 		this.done = false;
-		Transform transform = UnityEngine.Object.Instantiate<Transform>(this.light, new Vector3(-108f, 767f, -1f), Quaternion.identity);
-		transform.localScale = new Vector3(0f, 1f, 1f);
+		Transform glow = UnityEngine.Object.Instantiate<Transform>(this.light, new Vector3(-108f, 767f, -1f), Quaternion.identity);
+		glow.localScale = new Vector3(0f, 1f, 1f);
 		yield return new WaitForSeconds(0.5f);
-		transform.GetComponent<Animator>().enabled = false;
-		transform.localScale = new Vector3(1f, 1f, 1f);
+		glow.GetComponent<Animator>().enabled = false;
+		glow.localScale = new Vector3(1f, 1f, 1f);
 		this.Death(this.suwa);
 		this.Death(this.kanako);
 		for (;;)
@@ -85,54 +80,47 @@ public class Intro9 : MonoBehaviour
 		}
 	}
 
-	// Token: 0x0600094F RID: 2383 RVA: 0x0002E434 File Offset: 0x0002C634
 	private void Death(Transform sprite)
 	{
 		float width = sprite.GetComponent<SpriteRenderer>().sprite.rect.width;
 		float height = sprite.GetComponent<SpriteRenderer>().sprite.rect.height;
-		float num = sprite.GetComponent<SpriteRenderer>().sprite.rect.xMin;
-		float num2 = sprite.GetComponent<SpriteRenderer>().sprite.rect.yMin;
-		float num3 = 0.8f;
-		Transform transform = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
-		transform.GetComponent<SpriteRenderer>().enabled = false;
+		float xMin = sprite.GetComponent<SpriteRenderer>().sprite.rect.xMin;
+		float yMin = sprite.GetComponent<SpriteRenderer>().sprite.rect.yMin;
+		float chance = 0.8f;
+		Transform burst = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
+		burst.GetComponent<SpriteRenderer>().enabled = false;
 		sprite.GetComponent<SpriteRenderer>().enabled = false;
 		for (int i = 0; i < width; i++)
 		{
 			for (int j = 0; j < height; j++)
 			{
-				if (UnityEngine.Random.value < num3)
+				if (UnityEngine.Random.value < chance)
 				{
-					Transform transform2 = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
-					transform2.GetComponent<SpriteRenderer>().sprite = Sprite.Create(sprite.GetComponent<SpriteRenderer>().sprite.texture, new Rect((float)i + num, (float)j + num2, 1f, 1f), new Vector2(0.5f, 0.5f), 1f);
-					transform2.parent = transform;
-					transform2.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0.5f);
-					transform2.localPosition = new Vector3((float)i - width / 2f, (float)j - height / 2f, -5f);
-					transform2.eulerAngles = new Vector3(0f, 0f, 0f);
-					transform2.GetComponent<Destroyer>().DestroyDeep(UnityEngine.Random.value * 5f);
-					transform2.GetComponent<Bullet>().speed = UnityEngine.Random.value * 30f;
+					Transform pixel = UnityEngine.Object.Instantiate<Transform>(this.pixeldeath);
+					pixel.GetComponent<SpriteRenderer>().sprite = Sprite.Create(sprite.GetComponent<SpriteRenderer>().sprite.texture, new Rect(i + xMin, j + yMin, 1f, 1f), new Vector2(0.5f, 0.5f), 1f);
+					pixel.parent = burst;
+					pixel.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, 0.5f);
+					pixel.localPosition = new Vector3(i - width / 2f, j - height / 2f, -5f);
+					pixel.eulerAngles = new Vector3(0f, 0f, 0f);
+					pixel.GetComponent<Destroyer>().DestroyDeep(UnityEngine.Random.value * 5f);
+					pixel.GetComponent<Bullet>().speed = UnityEngine.Random.value * 30f;
 				}
 			}
 		}
-		transform.transform.position = sprite.position;
-		transform.transform.localScale = new Vector3(-1f, 1f, 1f);
-		transform.GetComponent<Destroyer>().Destroy(5.1f);
+		burst.position = sprite.position;
+		burst.localScale = new Vector3(-1f, 1f, 1f);
+		burst.GetComponent<Destroyer>().Destroy(5.1f);
 	}
 
-	// Token: 0x04000B72 RID: 2930
 	private bool done;
 
-	// Token: 0x04000B73 RID: 2931
 	private bool over;
 
-	// Token: 0x04000B74 RID: 2932
 	public Transform light;
 
-	// Token: 0x04000B75 RID: 2933
 	public Transform pixeldeath;
 
-	// Token: 0x04000B76 RID: 2934
 	public Transform suwa;
 
-	// Token: 0x04000B77 RID: 2935
 	public Transform kanako;
 }
