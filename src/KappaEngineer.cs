@@ -32,7 +32,7 @@ public class KappaEngineer : MonoBehaviour {
 				if (Mathf.Abs(GameFlow.Instance.player.position.y-transform.position.y) < 150) {
 					animator.Play(Animator.StringToHash("KappaEngineerLoad"));
 					state = "Fight";
-					quad = (Transform)Instantiate(quadPrefab,transform.position+new Vector3(0,0,0.01f),Quaternion.identity);
+					quad = Instantiate(quadPrefab,transform.position+new Vector3(0,0,0.01f),Quaternion.identity);
 					quad.GetComponent<Velocity>().velocity = new Vector2(0,3f);
 					aud = SoundEffects.Instance.MakeSound("quad");
 					counter = -2f;

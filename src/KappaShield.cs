@@ -48,7 +48,7 @@ public class KappaShield : MonoBehaviour {
 		GetComponent<Velocity>().velocity = new Vector2(300f*dir,0);
 		for (int i = 0; i < 12; i++) {
 			yield return new WaitForSeconds(0.05f);
-			Transform streak_ = (Transform)Instantiate(streak,transform.position+new Vector3(0,0,0.1f),Quaternion.identity);
+			Transform streak_ = Instantiate(streak,transform.position+new Vector3(0,0,0.1f),Quaternion.identity);
 			streak_.GetComponent<SpriteRenderer>().sprite = GetComponent<Enemy>().sprite.GetComponent<SpriteRenderer>().sprite;
 			// These afterimages read TowardsPlayer.dir live, not the locked dir.
 			streak_.localScale = new Vector2(GetComponent<TowardsPlayer>().dir,1);
