@@ -106,9 +106,9 @@ public class Kanako : MonoBehaviour
         pooledBullets = new List<GameObject>();
         for (int i = 0; i < amountToPool; i++)
         {
-            GameObject obj = (GameObject)Instantiate(kanakobullet.gameObject);
-            obj.SetActive(false);
-            pooledBullets.Add(obj);
+            GameObject bullet = Instantiate(kanakobullet.gameObject);
+            bullet.SetActive(false);
+            pooledBullets.Add(bullet);
         }
 
         // Fight already won: show the post-fight scene
@@ -424,7 +424,7 @@ public class Kanako : MonoBehaviour
                 if((GameFlow.Instance.cameraHandler.localPosition.x > 3000 && GameFlow.Instance.cameraHandler.localPosition.x < 3500)
                     || (GameFlow.Instance.cameraHandler.localPosition.x > 4975 && GameFlow.Instance.cameraHandler.localPosition.x < 5800))
                 {
-                    Transform pp = (Transform)Instantiate(pillarfront, new Vector3(screenslide - 1935f + 300, 975, -5), Quaternion.identity);
+                    Transform pp = Instantiate(pillarfront, new Vector3(screenslide - 1935f + 300, 975, -5), Quaternion.identity);
                     if(Random.value < 0.3)
                     {
                         pp.position = new Vector3(screenslide - 1935f + 300, 900, -5);
@@ -529,7 +529,7 @@ public class Kanako : MonoBehaviour
             GameFlow.Instance.camera.position.y, 0);
         GameFlow.Instance.player.GetComponent<Rigidbody2D>().velocity = new Vector2(0, 0);
         
-        Transform Tplat = (Transform)Instantiate(smallPlat, GameFlow.Instance.player.position
+        Transform Tplat = Instantiate(smallPlat, GameFlow.Instance.player.position
             + new Vector3(0, -30, 1), Quaternion.identity);
         respawning = false;
     }
@@ -583,7 +583,7 @@ public class Kanako : MonoBehaviour
 
         yield return new WaitForSeconds(0.3f);
 
-        Transform pp = (Transform)Instantiate(pillarhoriz, new Vector3(pos.x, pos.y, -1), Quaternion.identity);
+        Transform pp = Instantiate(pillarhoriz, new Vector3(pos.x, pos.y, -1), Quaternion.identity);
         pp.position += new Vector3(Mathf.Cos(randangle * Mathf.PI / 180) * -1200,
                 Mathf.Sin(randangle * Mathf.PI / 180) * -1200);
         pp.eulerAngles = new Vector3(0, 0, randangle);
@@ -650,7 +650,7 @@ public class Kanako : MonoBehaviour
         Vector3 pos = transform.position + adjust;
         Instantiate(indicator, pos, Quaternion.identity);
         yield return new WaitForSeconds(0.5f);
-        Transform kbomb = (Transform)Instantiate(kanakobomb, pos, Quaternion.identity);
+        Transform kbomb = Instantiate(kanakobomb, pos, Quaternion.identity);
         SoundEffects.Instance.MakeSound("missile");
         yield return new WaitForSeconds(0.5f);
         for (int i = 0; i < 5; i++)
@@ -700,7 +700,7 @@ public class Kanako : MonoBehaviour
         for (int i = 0; i < 10; i++)
         {
             yield return new WaitForSeconds(0.1f);
-            Transform li = (Transform)Instantiate(lightning);
+            Transform li = Instantiate(lightning);
             li.Find("LightningStart").position = new Vector3(transform.position.x, transform.position.y, 1);
             li.Find("LightningEnd").position = hits[i];
             li.Find("Hitbox").position = new Vector3(0.5f * (transform.position.x + hits[i].x), 0.5f * (transform.position.y + hits[i].y), 1);
@@ -715,7 +715,7 @@ public class Kanako : MonoBehaviour
         bool left = (Random.value < 0.5f);
 
         sprite.GetComponent<Animator>().Play(Animator.StringToHash("KanakoFloatCast"));
-        Transform pp = (Transform)Instantiate(pillarplatform, new Vector3(4646, 987, -1), Quaternion.identity);
+        Transform pp = Instantiate(pillarplatform, new Vector3(4646, 987, -1), Quaternion.identity);
         pp.GetComponent<Velocity>().velocity = new Vector2(Mathf.Cos(3.31612563f) * 40, Mathf.Sin(3.31612563f) * 40);
         pp.GetComponent<Velocity>().acceleration = new Vector2(Mathf.Cos(3.31612563f) * 10, Mathf.Sin(3.31612563f) * 10);
         if (left)
@@ -752,9 +752,9 @@ public class Kanako : MonoBehaviour
         yield return new WaitForSeconds(0.4f);
         sprite.GetComponent<Animator>().Play(Animator.StringToHash("KanakoCast"));
         yield return new WaitForSeconds(1f);
-        Transform t1 = (Transform)Instantiate(typhoon, transform.position + new Vector3(0, 77, 0), Quaternion.identity);
+        Transform t1 = Instantiate(typhoon, transform.position + new Vector3(0, 77, 0), Quaternion.identity);
         t1.GetComponent<Bullet>().direction = 190;
-        Transform t2 = (Transform)Instantiate(typhoon, transform.position + new Vector3(0, 77, 0), Quaternion.identity);
+        Transform t2 = Instantiate(typhoon, transform.position + new Vector3(0, 77, 0), Quaternion.identity);
         t2.GetComponent<Bullet>().direction = 10;
         SoundEffects.Instance.MakeSound("hurricane");
         if (left)
@@ -805,15 +805,15 @@ public class Kanako : MonoBehaviour
             transform.eulerAngles = new Vector3(0, 0, 180 + angle * 57.29578f);
         }
         yield return new WaitForSeconds(0.7f);
-        Transform bp = (Transform)Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
+        Transform bp = Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
         transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f);
         bp.eulerAngles = new Vector3(0, 0, angle * 57.29578f - 30);
         yield return new WaitForSeconds(0.5f);
-        bp = (Transform)Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
+        bp = Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
         transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f + 30);
         bp.eulerAngles = new Vector3(0, 0, angle * 57.29578f);
         yield return new WaitForSeconds(0.5f);
-        bp = (Transform)Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
+        bp = Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
         transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f + 60);
         bp.eulerAngles = new Vector3(0, 0, angle * 57.29578f + 30);
         yield return new WaitForSeconds(0.3f);
@@ -957,22 +957,22 @@ public class Kanako : MonoBehaviour
         yield return new WaitForSeconds(0.3f);
         for (int i = 0; i < 1; i++)
         {
-            beamaim1 = (Transform)Instantiate(waterbeam, pillar1.position + new Vector3(Mathf.Cos((targetpillar1 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar1 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
+            beamaim1 = Instantiate(waterbeam, pillar1.position + new Vector3(Mathf.Cos((targetpillar1 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar1 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
             beamaim1.eulerAngles = new Vector3(0, 0, pillar1.eulerAngles.z + 90);
         }
         for (int i = 0; i < 1; i++)
         {
-            beamaim2 = (Transform)Instantiate(waterbeam, pillar2.position + new Vector3(Mathf.Cos((targetpillar2 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar2 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
+            beamaim2 = Instantiate(waterbeam, pillar2.position + new Vector3(Mathf.Cos((targetpillar2 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar2 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
             beamaim2.eulerAngles = new Vector3(0, 0, pillar2.eulerAngles.z + 90);
         }
         for (int i = 0; i < 1; i++)
         {
-            beamaim3 = (Transform)Instantiate(waterbeam, pillar3.position + new Vector3(Mathf.Cos((targetpillar3 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar3 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
+            beamaim3 = Instantiate(waterbeam, pillar3.position + new Vector3(Mathf.Cos((targetpillar3 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar3 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
             beamaim3.eulerAngles = new Vector3(0, 0, pillar3.eulerAngles.z + 90);
         }
         for (int i = 0; i < 1; i++)
         {
-            beamaim4 = (Transform)Instantiate(waterbeam, pillar4.position + new Vector3(Mathf.Cos((targetpillar4 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar4 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
+            beamaim4 = Instantiate(waterbeam, pillar4.position + new Vector3(Mathf.Cos((targetpillar4 + 90) * Mathf.PI / 180) * 20f, Mathf.Sin((targetpillar4 + 90) * Mathf.PI / 180) * 20f, -1), Quaternion.identity);
             beamaim4.eulerAngles = new Vector3(0, 0, pillar4.eulerAngles.z + 90);
         }
 
@@ -1192,7 +1192,7 @@ public class Kanako : MonoBehaviour
             yield return new WaitForSeconds(0.05f);
             Vector3 adjust = new Vector3((Random.value - 0.5f) * 50, (Random.value - 0.5f) * 50, 0.1f);
             Vector3 pos = transform.position + adjust;
-            Transform kbomb = (Transform)Instantiate(kanakobomb, pos, Quaternion.identity);
+            Transform kbomb = Instantiate(kanakobomb, pos, Quaternion.identity);
             SoundEffects.Instance.MakeSound("Hit");
             SoundEffects.Instance.MakeSound("hThunder");
             sprite.GetComponent<SpriteRenderer>().material.SetColor("_FlashColor", new Color(255f / 255, 255f / 255, 255f / 255));
@@ -1327,7 +1327,7 @@ public class Kanako : MonoBehaviour
         var em = raingen.GetComponent<ParticleSystem>().emission;
         em.rateOverTime = 1500;
         raingen.eulerAngles = new Vector3(0, 0, -30);
-        Transform li = (Transform)Instantiate(lightning);
+        Transform li = Instantiate(lightning);
         li.position = transform.position + new Vector3(0, 60, 0);
         SoundEffects.Instance.MakeSound("hThunder");
         pausemove = false;

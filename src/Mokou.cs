@@ -66,7 +66,7 @@ public class Mokou : MonoBehaviour {
 	void Update () {
 		
 		if (state != "Cutscene1" && state != "Dead") {
-			GUIHelper.Instance.SetHealthbar((float) enemy.GetHealth() / (float) enemy.startingHealth);
+			GUIHelper.Instance.SetHealthbar((float) enemy.GetHealth() / enemy.startingHealth);
 		}
 		
 		if (enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0f) {
@@ -197,7 +197,7 @@ public class Mokou : MonoBehaviour {
 		
 		if (steroid && counter2 > 0.05f) {
 			counter2 = 0f;
-			Transform s = (Transform) Instantiate(streak, transform.position + new Vector3(0f, 0f, -1f), Quaternion.identity);
+			Transform s = Instantiate(streak, transform.position + new Vector3(0f, 0f, -1f), Quaternion.identity);
 			s.GetComponent<SpriteRenderer>().sprite = sprite.GetComponent<SpriteRenderer>().sprite;
 			s.localScale = new Vector3(dir * 1f, 1f, 1f);
 			s.eulerAngles = transform.eulerAngles;
@@ -237,11 +237,11 @@ public class Mokou : MonoBehaviour {
 			yield return new WaitForSeconds(0.2f);
 			for (int m = 0; m < 6; m++) {
 				yield return new WaitForSeconds(0.1f);
-				Transform b = (Transform) Instantiate(yakitori);
+				Transform b = Instantiate(yakitori);
 				b.position = transform.position + new Vector3(0f, 3f, 0f);
 				Vector2 v = new Vector2(dir * 3000 * (4000f + UnityEngine.Random.value * 4000f), 3000f * (5000f + UnityEngine.Random.value * 2000f));
 				b.GetComponent<Rigidbody2D>().AddForce(v);
-				b = (Transform) Instantiate(fireball);
+				b = Instantiate(fireball);
 				b.position = transform.position + new Vector3(0f, 3f, 0f);
 				v = new Vector2(dir * 3000 * (4000f + UnityEngine.Random.value * 4000f), 3000f * (5000f + UnityEngine.Random.value * 2000f));
 				b.GetComponent<Rigidbody2D>().AddForce(v);
@@ -267,7 +267,7 @@ public class Mokou : MonoBehaviour {
 		CameraShake.Instance.Shake(10f);
 		
 		for (int m = 0; m < 5; m++) {
-			Transform b = (Transform) Instantiate(fireball);
+			Transform b = Instantiate(fireball);
 			b.position = transform.position + new Vector3(0f, 3f, 0f);
 			Vector2 v = new Vector2(3000 * ((UnityEngine.Random.value - 0.5f) * 4000f), 3000f * (5000f + UnityEngine.Random.value * 2000f));
 			b.GetComponent<Rigidbody2D>().AddForce(v);
@@ -442,14 +442,14 @@ public class Mokou : MonoBehaviour {
 	}
 		
 	private IEnumerator Erupt() {
-		Transform li = (Transform) Instantiate(light);
+		Transform li = Instantiate(light);
 		li.position = new Vector3(50f - UnityEngine.Random.value * 326f, 1696f, 0f);
 		SoundEffects.Instance.MakeSound("ab");
 		yield return new WaitForSeconds(1f);
 		SoundEffects.Instance.MakeSound("exuprosion");
 		for (int m = 0; m < 10; m++) {
 			yield return new WaitForSeconds(0.1f);
-			Transform b = (Transform) Instantiate(fireball);
+			Transform b = Instantiate(fireball);
 			b.position = new Vector3(li.position.x + (UnityEngine.Random.value - 0.5f) * 50f, 1850f, 0f);
 			CameraShake.Instance.Shake(2f);
 		}
@@ -469,7 +469,7 @@ public class Mokou : MonoBehaviour {
 	private IEnumerator Throw() {
 		for (int m = 0; m < 3; m++) {
 			yield return new WaitForSeconds(0.2f);
-			Transform b = (Transform) Instantiate(yakitori);
+			Transform b = Instantiate(yakitori);
 			b.position = transform.position + new Vector3(0f, 3f, 0f);
 			Vector2 v = new Vector2(dir * 3000 * (2000f + UnityEngine.Random.value * 4000f), 3000f * (5000f + UnityEngine.Random.value * 2000f));
 			b.GetComponent<Rigidbody2D>().AddForce(v);
