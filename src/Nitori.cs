@@ -221,11 +221,11 @@ public class Nitori : MonoBehaviour{
         }
         if(state == "Cutscene2"){
             if(Mathf.Abs(GameFlow.Instance.player.position.x - transform.position.x) < 100){
-                bool allDone = false;
+                bool anyLeft = false;
                 for(int i = 0; i < vendings.Count; i++)
                     if(vendings[i] != null)
-                        allDone = true;
-                if(!allDone){
+                        anyLeft = true;
+                if(!anyLeft){
                     Queue<DialogueBox> dialogue = new Queue<DialogueBox>();
                     dialogue.Enqueue(new DialogueBox("kappa_nitori_10"));
                     dialogue.Enqueue(new DialogueBox("kappa_nitori_11"));
