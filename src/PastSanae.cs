@@ -142,14 +142,14 @@ public class PastSanae : MonoBehaviour
 
 	private void Update()
 	{
-		sprite.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, Mathf.Sin(visiblecounter * ((float)Math.PI / 180f)));
+		sprite.GetComponent<SpriteRenderer>().color = new Color(1f, 1f, 1f, Mathf.Sin(visiblecounter * Mathf.Deg2Rad));
 		if (enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0f)
 		{
 			NoHealth();
 		}
 		if (stage >= 0)
 		{
-			GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth() / (float)enemy.startingHealth);
+			GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth() / enemy.startingHealth);
 			counter += GameFlow.Instance.gameplayDeltaTime();
 			counter2 += GameFlow.Instance.gameplayDeltaTime();
 			counter3 += GameFlow.Instance.gameplayDeltaTime();
@@ -160,8 +160,8 @@ public class PastSanae : MonoBehaviour
 		}
 		if (followingtarget)
 		{
-			float num = 8f;
-			base.transform.position -= new Vector3((base.transform.position.x - target.x) * GameFlow.Instance.gameplayDeltaTime() * num, (base.transform.position.y - target.y) * GameFlow.Instance.gameplayDeltaTime() * num);
+			float speed = 8f;
+			base.transform.position -= new Vector3((base.transform.position.x - target.x) * GameFlow.Instance.gameplayDeltaTime() * speed, (base.transform.position.y - target.y) * GameFlow.Instance.gameplayDeltaTime() * speed);
 		}
 		if (state == "Idle" && stage == 0 && counter3 > 0f)
 		{
@@ -370,10 +370,10 @@ public class PastSanae : MonoBehaviour
 				enemy.takeDamage = false;
 				for (int i = 0; i < finalstars.Count; i++)
 				{
-					Transform transform = finalstars[i];
-					if (transform != null)
+					Transform star = finalstars[i];
+					if (star != null)
 					{
-						UnityEngine.Object.Destroy(transform.gameObject);
+						UnityEngine.Object.Destroy(star.gameObject);
 					}
 				}
 			}
@@ -384,10 +384,10 @@ public class PastSanae : MonoBehaviour
 	{
 		for (int i = 0; i < finalstars.Count; i++)
 		{
-			Transform transform = finalstars[i];
-			if (transform != null)
+			Transform star = finalstars[i];
+			if (star != null)
 			{
-				UnityEngine.Object.Destroy(transform.gameObject);
+				UnityEngine.Object.Destroy(star.gameObject);
 			}
 		}
 		GetComponent<Velocity>().velocity = new Vector2(40f * dir, 0f);
@@ -424,10 +424,10 @@ public class PastSanae : MonoBehaviour
 		for (int i = 0; i < 10; i++)
 		{
 			yield return new WaitForSeconds(0.1f);
-			Transform transform2 = UnityEngine.Object.Instantiate(leafprefab);
-			transform2.position = base.transform.position + new Vector3((UnityEngine.Random.value - 0.5f) * 100f + 250f, 300f);
-			transform2.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-			transform2.GetComponent<Velocity>().velocity = new Vector2((2f + UnityEngine.Random.value) * -80f, (2f + UnityEngine.Random.value) * -80f);
+			Transform leaf = UnityEngine.Object.Instantiate(leafprefab);
+			leaf.position = base.transform.position + new Vector3((UnityEngine.Random.value - 0.5f) * 100f + 250f, 300f);
+			leaf.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+			leaf.GetComponent<Velocity>().velocity = new Vector2((2f + UnityEngine.Random.value) * -80f, (2f + UnityEngine.Random.value) * -80f);
 		}
 		yield return new WaitForSeconds(1f);
 		sprite.GetComponent<SpriteRenderer>().enabled = false;
@@ -445,10 +445,10 @@ public class PastSanae : MonoBehaviour
 		for (int i = 0; i < 10; i++)
 		{
 			yield return new WaitForSeconds(0.1f);
-			Transform transform = UnityEngine.Object.Instantiate(leafprefab);
-			transform.position = base.transform.position + new Vector3((UnityEngine.Random.value - 0.5f) * 100f + 250f, 300f);
-			transform.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-			transform.GetComponent<Velocity>().velocity = new Vector2((2f + UnityEngine.Random.value) * -80f, (2f + UnityEngine.Random.value) * -80f);
+			Transform leaf = UnityEngine.Object.Instantiate(leafprefab);
+			leaf.position = base.transform.position + new Vector3((UnityEngine.Random.value - 0.5f) * 100f + 250f, 300f);
+			leaf.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+			leaf.GetComponent<Velocity>().velocity = new Vector2((2f + UnityEngine.Random.value) * -80f, (2f + UnityEngine.Random.value) * -80f);
 		}
 		yield return new WaitForSeconds(1f);
 		sprite.GetComponent<SpriteRenderer>().enabled = true;
@@ -478,7 +478,7 @@ public class PastSanae : MonoBehaviour
 		}
 		if (value > 0.3f)
 		{
-			if ((double)UnityEngine.Random.value < 0.5)
+			if (UnityEngine.Random.value < 0.5)
 			{
 				return new Vector3(Between(-445f, -423f), 685f, -2f);
 			}
@@ -512,17 +512,17 @@ public class PastSanae : MonoBehaviour
 		SoundEffects.Instance.MakeSound("Chime");
 		for (int j = 0; j < 40; j++)
 		{
-			Transform transform = UnityEngine.Object.Instantiate(sanaeClone1);
-			transform.position = SanaePosition();
-			if ((double)UnityEngine.Random.value < 0.5)
+			Transform clone = UnityEngine.Object.Instantiate(sanaeClone1);
+			clone.position = SanaePosition();
+			if (UnityEngine.Random.value < 0.5)
 			{
-				transform.GetComponent<Velocity>().velocity = new Vector2(20f, 0f);
-				transform.localScale = new Vector3(1f, 1f, 1f);
+				clone.GetComponent<Velocity>().velocity = new Vector2(20f, 0f);
+				clone.localScale = new Vector3(1f, 1f, 1f);
 			}
 			else
 			{
-				transform.GetComponent<Velocity>().velocity = new Vector2(-20f, 0f);
-				transform.localScale = new Vector3(-1f, 1f, 1f);
+				clone.GetComponent<Velocity>().velocity = new Vector2(-20f, 0f);
+				clone.localScale = new Vector3(-1f, 1f, 1f);
 			}
 		}
 		yield return new WaitForSeconds(3f);
@@ -549,11 +549,11 @@ public class PastSanae : MonoBehaviour
 		SoundEffects.Instance.MakeSound("magic1");
 		for (int i = 0; i < 5; i++)
 		{
-			Transform transform = UnityEngine.Object.Instantiate(starbullet);
-			transform.position = base.transform.position;
-			transform.GetComponent<Bullet>().direction = i * 72;
-			transform.GetComponent<Bullet>().speed = 60f;
-			transform.eulerAngles = new Vector3(0f, 0f, i * 72);
+			Transform star = UnityEngine.Object.Instantiate(starbullet);
+			star.position = base.transform.position;
+			star.GetComponent<Bullet>().direction = i * 72;
+			star.GetComponent<Bullet>().speed = 60f;
+			star.eulerAngles = new Vector3(0f, 0f, i * 72);
 		}
 		sprite.GetComponent<Animator>().Play(Animator.StringToHash("PastSanaeIdle"));
 		SoundEffects.Instance.MakeSound("star");
@@ -565,19 +565,19 @@ public class PastSanae : MonoBehaviour
 		for (int i = 0; i < 3; i++)
 		{
 			SoundEffects.Instance.MakeSound("magic2");
-			Transform transform = UnityEngine.Object.Instantiate(starbulletspin);
-			transform.position = new Vector3(-800 + 200 * i, 850f, -1f);
-			transform.GetComponent<Bullet>().direction = 270f;
-			transform.GetComponent<Bullet>().speed = 100f;
+			Transform star = UnityEngine.Object.Instantiate(starbulletspin);
+			star.position = new Vector3(-800 + 200 * i, 850f, -1f);
+			star.GetComponent<Bullet>().direction = 270f;
+			star.GetComponent<Bullet>().speed = 100f;
 		}
 		yield return new WaitForSeconds(1.5f);
 		for (int j = 0; j < 3; j++)
 		{
 			SoundEffects.Instance.MakeSound("magic2");
-			Transform transform2 = UnityEngine.Object.Instantiate(starbulletspin);
-			transform2.position = new Vector3(-700 + 200 * j, 550f, -1f);
-			transform2.GetComponent<Bullet>().direction = 90f;
-			transform2.GetComponent<Bullet>().speed = 100f;
+			Transform star = UnityEngine.Object.Instantiate(starbulletspin);
+			star.position = new Vector3(-700 + 200 * j, 550f, -1f);
+			star.GetComponent<Bullet>().direction = 90f;
+			star.GetComponent<Bullet>().speed = 100f;
 		}
 	}
 
@@ -592,20 +592,20 @@ public class PastSanae : MonoBehaviour
 		for (int i = 0; i < 8; i++)
 		{
 			SoundEffects.Instance.MakeSound("star");
-			Transform transform = UnityEngine.Object.Instantiate(linebullet);
-			transform.position = new Vector3(-589f, 849f, -1f);
-			transform.GetComponent<Bullet>().direction = 202.5f + (float)(45 * i) + waverot;
-			transform.GetComponent<Bullet>().speed = 100f;
-			transform.Find("Linebullet").eulerAngles = new Vector3(0f, 0f, 45 * i) + new Vector3(0f, 0f, waverot);
+			Transform bullet = UnityEngine.Object.Instantiate(linebullet);
+			bullet.position = new Vector3(-589f, 849f, -1f);
+			bullet.GetComponent<Bullet>().direction = 202.5f + 45 * i + waverot;
+			bullet.GetComponent<Bullet>().speed = 100f;
+			bullet.Find("Linebullet").eulerAngles = new Vector3(0f, 0f, 45 * i) + new Vector3(0f, 0f, waverot);
 		}
 		yield return new WaitForSeconds(0.3f);
 		for (int i = 0; i < 8; i++)
 		{
-			Transform transform2 = UnityEngine.Object.Instantiate(linebulletred);
-			transform2.position = new Vector3(-589f, 849f, -1f);
-			transform2.GetComponent<Bullet>().direction = 180 + 45 * i + waverot;
-			transform2.GetComponent<Bullet>().speed = 100f;
-			transform2.Find("LinebulletRed").eulerAngles = new Vector3(0f, 0f, 45 * i) + new Vector3(0f, 0f, waverot);
+			Transform bullet = UnityEngine.Object.Instantiate(linebulletred);
+			bullet.position = new Vector3(-589f, 849f, -1f);
+			bullet.GetComponent<Bullet>().direction = 180 + 45 * i + waverot;
+			bullet.GetComponent<Bullet>().speed = 100f;
+			bullet.Find("LinebulletRed").eulerAngles = new Vector3(0f, 0f, 45 * i) + new Vector3(0f, 0f, waverot);
 		}
 	}
 
@@ -618,52 +618,52 @@ public class PastSanae : MonoBehaviour
 		{
 			SoundEffects.Instance.MakeSound("magic1");
 			UnityEngine.Object.Instantiate(sanaebomb, new Vector3(base.transform.position.x + (UnityEngine.Random.value - 0.5f) * 30f, base.transform.position.y + (UnityEngine.Random.value - 0.5f) * 30f, 0f), Quaternion.identity);
-			Transform transform = UnityEngine.Object.Instantiate(starbulletwind);
-			transform.position = base.transform.position;
-			transform.GetComponent<Bullet>().direction = i * 72;
-			transform.GetComponent<Bullet>().speed = 40f;
-			transform.Find("StarbulletSpin").eulerAngles = new Vector3(0f, 0f, i * 72);
-			stars.Add(transform);
-			finalstars.Add(transform);
+			Transform star = UnityEngine.Object.Instantiate(starbulletwind);
+			star.position = base.transform.position;
+			star.GetComponent<Bullet>().direction = i * 72;
+			star.GetComponent<Bullet>().speed = 40f;
+			star.Find("StarbulletSpin").eulerAngles = new Vector3(0f, 0f, i * 72);
+			stars.Add(star);
+			finalstars.Add(star);
 		}
 		yield return new WaitForSeconds(0.3f);
 		for (int i = 0; i < 5; i++)
 		{
 			UnityEngine.Object.Instantiate(sanaebomb, new Vector3(base.transform.position.x + (UnityEngine.Random.value - 0.5f) * 30f, base.transform.position.y + (UnityEngine.Random.value - 0.5f) * 30f, 0f), Quaternion.identity);
-			Transform transform2 = UnityEngine.Object.Instantiate(starbulletwind);
-			transform2.position = base.transform.position;
-			transform2.GetComponent<Bullet>().direction = i * 72 + 24;
-			transform2.GetComponent<Bullet>().speed = 60f;
-			transform2.Find("StarbulletSpin").eulerAngles = new Vector3(0f, 0f, i * 72);
-			stars.Add(transform2);
-			finalstars.Add(transform2);
+			Transform star = UnityEngine.Object.Instantiate(starbulletwind);
+			star.position = base.transform.position;
+			star.GetComponent<Bullet>().direction = i * 72 + 24;
+			star.GetComponent<Bullet>().speed = 60f;
+			star.Find("StarbulletSpin").eulerAngles = new Vector3(0f, 0f, i * 72);
+			stars.Add(star);
+			finalstars.Add(star);
 		}
 		yield return new WaitForSeconds(0.3f);
 		for (int i = 0; i < 5; i++)
 		{
 			UnityEngine.Object.Instantiate(sanaebomb, new Vector3(base.transform.position.x + (UnityEngine.Random.value - 0.5f) * 30f, base.transform.position.y + (UnityEngine.Random.value - 0.5f) * 30f, 0f), Quaternion.identity);
-			Transform transform3 = UnityEngine.Object.Instantiate(starbulletwind);
-			transform3.position = base.transform.position;
-			transform3.GetComponent<Bullet>().direction = i * 72 + 48;
-			transform3.GetComponent<Bullet>().speed = 80f;
-			transform3.Find("StarbulletSpin").eulerAngles = new Vector3(0f, 0f, i * 72);
-			stars.Add(transform3);
-			finalstars.Add(transform3);
+			Transform star = UnityEngine.Object.Instantiate(starbulletwind);
+			star.position = base.transform.position;
+			star.GetComponent<Bullet>().direction = i * 72 + 48;
+			star.GetComponent<Bullet>().speed = 80f;
+			star.Find("StarbulletSpin").eulerAngles = new Vector3(0f, 0f, i * 72);
+			stars.Add(star);
+			finalstars.Add(star);
 		}
 		yield return new WaitForSeconds(1.5f);
 		bool leftx = centerx < GameFlow.Instance.player.position.x;
 		SoundEffects.Instance.MakeSound("razor");
 		for (int j = 0; j < 3; j++)
 		{
-			Transform transform4 = UnityEngine.Object.Instantiate(leafSmall);
-			transform4.position = new Vector3(-300f, UnityEngine.Random.value * 150f + 650f);
-			transform4.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-			transform4.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * -320f, (UnityEngine.Random.value - 0.5f) * 40f);
+			Transform leaf = UnityEngine.Object.Instantiate(leafSmall);
+			leaf.position = new Vector3(-300f, UnityEngine.Random.value * 150f + 650f);
+			leaf.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+			leaf.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * -320f, (UnityEngine.Random.value - 0.5f) * 40f);
 			if (leftx)
 			{
-				transform4.position = new Vector3(-900f, UnityEngine.Random.value * 150f + 650f);
-				transform4.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-				transform4.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * 320f, (UnityEngine.Random.value - 0.5f) * 40f);
+				leaf.position = new Vector3(-900f, UnityEngine.Random.value * 150f + 650f);
+				leaf.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+				leaf.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * 320f, (UnityEngine.Random.value - 0.5f) * 40f);
 			}
 			yield return new WaitForSeconds(0.3f);
 		}
@@ -679,15 +679,15 @@ public class PastSanae : MonoBehaviour
 		SoundEffects.Instance.MakeSound("razor");
 		for (int j = 0; j < 5; j++)
 		{
-			Transform transform5 = UnityEngine.Object.Instantiate(leafSmall);
-			transform5.position = new Vector3(-300f, UnityEngine.Random.value * 150f + 650f);
-			transform5.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-			transform5.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * -320f, (UnityEngine.Random.value - 0.5f) * 40f);
+			Transform leaf = UnityEngine.Object.Instantiate(leafSmall);
+			leaf.position = new Vector3(-300f, UnityEngine.Random.value * 150f + 650f);
+			leaf.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+			leaf.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * -320f, (UnityEngine.Random.value - 0.5f) * 40f);
 			if (leftx)
 			{
-				transform5.position = new Vector3(-900f, UnityEngine.Random.value * 150f + 650f);
-				transform5.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-				transform5.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * 320f, (UnityEngine.Random.value - 0.5f) * 40f);
+				leaf.position = new Vector3(-900f, UnityEngine.Random.value * 150f + 650f);
+				leaf.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+				leaf.GetComponent<Velocity>().velocity = new Vector2((1f + UnityEngine.Random.value) * 320f, (UnityEngine.Random.value - 0.5f) * 40f);
 			}
 			yield return new WaitForSeconds(0.3f);
 		}
@@ -737,11 +737,11 @@ public class PastSanae : MonoBehaviour
 			SoundEffects.Instance.MakeSound("star");
 			for (int j = 0; j < 8; j++)
 			{
-				Transform transform = UnityEngine.Object.Instantiate(floodprefab);
-				transform.position = new Vector3(base.transform.position.x, base.transform.position.y, 0.1f);
-				transform.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
-				transform.GetComponent<Velocity>().velocity = new Vector2(Mathf.Cos((float)(j * 36 + k * 10) * ((float)Math.PI / 180f)) * 150f, Mathf.Sin((float)(j * 36 + k * 10) * ((float)Math.PI / 180f)) * 150f);
-				floods.Add(transform);
+				Transform flood = UnityEngine.Object.Instantiate(floodprefab);
+				flood.position = new Vector3(base.transform.position.x, base.transform.position.y, 0.1f);
+				flood.Find("LeavesSprites").eulerAngles = new Vector3(0f, 0f, UnityEngine.Random.value * 360f);
+				flood.GetComponent<Velocity>().velocity = new Vector2(Mathf.Cos((j * 36 + k * 10) * Mathf.Deg2Rad) * 150f, Mathf.Sin((j * 36 + k * 10) * Mathf.Deg2Rad) * 150f);
+				floods.Add(flood);
 				CameraShake.Instance.Shake(2f);
 			}
 			yield return new WaitForSeconds(0.4f);
