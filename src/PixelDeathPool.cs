@@ -20,9 +20,9 @@ public class PixelDeathPool : MonoBehaviour {
 	void Start () {
         pooledObjects = new List<GameObject>();
         for (int i = 0; i < amountToPool; i++) {
-            GameObject obj = (GameObject) Instantiate(objectToPool).gameObject;
-            obj.SetActive(false);
-            pooledObjects.Add(obj);
+            GameObject copy = Instantiate(objectToPool).gameObject;
+            copy.SetActive(false);
+            pooledObjects.Add(copy);
         }
     }
 	

@@ -24,10 +24,10 @@ public class Plant : MonoBehaviour
         for (int i = 0; i < 5; i++)
         {
             yield return new WaitForSeconds(0.2f);
-            float temp = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y, GameFlow.Instance.player.position.x - transform.position.x);
+            float angle = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y, GameFlow.Instance.player.position.x - transform.position.x);
             Transform Bullet = Instantiate(bullet, transform.position + new Vector3(0, 0, -0.1f), Quaternion.identity);
             Bullet.GetComponent<Bullet>().speed = 60f;
-            Bullet.GetComponent<Bullet>().direction = temp;
+            Bullet.GetComponent<Bullet>().direction = angle;
             if (transform.GetChild(0).GetComponent<Renderer>().isVisible)
             {
                 SoundEffects.Instance.MakeSound("gun");
