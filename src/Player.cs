@@ -147,7 +147,7 @@ public class Player : MonoBehaviour {
     private float dirRecoverTime = 0;
     private float attackRecoverTime = 0;
     private bool changedAnims = false;
-    private float dashDistance;
+    private float dashStartX;
     /// <summary>
     /// Damage is ignored while this is above 0.
     /// </summary>
@@ -650,7 +650,7 @@ public class Player : MonoBehaviour {
         gravity = 0;
         sidejump.x = Mathf.Sqrt(1000 * 1000 / 2) * lastdir;
         movement.y = 0f;
-        dashDistance = transform.position.x;
+        dashStartX = transform.position.x;
         invincibleTimer = Mathf.Max(invincibleTimer, .15f);
         yield return new WaitForSeconds(time);
         gravity = gravity_origin;
@@ -935,9 +935,9 @@ public class Player : MonoBehaviour {
             doortouch.Touch();
         }
 
-        StoneShrine amtt = other.gameObject.GetComponent<StoneShrine>();
-        if (amtt != null) {
-            amtt.Touch();
+        StoneShrine shrine = other.gameObject.GetComponent<StoneShrine>();
+        if (shrine != null) {
+            shrine.Touch();
         }
 
         Enemy enemy = other.gameObject.GetComponentInParent<Enemy>();
