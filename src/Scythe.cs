@@ -40,7 +40,7 @@ public class Scythe : MonoBehaviour {
 		for (int i = 0; i < 4; i++) {
 			// Each afterimage copies the sprite frame showing at that moment, so the four copies
 			// trace the animation.
-			Transform streak_ = (Transform)Instantiate(streak,transform.position+new Vector3(0,0,0.1f),Quaternion.identity);
+			Transform streak_ = Instantiate(streak,transform.position+new Vector3(0,0,0.1f),Quaternion.identity);
 			streak_.GetComponent<SpriteRenderer>().sprite = GetComponent<Enemy>().sprite.GetComponent<SpriteRenderer>().sprite;
 			streak_.localScale = new Vector3(GetComponent<TowardsPlayer>().dir,1,1);
 			yield return new WaitForSeconds(0.1f);

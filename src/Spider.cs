@@ -44,12 +44,12 @@ public class Spider : MonoBehaviour {
 				yield return new WaitForSeconds(0.03f);
 				// This loop runs once, so each step creates exactly one waterbullet.
 				for (int k = 0; k < 1; k++) {
-					Transform newbullet = (Transform)Instantiate(waterbullet,transform.position+new Vector3(0,0,0.01f),Quaternion.identity);
+					Transform newbullet = Instantiate(waterbullet,transform.position+new Vector3(0,0,0.01f),Quaternion.identity);
 					newbullet.GetComponent<Bullet>().speed = Random.value*30 + 160;
 					newbullet.GetComponent<Bullet>().direction = 180 + Random.value*20;
 					newbullet.GetComponent<Bullet>().flipDirection(-1*dir);	
 				}
-				Transform b = (Transform)Instantiate(waterbullet2,transform.position+new Vector3(0,0,0.01f),Quaternion.identity);
+				Transform b = Instantiate(waterbullet2,transform.position+new Vector3(0,0,0.01f),Quaternion.identity);
 				b.GetComponent<Bullet>().speed = Random.value*30 + 160;
 				b.GetComponent<Bullet>().direction = 180 + Random.value*20;
 				b.GetComponent<Bullet>().flipDirection(-1*dir);

@@ -865,7 +865,7 @@ public class Tenshi : MonoBehaviour {
 			SoundEffects.Instance.MakeSound("rock");
 			Vector3 pos = RandomCircle(center,radius);
 			Quaternion rot = Quaternion.LookRotation (Vector3.forward, pos-center);
-			Transform newBullet = Instantiate (RockLaser, pos, rot) as Transform;
+			Transform newBullet = Instantiate (RockLaser, pos, rot);
 			StartCoroutine(DelayBullet(newBullet));
 			yield return new WaitForSeconds(0.1f);
 		}

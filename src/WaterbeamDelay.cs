@@ -18,7 +18,7 @@ public class WaterbeamDelay : MonoBehaviour
 	private IEnumerator Beam() {
 		yield return new WaitForSeconds (delay);
 
-		Transform beam = (Transform)Instantiate (waterbeam, transform.position + new Vector3 (0, 0, -.1f), Quaternion.identity);
+		Transform beam = Instantiate (waterbeam, transform.position + new Vector3 (0, 0, -.1f), Quaternion.identity);
 
 		beam.eulerAngles = new Vector3 (0, 0, transform.eulerAngles.z);
 	}
