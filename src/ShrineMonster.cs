@@ -60,7 +60,7 @@ public class ShrineMonster : MonoBehaviour {
     // Update is called once per frame
     void Update() {
         if (stage == "Fight") {
-            GUIHelper.Instance.SetHealthbar((float)GetComponent<Enemy>().GetHealth() / (float)GetComponent<Enemy>().startingHealth);
+            GUIHelper.Instance.SetHealthbar((float)GetComponent<Enemy>().GetHealth() / GetComponent<Enemy>().startingHealth);
             float speed = 2.0f;
             float speedmod = 1.0f;
             counter += GameFlow.Instance.gameplayDeltaTime();
@@ -141,8 +141,8 @@ public class ShrineMonster : MonoBehaviour {
     }
 
     private System.Collections.IEnumerator Slap() {
-        int whichfoot = this.whichfoot % 2;
-        if (whichfoot == 0) {
+        int whicharm = this.whichfoot % 2;
+        if (whicharm == 0) {
             arm1pos = -68;
         } else {
             arm2pos = -68;
@@ -152,13 +152,13 @@ public class ShrineMonster : MonoBehaviour {
         Transform ind = Instantiate(indicator);
         ind.position = target + new Vector3(0, -16, -1);
         yield return new WaitForSeconds(0.4f);
-        if (whichfoot == 0) {
+        if (whicharm == 0) {
             arm1.position = new Vector3(target.x, arm1.position.y, arm1.position.z);
         } else {
             arm2.position = new Vector3(target.x, arm2.position.y, arm2.position.z);
         }
         yield return new WaitForSeconds(0.8f);
-        if (whichfoot == 0) {
+        if (whicharm == 0) {
             arm1.GetComponent<Enemy>().doesDamage = true;
             arm1.GetComponent<SpriteRenderer>().color = new Color(1, 0.39215687f, 0.39215687f);
         } else {
@@ -166,13 +166,13 @@ public class ShrineMonster : MonoBehaviour {
             arm2.GetComponent<SpriteRenderer>().color = new Color(1, 0.39215687f, 0.39215687f);
         }
 
-        if (whichfoot == 0) {
+        if (whicharm == 0) {
             arm1pos = 10;
         } else {
             arm2pos = 10;
         }
         yield return new WaitForSeconds(0.4f);
-        if (whichfoot == 0) {
+        if (whicharm == 0) {
             arm1.GetComponent<Enemy>().doesDamage = false;
             arm1.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1);
         } else {

@@ -22,7 +22,7 @@ public class StoneTurtle : MonoBehaviour {
 		GetComponent<Enemy>().doesDamage = false;
 		// Uses TowardsPlayer's rule directly, because TowardsPlayer keeps its default dir of 1
 		// until its first delay passes.
-		dir = -1f*Mathf.Sign(transform.position.x - ((Component)GameFlow.Instance.player).transform.position.x);
+		dir = -1f*Mathf.Sign(transform.position.x - GameFlow.Instance.player.position.x);
 	}
 	
 

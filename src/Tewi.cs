@@ -70,7 +70,7 @@ public class Tewi : MonoBehaviour {
     void Update() {
 
         if (this.state != "Cutscene1" && this.state != "Dead") {
-            GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth() / (float)enemy.startingHealth);
+            GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth() / enemy.startingHealth);
         }
         if (enemy.GetHealth() <= 0 && GameFlow.Instance.gameplayDeltaTime() > 0) {
             NoHealth();

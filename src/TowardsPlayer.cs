@@ -15,7 +15,7 @@ public class TowardsPlayer : MonoBehaviour {
 		counter += GameFlow.Instance.gameplayDeltaTime();
 		if (counter >= delay) {
 			counter = 0;
-			dir = -1f*Mathf.Sign(transform.position.x - ((Component)GameFlow.Instance.player).transform.position.x);
+			dir = -1f*Mathf.Sign(transform.position.x - GameFlow.Instance.player.position.x);
 			if (GetComponent<HorizMovement>()!=null) {
 				GetComponent<HorizMovement>().dir = dir;
 			}

@@ -46,7 +46,7 @@ public class Unzan : MonoBehaviour {
 			counter2 += GameFlow.Instance.gameplayDeltaTime();
 			if (counter2 >= 0.5f) {
 				counter2 = 0;
-				dir = -1f*Mathf.Sign(transform.position.x - ((Component)GameFlow.Instance.player).transform.position.x);
+				dir = -1f*Mathf.Sign(transform.position.x - GameFlow.Instance.player.position.x);
 				if (GetComponent<HorizMovement>()!=null) {
 					// Velocity is set here only when the object also carries HorizMovement.
 					GetComponent<Velocity>().velocity = new Vector2(dir,0)*40f;
