@@ -155,22 +155,22 @@ public class Suwako : MonoBehaviour
 
         yield return new WaitForSeconds(0.3f);
 
-        Transform pp = Instantiate(snakesmash, new Vector3(pos.x, pos.y, -1), Quaternion.identity);
+        Transform smash = Instantiate(snakesmash, new Vector3(pos.x, pos.y, -1), Quaternion.identity);
         if(invert)
         {
-            pp.localScale = new Vector3(1, -1, 1);
+            smash.localScale = new Vector3(1, -1, 1);
         }
-        pp.position = pp.position + new Vector3(Mathf.Cos(randangle * Mathf.Deg2Rad) * -1200, Mathf.Sin(randangle * Mathf.Deg2Rad) * -1200);
-        pp.eulerAngles = new Vector3(0,0,randangle);
-        pp.GetComponent<Velocity>().velocity = new Vector2(Mathf.Cos(randangle * Mathf.Deg2Rad) * 40, Mathf.Sin(randangle * Mathf.Deg2Rad) * 40);
-        pp.GetComponent<Velocity>().acceleration = new Vector2(Mathf.Cos(randangle * Mathf.Deg2Rad) * 10, Mathf.Sin(randangle * Mathf.Deg2Rad) * 10);
+        smash.position = smash.position + new Vector3(Mathf.Cos(randangle * Mathf.Deg2Rad) * -1200, Mathf.Sin(randangle * Mathf.Deg2Rad) * -1200);
+        smash.eulerAngles = new Vector3(0,0,randangle);
+        smash.GetComponent<Velocity>().velocity = new Vector2(Mathf.Cos(randangle * Mathf.Deg2Rad) * 40, Mathf.Sin(randangle * Mathf.Deg2Rad) * 40);
+        smash.GetComponent<Velocity>().acceleration = new Vector2(Mathf.Cos(randangle * Mathf.Deg2Rad) * 10, Mathf.Sin(randangle * Mathf.Deg2Rad) * 10);
         yield return new WaitForSeconds(1.2f);
         CameraShake.Instance.Shake(10f);
-        pp.position = new Vector3(pos.x, pos.y, -1) + new Vector3(Mathf.Cos(randangle * Mathf.Deg2Rad) * -800, Mathf.Sin(randangle * Mathf.Deg2Rad) * -800);
-        pp.GetComponent<Velocity>().velocity = new Vector2(0,0);
-        pp.GetComponent<Velocity>().acceleration = new Vector2(0,0);
+        smash.position = new Vector3(pos.x, pos.y, -1) + new Vector3(Mathf.Cos(randangle * Mathf.Deg2Rad) * -800, Mathf.Sin(randangle * Mathf.Deg2Rad) * -800);
+        smash.GetComponent<Velocity>().velocity = new Vector2(0,0);
+        smash.GetComponent<Velocity>().acceleration = new Vector2(0,0);
         yield return new WaitForSeconds(2f);
-        pp.GetComponent<Velocity>().acceleration = new Vector2(-Mathf.Cos(randangle * Mathf.Deg2Rad) * 10, -Mathf.Sin(randangle * Mathf.Deg2Rad) * 10);
+        smash.GetComponent<Velocity>().acceleration = new Vector2(-Mathf.Cos(randangle * Mathf.Deg2Rad) * 10, -Mathf.Sin(randangle * Mathf.Deg2Rad) * 10);
     }
     private IEnumerator Wheat()
     {
@@ -193,7 +193,7 @@ public class Suwako : MonoBehaviour
         for(int i = 0; i < 8; i++)
         {
             yield return new WaitForSeconds(0.2f);
-            Transform wh = Instantiate(indicator, new Vector3(xpos + i * 30 * dirhere, 1040, 0), Quaternion.identity);
+            Transform ind = Instantiate(indicator, new Vector3(xpos + i * 30 * dirhere, 1040, 0), Quaternion.identity);
         }
     }
 }
