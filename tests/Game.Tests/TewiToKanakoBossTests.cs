@@ -8,7 +8,7 @@ using Xunit;
 using Obj = UnityEngine.Object;
 
 /// <summary>Bosses II (jobs 38-43): each fight run through the start's level builder with its scene objects.</summary>
-public class BossTests2
+public class TewiToKanakoBossTests
 {
 	/// <summary>A boss body: Rigidbody2D, BoxCollider2D, Enemy with an "EnemySprite" child (Animator, SpriteRenderer).</summary>
 	static GameObject Body(string name, Vector3 pos, int w = 32, int h = 32, bool prefab = false)

@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>Jobs 31-37: each boss's fight as its scene holds it, from the talk that starts it to its end.</summary>
-public class BossTests1
+public class AkiToAyaBossTests
 {
 	static AudioSource Music { get { return PersistentDataManager.Instance.GetComponent<AudioSource>(); } }
 	static SpriteRenderer Healthbar { get { return GUIHelper.Instance.healthbar.GetComponent<SpriteRenderer>(); } }
@@ -206,9 +206,9 @@ public class BossTests1
 		mokou.wall2 = Wall("Wall2", 330);
 		mokou.wall3 = Wall("Wall3", 600);
 		// Her arena, where her flights and eruptions set her down: ground whose top is at y 1561, walled at both ends.
-		BossTests2.Floor(-390, 410, 1561);
-		BossTests2.Block("Arena", -370, 1661, 40, 200);
-		BossTests2.Block("Arena", 390, 1661, 40, 200);
+		TewiToKanakoBossTests.Floor(-390, 410, 1561);
+		TewiToKanakoBossTests.Block("Arena", -370, 1661, 40, 200);
+		TewiToKanakoBossTests.Block("Arena", 390, 1661, 40, 200);
 		mokou.bgmusic = Scenes.Make("BGMusic").transform;
 		var lever = Scenes.Make("Lever", null, new Vector3(300, 40));
 		Scenes.Sprite(lever);
