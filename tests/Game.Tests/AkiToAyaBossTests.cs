@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Jobs 31-37: each boss's fight as its scene holds it, from the talk that starts it to its end.</summary>
+/// <summary>Each boss's fight as its scene holds it, from the talk that starts it to its end.</summary>
 public class AkiToAyaBossTests
 {
 	static AudioSource Music { get { return PersistentDataManager.Instance.GetComponent<AudioSource>(); } }
@@ -105,7 +105,7 @@ public class AkiToAyaBossTests
 		return wall.transform;
 	}
 
-	// ---- 31 Aki ----
+	// ---- Aki ----
 
 	static Aki aki;
 	static Harvester harvester;
@@ -186,7 +186,7 @@ public class AkiToAyaBossTests
 		NoExceptions();
 	}
 
-	// ---- 37 Mokou ----
+	// ---- Mokou ----
 
 	static Mokou mokou;
 
@@ -281,7 +281,7 @@ public class AkiToAyaBossTests
 		NoExceptions();
 	}
 
-	// ---- 35 GiantFrog ----
+	// ---- GiantFrog ----
 
 	static GiantFrog frog;
 
@@ -329,7 +329,7 @@ public class AkiToAyaBossTests
 		NoExceptions();
 	}
 
-	// ---- 36 ShrineMonster ----
+	// ---- ShrineMonster ----
 
 	static ShrineMonster shrine;
 
@@ -397,7 +397,7 @@ public class AkiToAyaBossTests
 		NoExceptions();
 	}
 
-	// ---- 34 Iku ----
+	// ---- Iku ----
 
 	static Iku iku;
 
@@ -450,7 +450,7 @@ public class AkiToAyaBossTests
 		NoExceptions();
 	}
 
-	// ---- 33 Hina ----
+	// ---- Hina ----
 
 	static Hina hina;
 
@@ -552,7 +552,7 @@ public class AkiToAyaBossTests
 		NoExceptions();
 	}
 
-	// ---- 32 Aya ----
+	// ---- Aya ----
 
 	static Aya aya;
 

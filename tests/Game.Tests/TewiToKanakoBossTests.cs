@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 using Obj = UnityEngine.Object;
 
-/// <summary>Bosses II (jobs 38-43): each fight run through the start's level builder with its scene objects.</summary>
+/// <summary>Each fight run through the start's level builder with its scene objects.</summary>
 public class TewiToKanakoBossTests
 {
 	/// <summary>A boss body: Rigidbody2D, BoxCollider2D, Enemy with an "EnemySprite" child (Animator, SpriteRenderer).</summary>
@@ -107,7 +107,7 @@ public class TewiToKanakoBossTests
 		GameFlow.Instance.cameraHandler.SetParent(root, false);
 	}
 
-	// ---- Tewi (job 43) ----
+	// ---- Tewi ----
 
 	static Tewi tewi;
 
@@ -174,7 +174,7 @@ public class TewiToKanakoBossTests
 		NoExceptions();
 	}
 
-	// ---- Nitori (job 39) ----
+	// ---- Nitori ----
 
 	static Nitori nitori;
 
@@ -267,7 +267,7 @@ public class TewiToKanakoBossTests
 		NoExceptions();
 	}
 
-	// ---- PastSanae with SanaeClone (job 40) ----
+	// ---- PastSanae with SanaeClone ----
 
 	static PastSanae sanae;
 
@@ -342,7 +342,7 @@ public class TewiToKanakoBossTests
 		NoExceptions();
 	}
 
-	// ---- Tenshi (job 42) ----
+	// ---- Tenshi ----
 
 	static Tenshi tenshi;
 
@@ -463,7 +463,7 @@ public class TewiToKanakoBossTests
 		NoExceptions();
 	}
 
-	// ---- Suwako (job 41) ----
+	// ---- Suwako ----
 
 	static Suwako suwako;
 
@@ -509,7 +509,7 @@ public class TewiToKanakoBossTests
 		NoExceptions();
 	}
 
-	// ---- Kanako (job 38) ----
+	// ---- Kanako ----
 
 	static Kanako kanako;
 
