@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Core jobs 4-8: taking damage and dying, the pause menu, menus, save and load, music.</summary>
+/// <summary>Taking damage and dying, the pause menu, menus, save and load, music.</summary>
 public class CoreJobsTests
 {
 	/// <summary>An enemy bullet flying left along the player's height.</summary>

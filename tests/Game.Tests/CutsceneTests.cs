@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Cutscenes (jobs 24-25): the player walks to a trigger or position, then clicks through the dialogue.</summary>
+/// <summary>Cutscenes: the player walks to a trigger or position, then clicks through the dialogue.</summary>
 public class CutsceneTests
 {
 	static void NoException()

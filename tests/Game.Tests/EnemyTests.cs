@@ -3,7 +3,7 @@ using Play;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 26: each enemy in the start's level with the player near it (player at x 48, floor top at y 24).</summary>
+/// <summary>Each enemy in the start's level with the player near it (player at x 48, floor top at y 24).</summary>
 public class EnemyTests
 {
 	/// <summary>An enemy as a level holds one: Enemy and a box on the root (a body when mass is given), and an

@@ -3,7 +3,7 @@ using Play;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Hazards (job 27) and projectiles (job 28), placed in the level beside the player and run over frames.</summary>
+/// <summary>Hazards and projectiles, placed in the level beside the player and run over frames.</summary>
 public class HazardTests
 {
 	/// <summary>A prefab with a sprite, made in the level builder; Spawn puts a copy in the level, as the bosses do.</summary>

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static HazardTests;
 
-/// <summary>Platforms (job 29) and effects (job 30), placed in the level beside the player and run over frames.</summary>
+/// <summary>Platforms and effects, placed in the level beside the player and run over frames.</summary>
 public class PropTests
 {
 	[Fact]

@@ -7,10 +7,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Quest NPCs (jobs 16-23): the player walks up to an NPC, clicks to talk and clicks through the dialogue.</summary>
+/// <summary>Quest NPCs: the player walks up to an NPC, clicks to talk and clicks through the dialogue.</summary>
 public class QuestTests
 {
-	/// <summary>Gives the level's NPC (at x 112) the job's component, as a quest giver in a level carries it.</summary>
+	/// <summary>Gives the level's NPC (at x 112) the component under test, as a quest giver in a level carries it.</summary>
 	static T OnNpc<T>() where T : Component
 	{
 		return GameObject.Find("NPC").AddComponent<T>();

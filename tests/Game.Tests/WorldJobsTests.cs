@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 9-15: doors and fades, NPC talk, HUD, camera, level generation, shrines and gates, achievements.</summary>
+/// <summary>Doors and fades, NPC talk, HUD, camera, level generation, shrines and gates, achievements.</summary>
 public class WorldJobsTests
 {
 	/// <summary>Counts the NPCDone messages its NPC sends.</summary>
@@ -38,7 +38,6 @@ public class WorldJobsTests
 		return go;
 	}
 
-	// Job 9
 	[Fact]
 	public void DoorsChangeSceneBehindAFade()
 	{
@@ -98,7 +97,6 @@ public class WorldJobsTests
 		NoExceptions();
 	}
 
-	// Job 10
 	[Fact]
 	public void TalkingToAnNpcShowsItsLinesBoxByBox()
 	{
@@ -172,7 +170,6 @@ public class WorldJobsTests
 		NoExceptions();
 	}
 
-	// Job 11
 	[Fact]
 	public void HudShowsHealthFlashAndSavesAfterQuestComplete()
 	{
@@ -228,7 +225,6 @@ public class WorldJobsTests
 		NoExceptions();
 	}
 
-	// Job 12
 	[Fact]
 	public void CameraFollowsThePlayerWithALeadAndMovesParallax()
 	{
@@ -318,7 +314,6 @@ public class WorldJobsTests
 		NoExceptions();
 	}
 
-	// Job 13
 	[Fact]
 	public void GenerationBuildsTheLevelFromItsMap()
 	{
@@ -364,7 +359,6 @@ public class WorldJobsTests
 		NoExceptions();
 	}
 
-	// Job 14
 	[Fact]
 	public void TouchingAStoneShrineLightsItForGood()
 	{
@@ -481,7 +475,6 @@ public class WorldJobsTests
 		NoExceptions();
 	}
 
-	// Job 15
 	[Fact]
 	public void AchievementsUnlockOnTheBambooStartAndTheHotSpring()
 	{
