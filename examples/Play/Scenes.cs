@@ -22,7 +22,7 @@ namespace Play
 		/// <summary>Where the level's NPC stands, a few steps right of the player.</summary>
 		public static Vector2 NpcPosition = new Vector2(112, 40);
 		public static string DataFolder = FindData();
-		/// <summary>Runs after a level scene is built and before it wakes: tests add a job's own objects here.</summary>
+		/// <summary>Runs after a level scene is built and before it wakes: tests add their own objects here.</summary>
 		public static Action<string> ExtraLevelObjects;
 
 		static string FindData()
