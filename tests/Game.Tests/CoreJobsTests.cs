@@ -40,7 +40,7 @@ public class CoreJobsTests
 		Assert.True(Engine.StepUntil(() => first == null && !ScreenFader.IsFading, 600));
 		Assert.Equal("BambooForestLevel", SceneManager.GetActiveScene().name);
 		Assert.Equal(3, Run.Player.getHealth());
-		Assert.Equal(48, Run.PlayerPos.x, 0);
+		Assert.Equal(Scenes.PlayerStart.x, Run.PlayerPos.x, 0);
 		Assert.Equal(1, PersistentDataManager.save.playerDeaths);
 		Assert.Contains("Player died.", Debug.Logged);
 		NoExceptions();

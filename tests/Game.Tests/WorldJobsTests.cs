@@ -297,11 +297,11 @@ public class WorldJobsTests
 		Assert.Equal(new Vector3(20, 10, 0), GameObject.Find("Cloud").transform.localPosition);
 		var focus = Object.FindObjectOfType<CameraHandler1>();
 		Run.Frames(2);
-		Assert.Equal(48f, focus.transform.position.x, 1);
+		Assert.Equal(Scenes.PlayerStart.x, focus.transform.position.x, 1);
 		Run.Hold("d", 60);
 		float x = focus.transform.position.x;
 		Assert.InRange(x - Run.PlayerPos.x, -20f, 40f);
-		Assert.True(x > 48 + 100);
+		Assert.True(x > Scenes.PlayerStart.x + 100);
 		Assert.Equal(x * 0.5f, GameObject.Find("FarHills").transform.localPosition.x, 3);
 
 		focus.cutscene = true;
