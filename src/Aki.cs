@@ -70,7 +70,7 @@ public class Aki : MonoBehaviour {
     void Update () {
         if (state != "Prefight" && state != "Dead")
         {
-            GUIHelper.Instance.SetHealthbar ((float)enemy.GetHealth () / (float)enemy.startingHealth);
+            GUIHelper.Instance.SetHealthbar ((float)enemy.GetHealth () / enemy.startingHealth);
         }
         if (enemy.GetHealth () <= 0 && GameFlow.Instance.gameplayDeltaTime () > 0)
         {

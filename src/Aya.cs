@@ -142,7 +142,7 @@ public class Aya : MonoBehaviour {
 		}
 
 		if(stage>=1){
-			GUIHelper.Instance.SetHealthbar(((float)enemy.GetHealth())/((float)enemy.startingHealth));
+			GUIHelper.Instance.SetHealthbar((float)enemy.GetHealth()/enemy.startingHealth);
 			blockcounter+=GameFlow.Instance.gameplayDeltaTime();
 			blockcounter2+=GameFlow.Instance.gameplayDeltaTime();
 			counter+=GameFlow.Instance.gameplayDeltaTime();
