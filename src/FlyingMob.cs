@@ -20,7 +20,7 @@ public class FlyingMob : MonoBehaviour
 		base.transform.localScale = new Vector2(-this.dir, 1f);
 		// Converts radians to degrees, and the next line converts back; a player 100 to the right
 		// and 70 below gives atan2(-40, 100), about -21.8 degrees.
-		this.direction = 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - base.transform.position.y + 30f, GameFlow.Instance.player.position.x - base.transform.position.x);
+		this.direction = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - base.transform.position.y + 30f, GameFlow.Instance.player.position.x - base.transform.position.x);
 		this.direction_vector = new Vector2(Mathf.Cos(this.direction * Mathf.Deg2Rad), Mathf.Sin(this.direction * Mathf.Deg2Rad));
 	}
 
@@ -32,7 +32,7 @@ public class FlyingMob : MonoBehaviour
 		{
 			this.dir = Mathf.Sign(GameFlow.Instance.player.position.x - base.transform.position.x);
 			base.transform.localScale = new Vector2(-this.dir, 1f);
-			this.direction = 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - base.transform.position.y + 30f, GameFlow.Instance.player.position.x - base.transform.position.x);
+			this.direction = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - base.transform.position.y + 30f, GameFlow.Instance.player.position.x - base.transform.position.x);
 			this.direction_vector = new Vector2(Mathf.Cos(this.direction * Mathf.Deg2Rad), Mathf.Sin(this.direction * Mathf.Deg2Rad));
 			this.counter = 0f;
 		}

@@ -178,7 +178,7 @@ public class Hina : MonoBehaviour {
                 }
                 hinacount += 1;
                 for (int i = 0; i < 5; i++) {
-                    var angle = 57.29578f*Mathf.Atan2(GameFlow.Instance.player.position.y - dolls[i].position.y, GameFlow.Instance.player.position.x - dolls[i].position.x);
+                    var angle = Mathf.Rad2Deg*Mathf.Atan2(GameFlow.Instance.player.position.y - dolls[i].position.y, GameFlow.Instance.player.position.x - dolls[i].position.x);
                     var go = Instantiate(lightBullet,dolls[i].position + new Vector3(0,0,-3),Quaternion.identity);
                     go.GetComponent<Bullet>().speed = 60;
                     go.GetComponent<Bullet>().setDirection(hinacount);
@@ -485,7 +485,7 @@ public class Hina : MonoBehaviour {
         yield return new WaitForSeconds(1);
         SoundEffects.Instance.MakeSound("missile");
         for (int i = 0; i < 6; i ++) {
-            var angle = 57.29578f*Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 200, GameFlow.Instance.player.position.x - transform.position.x - dir*-100);
+            var angle = Mathf.Rad2Deg*Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 200, GameFlow.Instance.player.position.x - transform.position.x - dir*-100);
             yield return new WaitForSeconds(time/6);
             var go = Instantiate(darkBulletCombo,transform.position + new Vector3(dir*-100+ UnityEngine.Random.value*100-50,200,0) + new Vector3(-200*Mathf.Cos(angle*Mathf.Deg2Rad),-200*Mathf.Sin(angle*Mathf.Deg2Rad),0), Quaternion.identity);
             go.GetComponent<Bullet>().speed = UnityEngine.Random.value*200+200;

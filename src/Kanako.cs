@@ -332,10 +332,10 @@ public class Kanako : MonoBehaviour
 
             if (moveaims)
             {
-                targetpillar1 = In360(-90 + 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar1.position.y, GameFlow.Instance.player.position.x - pillar1.position.x));
-                targetpillar2 = In360(-90 + 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar2.position.y, GameFlow.Instance.player.position.x - pillar2.position.x));
-                targetpillar3 = In360(-90 + 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar3.position.y, GameFlow.Instance.player.position.x - pillar3.position.x));
-                targetpillar4 = In360(-90 + 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar4.position.y, GameFlow.Instance.player.position.x - pillar4.position.x));
+                targetpillar1 = In360(-90 + Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar1.position.y, GameFlow.Instance.player.position.x - pillar1.position.x));
+                targetpillar2 = In360(-90 + Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar2.position.y, GameFlow.Instance.player.position.x - pillar2.position.x));
+                targetpillar3 = In360(-90 + Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar3.position.y, GameFlow.Instance.player.position.x - pillar3.position.x));
+                targetpillar4 = In360(-90 + Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - pillar4.position.y, GameFlow.Instance.player.position.x - pillar4.position.x));
 
                 if (beamaim1 != null)
                 {
@@ -657,7 +657,7 @@ public class Kanako : MonoBehaviour
         {
             Transform bullet = GetPooledObject().transform;
             bullet.position = pos + new Vector3((Random.value-0.5f)*40 , (Random.value - 0.5f) * 40);
-            bullet.GetComponent<Bullet>().setDirection(57.29578f * Mathf.Atan2(transform.position.y - bullet.position.y + 40, transform.position.x - bullet.position.x));
+            bullet.GetComponent<Bullet>().setDirection(Mathf.Rad2Deg * Mathf.Atan2(transform.position.y - bullet.position.y + 40, transform.position.x - bullet.position.x));
             bullet.GetComponent<Bullet>().speed = 90;
             bullet.GetComponent<ShrinkOut>().delay = Mathf.Sqrt(Mathf.Pow(transform.position.y - bullet.position.y + 40, 2) + Mathf.Pow(transform.position.x - bullet.position.x, 2)) / 90f - 0.2f;
             bullet.GetComponent<ShrinkOut>().Reset();
@@ -704,7 +704,7 @@ public class Kanako : MonoBehaviour
             li.Find("LightningStart").position = new Vector3(transform.position.x, transform.position.y, 1);
             li.Find("LightningEnd").position = hits[i];
             li.Find("Hitbox").position = new Vector3(0.5f * (transform.position.x + hits[i].x), 0.5f * (transform.position.y + hits[i].y), 1);
-            li.Find("Hitbox").eulerAngles = new Vector3(0, 0, 57.29578f * Mathf.Atan2(transform.position.y - hits[i].y, transform.position.x - hits[i].x));
+            li.Find("Hitbox").eulerAngles = new Vector3(0, 0, Mathf.Rad2Deg * Mathf.Atan2(transform.position.y - hits[i].y, transform.position.x - hits[i].x));
             li.Find("Hitbox").GetComponent<BoxCollider2D>().size = new Vector2(Mathf.Sqrt(Mathf.Pow(transform.position.y - hits[i].y, 2) + Mathf.Pow(transform.position.x - hits[i].x, 2)), 20);
             SoundEffects.Instance.MakeSound("hThunder");
         }
@@ -798,24 +798,24 @@ public class Kanako : MonoBehaviour
         float angle = Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y, GameFlow.Instance.player.position.x - transform.position.x);
         if (dir == 1)
         {
-            transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f);
+            transform.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg);
         }
         else
         {
-            transform.eulerAngles = new Vector3(0, 0, 180 + angle * 57.29578f);
+            transform.eulerAngles = new Vector3(0, 0, 180 + angle * Mathf.Rad2Deg);
         }
         yield return new WaitForSeconds(0.7f);
         Transform bp = Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
-        transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f);
-        bp.eulerAngles = new Vector3(0, 0, angle * 57.29578f - 30);
+        transform.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg);
+        bp.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg - 30);
         yield return new WaitForSeconds(0.5f);
         bp = Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
-        transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f + 30);
-        bp.eulerAngles = new Vector3(0, 0, angle * 57.29578f);
+        transform.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg + 30);
+        bp.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg);
         yield return new WaitForSeconds(0.5f);
         bp = Instantiate(bigpillar, transform.position + new Vector3(0, 0, 0.1f), Quaternion.identity);
-        transform.eulerAngles = new Vector3(0, 0, angle * 57.29578f + 60);
-        bp.eulerAngles = new Vector3(0, 0, angle * 57.29578f + 30);
+        transform.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg + 60);
+        bp.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg + 30);
         yield return new WaitForSeconds(0.3f);
         secondary.gameObject.SetActive(false);
         sprite.GetComponent<Animator>().Play(Animator.StringToHash("KanakoFloat"), -1, 0);
@@ -895,7 +895,7 @@ public class Kanako : MonoBehaviour
         yield return new WaitForSeconds(0.4f);
         followingtarget = false;
         float angle = Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y, GameFlow.Instance.player.position.x - transform.position.x);
-        sprite.eulerAngles = new Vector3(0, 0, angle * 57.29578f);
+        sprite.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg);
         GetComponent<Velocity>().enabled = true;
         GetComponent<Velocity>().velocity = new Vector2(300 * Mathf.Cos(angle), 300 * Mathf.Sin(angle));
         collided = false;
@@ -1007,7 +1007,7 @@ public class Kanako : MonoBehaviour
                 Transform bullet = GetPooledObject().transform;
                 bullet.position = transform.position + new Vector3(20 * dir, 20, 0);
                 bullet.GetComponent<Bullet>().speed = 90;
-                float _dir = 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 20, GameFlow.Instance.player.position.x - transform.position.x - 20 * dir);
+                float _dir = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 20, GameFlow.Instance.player.position.x - transform.position.x - 20 * dir);
                 bullet.GetComponent<Bullet>().setDirection(_dir);
             }
             for (int j = 0; j < 1; j++)
@@ -1015,7 +1015,7 @@ public class Kanako : MonoBehaviour
                 Transform bullet = GetPooledObject().transform;
                 bullet.position = transform.position + new Vector3(27 * dir, 2, 0);
                 bullet.GetComponent<Bullet>().speed = 90;
-                float _dir = 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 2, GameFlow.Instance.player.position.x - transform.position.x - 27 * dir);
+                float _dir = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 2, GameFlow.Instance.player.position.x - transform.position.x - 27 * dir);
                 bullet.GetComponent<Bullet>().setDirection(_dir);
             }
             for (int j = 0; j < 1; j++)
@@ -1023,7 +1023,7 @@ public class Kanako : MonoBehaviour
                 Transform bullet = GetPooledObject().transform;
                 bullet.position = transform.position + new Vector3(-20 * dir, 20, 0);
                 bullet.GetComponent<Bullet>().speed = 90;
-                float _dir = 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 20, GameFlow.Instance.player.position.x - transform.position.x + 20 * dir);
+                float _dir = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 20, GameFlow.Instance.player.position.x - transform.position.x + 20 * dir);
                 bullet.GetComponent<Bullet>().setDirection(_dir);
             }
             for (int j = 0; j < 1; j++)
@@ -1031,7 +1031,7 @@ public class Kanako : MonoBehaviour
                 Transform bullet = GetPooledObject().transform;
                 bullet.position = transform.position + new Vector3(-27 * dir, 2, 0);
                 bullet.GetComponent<Bullet>().speed = 90;
-                float _dir = 57.29578f * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 2, GameFlow.Instance.player.position.x - transform.position.x + 27 * dir);
+                float _dir = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - transform.position.y - 2, GameFlow.Instance.player.position.x - transform.position.x + 27 * dir);
                 bullet.GetComponent<Bullet>().setDirection(_dir);
             }
         }

@@ -14,7 +14,7 @@ public class WarriorBunny : MonoBehaviour {
     void Update() {
         counter += GameFlow.Instance.gameplayDeltaTime();
         if (counter < 3f && counter > 0) {
-            float degree = 57.2957795f * Mathf.Atan2(GameFlow.Instance.player.position.y - GetComponent<Transform>().transform.position.y + 10, GameFlow.Instance.player.position.x - GetComponent<Transform>().transform.position.x);
+            float degree = Mathf.Rad2Deg * Mathf.Atan2(GameFlow.Instance.player.position.y - GetComponent<Transform>().transform.position.y + 10, GameFlow.Instance.player.position.x - GetComponent<Transform>().transform.position.x);
             shield.eulerAngles = new Vector3(0, 0, degree);
             shield.localScale = new Vector3(GetComponent<TowardsPlayer>().dir, 1, 1);
             GetComponent<HorizMovement>().speed = 60;
